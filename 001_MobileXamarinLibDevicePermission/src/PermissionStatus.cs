@@ -1,0 +1,11 @@
+namespace Mobile.XamarinLib.DevicePermissions
+{
+	public enum PermissionStatus
+	{
+		Denied,
+		Disabled,
+		Granted,
+		Restricted,
+		Unknown
+	}
+}

@@ -1,0 +1,9 @@
+namespace Mobile.XamarinLib.LocalAuthentication
+{
+    public enum AuthenticationType
+    {
+        None,
+        Fingerprint,
+        Face
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorveNex.Dependencies
+{
+    public interface IAppRatingService
+    {
+        void PromptForAppRating();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Net;
+
+namespace NorveNex.Dependencies
+{
+    public interface IProxyInfoProvider
+    {
+        WebProxy GetProxySettings();
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorveNex.DependencyServices
+{
+    public interface IIPAddressManager
+    {
+        string GetIPAddress();
+    }
+}

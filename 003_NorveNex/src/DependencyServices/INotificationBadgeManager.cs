@@ -1,0 +1,7 @@
+namespace NorveNex.DependencyServices
+{
+    public interface INotificationBadgeManager
+    {
+        void SetBadgeNumber(int number);
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorveNex.DependencyServices
+{
+    public interface IShare
+    {
+        bool ShareFile(string filePath, string attachmentID);
+    }
+}

@@ -1,0 +1,9 @@
+namespace NorveNex.Models
+{
+    public enum BuildType
+    {
+        Production = 0,
+        Beta = 1,
+        Dev = 2,
+    }
+}

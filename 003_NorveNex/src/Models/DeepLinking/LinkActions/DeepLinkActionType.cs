@@ -1,0 +1,14 @@
+namespace NorveNex.Models.DeepLinking.LinkActions
+{
+    public enum DeepLinkActionType
+    {
+        Registration,
+        Messaging,
+        Refill,
+        Profile,
+        Reminder,
+        Validate,
+        Unknown,
+        Login
+    }
+}

@@ -1,0 +1,10 @@
+namespace NorveNex.Models.Device
+{
+    public enum DeviceSecurityMethod
+	{
+		None = 1,
+		Face,
+		Fingerprint,
+		PasscodeOnly,
+	}
+}

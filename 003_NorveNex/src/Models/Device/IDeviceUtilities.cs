@@ -1,0 +1,7 @@
+namespace NorveNex.Models.Device
+{
+    public interface IDeviceUtilities
+	{
+		void GoToDeviceSettings();
+	}
+}

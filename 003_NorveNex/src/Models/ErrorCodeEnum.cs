@@ -1,0 +1,35 @@
+namespace NorveNex.Models
+{
+    public enum ErrorCodeEnum
+    {
+        PRXEUnknown = -1,
+        PRXEAuth = 1,
+        PRXEInvalidInfo = 2,
+        PRXEUsernameTaken = 3,
+        PRXEEmailTaken = 4,
+        PRXEInvalidLogin = 5,
+        PRXEAccountLocked = 6,
+        PRXEInvalidPassword = 7,
+        PRXENoRefillsRequested = 8,
+        PRXERefillAlreadyRequested = 9,
+        PRXEProblemGettingUsername = 10,
+        PRXEProblemResettingPassword = 11,
+        PRXEUnknownLocation = 12,
+        PRXEPleaseCheckEmail = 13,
+        PRXEPharmacyNotSupported = 14,
+        PRXEPatientAlreadyRegistered = 15,
+        PRXEDeviceIDIsInvalid = 16,
+        PRXEInvalidRequest = 17,
+        PRXEBadPassword = 18,
+        PRXEAttemptedToDeletePrimaryLocation = 19,
+        PRXECommunicationProblem = 98,
+        PRXENoInternetConnection = 99,
+        PRXEUnexpectedError = 100,
+        PRXEDeviceAuthNoEmailOrMobilePhoneRegister = 101,
+        PRXEDeviceAuthRegistrationHasExpired = 201,
+        PRXEDeviceAuthAuthenticationCodeWasInvalid = 202,
+        PRXEDeviceAuthAuthenticationCodeHasExpired = 203,
+        PRXEDeviceNotAuthorizedForAccount = 301,
+        PRXEDeviceNotAuthorizedForRecord = 302,
+    }
+}

@@ -1,0 +1,11 @@
+using NorveNex.Models.GlobalID;
+using NorveNex.Models.ServiceRequests;
+using NorveNex.Models.ServiceRequests.Legal;
+
+
+namespace NorveNex.Models.GlobalID
+{
+    public class GlobalIDBase : BaseResponse
+    {
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using Realms;
+
+
+namespace NorveNex.Models.Locations
+{
+    [Preserve(AllMembers = true)]
+    public class HoursElement : RealmObject
+    {
+
+        #region Public Properties
+
+        /// <summary>
+        /// Gets or sets the data exchange identifier.
+        /// </summary>
+        [Preserve]
+        public string DataExchangeIdentifier { get; set; }
+        /// <summary>
+        /// Gets or sets the hours identifier.
+        /// </summary>
+        [Preserve]
+        public string HoursID { get; set; }
+
+
+		[Ignored]
+		public DayOfWeek Day
+		{
+			get { return (DayOfWeek)DayValue;  }
+			set { DayValue = (int)value; }
+		}
+		[Preserve]
+		private int DayValue { get; set; }
+        /// <summary>
+        /// Gets or sets the begin time.
+        /// </summary>
+        [Preserve]
+        public DateTimeOffset? BeginTime { get; set; }
+        /// <summary>
+        /// Gets or sets the end time.
+        /// </summary>
+        [Preserve]
+        public DateTimeOffset? EndTime { get; set; }
+
+		[Preserve]
+		public DateTimeOffset ChangedOnUTC { get; set; }
+
+        public bool IsOpenNow()
+        {
+            if (!BeginTime.HasValue && !EndTime.HasValue)
+                return false;
+            if (!EndTime.HasValue)
+                return true;
+            var now = DateTime.UtcNow;
+            //construct the start time out of today's date and the start time of the hours element
+            var todayHoursStarting = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, BeginTime.Value.Hour, BeginTime.Value.Minute, BeginTime.Value.Second);
+            //construct the end time out of today's date and the end time of the hours element
+            var todayHoursEndTime = todayHoursStarting.Add(EndTime.Value.Subtract(BeginTime.Value)); //Always uses BeginTime as start time of the hours element
+            return now >= todayHoursStarting && now <= todayHoursEndTime;
+        }
+
+        #endregion
+    }
+}

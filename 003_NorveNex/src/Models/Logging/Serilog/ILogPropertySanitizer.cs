@@ -1,0 +1,10 @@
+using Serilog.Core;
+using Serilog.Events;
+
+namespace NorveNex.Models.Logging.Serilog
+{
+    public interface ILogPropertySanitizer
+    {
+        void SanitizeProperties(LogEvent logEvent, ILogEventPropertyFactory propertyFactory);
+    }
+}

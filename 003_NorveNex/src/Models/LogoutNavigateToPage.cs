@@ -1,0 +1,9 @@
+namespace NorveNex.Models
+{
+    public enum LogoutNavigateToPage
+    {
+        MainMenu,
+        Login,
+        Root
+    }
+}

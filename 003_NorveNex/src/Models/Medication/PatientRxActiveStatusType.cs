@@ -1,0 +1,8 @@
+namespace NorveNex.Models.Medication
+{
+    public enum PatientRxActiveStatusType
+    {
+        Inactive,
+        Active
+    }
+}

@@ -1,0 +1,36 @@
+namespace NorveNex.Models.Messaging
+{
+    public enum AttachmentType
+	{
+		Pdf = 20,
+		Bmp = 35,
+		Gif = 36,
+		Jpeg = 40,
+		Jpg = 41,
+		Png = 42,
+		C = 55,
+		Cpp = 56,
+		Cc = 57,
+		Com = 58,
+		Conf = 59,
+		Cxx = 60,
+		Def = 61,
+		F = 62,
+		F90 = 63,
+		G = 64,
+		H = 65,
+		Hh = 66,
+		Idc = 67,
+		Jav = 68,
+		Java = 69,
+		List = 70,
+		Log = 71,
+		Lst = 72,
+		M = 73,
+		Mar = 74,
+		Pl = 75,
+		Sdml = 76,
+		Text = 77,
+		Txt = 78,
+	}
+}

@@ -1,0 +1,8 @@
+namespace NorveNex.Models.Messaging
+{
+    public enum BodyType
+	{
+		None = 0,
+		PlainText = 2
+	}
+}

@@ -1,0 +1,7 @@
+namespace NorveNex.Models.Messaging
+{
+    public enum EncodingType
+	{
+		Ascii = 1
+	}
+}

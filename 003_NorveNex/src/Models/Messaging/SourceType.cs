@@ -1,0 +1,12 @@
+namespace NorveNex.Models.Messaging
+{
+    public enum SourceType
+	{
+		GardaDor = 1,
+		NorveNexMobile,
+		NorveNexWeb,
+		SecureExchange,
+		SMS,
+		Voice
+	}
+}

@@ -1,0 +1,38 @@
+namespace NorveNex.Models
+{
+    public enum OnboardingEvent
+    {
+        AccountRecovery = 1,
+        AccountRecoverySmsTerms,
+        LoginAcceptSmsTerms,
+        LoginSuccess,
+        LegacyAccountUpgrade,
+        PasswordExpired,
+        NewUser,
+        UserNotFound,
+        AccountFound,
+        ForgotPassword,
+        RegistrationCodeSent,
+        ExistingUser,
+        NavigateToLogin,
+        ResetPassword,
+        BasicInfoSubmitted,
+        CreateAccount,
+        PasswordCreated,
+        WizardSuccess,
+        WizardStarted,
+        PharmacySelected,
+        ValidationCodeSuccess,
+        TermsAccepted,
+        TermsDeclined,
+        MultipleLocationsFound,
+        UsernameCreated,
+        UserInputTimeout,
+        SmsTermsAccepted,
+        SmsTermsDeclined,
+        TimeoutAbandoned,
+        TimeoutRetry,
+        WizardClosing,
+        ContactInfoSubmitted,
+    }
+}

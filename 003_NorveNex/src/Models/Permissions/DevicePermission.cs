@@ -1,0 +1,11 @@
+namespace NorveNex.Models.Permissions
+{
+    public enum DevicePermission
+    {
+        Camera = 2,
+        Contacts = 3,
+        Photos = 7,
+        Storage = 11,
+        Notifications = 16
+    }
+}

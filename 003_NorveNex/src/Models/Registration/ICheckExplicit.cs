@@ -1,0 +1,7 @@
+namespace NorveNex.Models.Registration
+{
+    public interface ICheckExplicit
+    {
+        bool HasNoExplicitContent(IContentChecker checker);
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorveNex.Models.Registration
+{
+    public interface ISpecialLoggableObject
+    {
+        string LogString();
+    }
+}

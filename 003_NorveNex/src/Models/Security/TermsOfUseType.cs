@@ -1,0 +1,8 @@
+namespace NorveNex.Models.Security
+{
+    public enum TermsOfUseType
+    {
+        SMSTerms = 0,
+        TermsOfUse
+    }
+}

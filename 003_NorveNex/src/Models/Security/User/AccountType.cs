@@ -1,0 +1,9 @@
+namespace NorveNex.Models.Security.User
+{
+    public enum AccountType
+	{
+		Regular = 0,
+		AppStore,
+		Admin
+	}
+}

@@ -1,0 +1,9 @@
+namespace NorveNex.Models.Security.User
+{
+    public enum EntityStatusType
+	{
+		Inactive = 0,
+		Active,
+		Deleted
+	}
+}

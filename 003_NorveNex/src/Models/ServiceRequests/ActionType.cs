@@ -1,0 +1,8 @@
+namespace NorveNex.Models.ServiceRequests
+{
+    public enum ActionType
+	{
+		Retry = 1,
+		MainMenu
+	}
+}

@@ -1,0 +1,8 @@
+namespace NorveNex.Models.ServiceRequests
+{
+    public enum NavigationType
+	{
+		Push = 1,
+		Pop
+	}
+}

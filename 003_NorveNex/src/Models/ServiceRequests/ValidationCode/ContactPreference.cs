@@ -1,0 +1,8 @@
+namespace NorveNex.Models.ServiceRequests.ValidationCode
+{
+    public enum ContactPreference
+	{
+		SMSPhone = 1,
+		Email
+	}
+}

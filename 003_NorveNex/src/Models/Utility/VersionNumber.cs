@@ -1,0 +1,9 @@
+namespace NorveNex.Models.Utility
+{
+    internal enum VersionNumber
+	{
+		Major = 0,
+		Minor = 1,
+		Revision = 2
+	}
+}

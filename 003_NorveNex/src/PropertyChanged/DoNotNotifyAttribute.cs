@@ -1,0 +1,9 @@
+namespace PropertyChanged
+{
+    internal sealed class DoNotNotifyAttribute : System.Attribute
+    {
+        public DoNotNotifyAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace NorveNex.ServiceRequests.Registration.ValidationCode
+{
+    public enum ContactPreference
+    {
+        SMSPhone = 1,
+        Email = 2,
+    }
+}

@@ -1,0 +1,9 @@
+namespace NorveNex.UI.Dashboard
+{
+    public enum DashboardType
+	{
+		Default = 0,
+		Refill,
+		ServiceStatus
+	}
+}

@@ -1,0 +1,17 @@
+namespace NorveNex.UI
+{
+    public enum MessageCategory
+	{
+		PharmacyMessage,
+		PharmacyImage,
+		PharmacyPdfOrTxtFile,
+		Outgoing,
+		OutgoingImage,
+		SendingOutgoing,
+		SendingOutgoingImage,
+		FailedToSendOutgoingImage,
+		FailedToSend,
+		LoadMoreMessages,
+		TimeBreak
+	}
+}

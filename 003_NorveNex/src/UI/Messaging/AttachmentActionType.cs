@@ -1,0 +1,8 @@
+namespace NorveNex.UI.Messaging
+{
+	public enum AttachmentActionType
+	{	
+		Opened = 1,
+		Shared = 2
+	}
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using NorveNex.UI.ReusableControls;
+using NorveNex.Framework;
+using NorveNex.UI.UIStandards;
+using NorveNex.Src.Framework;
+
+namespace NorveNex.UI.Refill
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class RefillMedicationListPage : EVVORIOThemedContentPage
+    {
+    }
+}

@@ -1,0 +1,32 @@
+namespace NorveNex.UI.Registration.WizardContentAreas
+{
+	using NorveNex.UI.Wizards;
+
+	[Xamarin.Forms.Xaml.XamlFilePathAttribute("UI/Registration/WizardContentAreas/AccountReminder.xaml")]
+	public partial class AccountReminder : WizardContentView
+	{
+		public override bool ShowsKeyboard => false;
+
+		private readonly string _accountIdentifier;
+
+		public AccountReminder(string accountIdentifier)
+		{
+			this.InitializeComponent();
+
+			this._accountIdentifier = accountIdentifier;
+
+			this.PopulateUi();
+		}
+
+		private void PopulateUi()
+		{
+			this.SetAccountTypeLabelText();
+			this.AccountIdentifier.Text = this._accountIdentifier;
+		}
+
+		private void SetAccountTypeLabelText()
+		{
+			this.AccountTypeLabel.Text = AppResources.AlreadyHaveAccount_EmailNameLabel;
+		}
+	}
+}

@@ -1,0 +1,58 @@
+/*
+ * A Switch that adds four bindable colours, one each for the track and thumb in the on and off
+ * states. Each is a BindableProperty with a CLR wrapper over GetValue and SetValue, so bindings,
+ * styles and code all set the same stored value.
+ */
+using Xamarin.Forms;
+
+namespace NorveNex.UI.ReusableControls.ButtonList
+{
+    public class EVVORIOColoredSwitch : Switch
+    {
+        /// <summary>
+        /// Registered with Color.Default as its default and BindingMode.TwoWay, so a binding with
+        /// no mode given also writes changes back to its source.
+        /// </summary>
+        public static readonly BindableProperty SwitchTrackOffColorProperty = BindableProperty.Create(nameof(SwitchTrackOffColor), typeof(Color), typeof(EVVORIOColoredSwitch), Color.Default, BindingMode.TwoWay);
+        public Color SwitchTrackOffColor
+        {
+            get { return (Color)GetValue(SwitchTrackOffColorProperty); }
+            set { SetValue(SwitchTrackOffColorProperty, value); }
+        }
+
+        public static readonly BindableProperty SwitchTrackOnColorProperty = BindableProperty.Create(nameof(SwitchTrackOnColor), typeof(Color), typeof(EVVORIOColoredSwitch), Color.Default, BindingMode.TwoWay);
+
+        public Color SwitchTrackOnColor
+        {
+            get { return (Color)GetValue(SwitchTrackOnColorProperty); }
+            set { SetValue(SwitchTrackOnColorProperty, value); }
+        }
+
+        public static readonly BindableProperty SwitchThumbOffColorProperty = BindableProperty.Create(nameof(SwitchThumbOffColor), typeof(Color), typeof(EVVORIOColoredSwitch), Color.Default, BindingMode.TwoWay);
+        public Color SwitchThumbOffColor
+        {
+            get { return (Color)GetValue(SwitchThumbOffColorProperty); }
+            set { SetValue(SwitchThumbOffColorProperty, value); }
+        }
+
+        public static readonly BindableProperty SwitchThumbOnColorProperty = BindableProperty.Create(nameof(SwitchThumbOnColor), typeof(Color), typeof(EVVORIOColoredSwitch), Color.Default, BindingMode.TwoWay);
+
+        public Color SwitchThumbOnColor
+        {
+            get { return (Color)GetValue(SwitchThumbOnColorProperty); }
+            set { SetValue(SwitchThumbOnColorProperty, value); }
+        }
+
+        /// <summary>
+        /// All four colours are set to white here, so they leave Color.Default as soon as the
+        /// switch is created, and any colour set later in XAML or by a binding replaces white.
+        /// </summary>
+        public EVVORIOColoredSwitch()
+        {
+            this.SwitchThumbOnColor = Color.White;
+            this.SwitchThumbOffColor = Color.White;
+            this.SwitchTrackOnColor = Color.White;
+            this.SwitchTrackOffColor = Color.White;
+        }
+    }
+}

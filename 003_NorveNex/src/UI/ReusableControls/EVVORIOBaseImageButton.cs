@@ -1,0 +1,28 @@
+/*
+ * An ImageButton that, on Android only, passes itself to ButtonUtilities.ClickActionWithDelay with
+ * a 425 ms delay after each click; on other platforms clicks pass through unchanged.
+ */
+using NorveNex.Security;
+using NorveNex.Native;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using NorveNex.UI.Utilities;
+
+namespace NorveNex.UI.ReusableControls
+{
+	public class EVVORIOBaseImageButton : Xamarin.Forms.ImageButton
+	{
+		public EVVORIOBaseImageButton()
+		{
+			Clicked += (s, e) =>
+			{
+                if (Device.RuntimePlatform == Device.Android)
+                {
+                    int buttonDelayDuration = 425;
+                    ButtonUtilities.ClickActionWithDelay((EVVORIOBaseImageButton)s, buttonDelayDuration);
+                }
+			};
+		}
+		public bool IsClicked { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace NorveNex.UI.ReusableControls
+{
+    public class EVVORIOPicker : Xamarin.Forms.Picker
+    {
+        public EVVORIOPicker()
+        {
+        }
+    }
+}

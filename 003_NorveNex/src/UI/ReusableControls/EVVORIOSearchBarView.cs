@@ -1,0 +1,15 @@
+/*
+ * A search bar subclass that adds nothing to SearchBar.
+ */
+using System.Web.Services.Description;
+using Xamarin.Forms;
+
+namespace NorveNex.UI.ReusableControls
+{
+    public class EVVORIOSearchBarView : SearchBar
+    {
+        public EVVORIOSearchBarView()
+        {
+        }
+    }
+}

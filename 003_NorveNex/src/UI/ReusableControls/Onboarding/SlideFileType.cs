@@ -1,0 +1,9 @@
+namespace NorveNex.UI.ReusableControls.Onboarding
+{
+    public enum SlideFileType
+	{
+		VideoURL = 1,
+		VideoResource,
+		Image
+	}
+}

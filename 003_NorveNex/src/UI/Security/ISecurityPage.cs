@@ -1,0 +1,7 @@
+namespace NorveNex.UI.Security
+{
+    public interface ISecurityPage
+	{
+		bool HasAuthenticated();
+	}
+}

@@ -1,0 +1,11 @@
+namespace NorveNex.UI.Settings
+{
+    public class ManageTypeEnum
+    {
+        public enum ManageType
+        {
+            Pharmacy,
+            FamilyMember
+        }
+    }
+}

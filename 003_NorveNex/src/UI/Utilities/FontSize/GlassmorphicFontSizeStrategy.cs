@@ -1,0 +1,20 @@
+using static NorveNex.UI.Utilities.FontSize.DisplayInfoUtil;
+
+namespace NorveNex.UI.Utilities.FontSize
+{
+    public class GlassmorphicFontSizeStrategy : IFontSizeStrategy
+    {
+        public double GetFontSizeForDevice()
+        {
+            var deviceSize = DisplayInfoUtil.GetDeviceSize();
+            switch (deviceSize)
+            {
+                case DeviceSize.Medium:
+                case DeviceSize.Large:
+                    return 20;
+                default:
+                    return 12;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorveNex.UI.Utilities.FontSize
+{
+    public interface IFontSizeStrategy
+    {
+        double GetFontSizeForDevice();
+    }
+}

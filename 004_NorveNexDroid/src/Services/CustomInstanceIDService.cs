@@ -1,0 +1,29 @@
+using System;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Gms.Extensions;
+using Android.Util;
+using Firebase.Messaging;
+using Plugin.BreachDetector.Rooted;
+using NorveNex.Models.Device;
+using NorveNex.Platform;
+using Xamarin.Forms;
+
+namespace NorveNex.Droid.Services
+{
+    [Service(Exported = false), IntentFilter(new[] { "com.google.firebase.INSTANCE_ID_EVENT" })]
+    public class CustomInstanceIDService : FirebaseMessagingService
+    {
+        public override void OnNewToken(string newToken)
+        {
+            SetFirebaseToken();
+        }
+
+        public static async Task SetFirebaseToken()
+        {
+            var firebasetoken = await FirebaseMessaging.Instance.GetToken();
+            NotificationServiceToken.SetCurrentToken(firebasetoken?.ToString());
+            NotificationServiceToken.SetCurrentFCMToken(firebasetoken?.ToString());
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorveNex.Framework.Interface
+{
+    public interface IDbModelKeyed<T> : IDbModel
+    {
+        T Key { get; }
+    }
+}

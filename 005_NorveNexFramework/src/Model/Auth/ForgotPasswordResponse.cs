@@ -1,0 +1,9 @@
+using System;
+
+namespace NorveNex.Framework.Model.Auth
+{
+    public class ForgotPasswordResponse
+    {
+        public Nullable<Guid> GlobalUserId { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace NorveNex.Framework.Model.LocationGroup
+{
+    public class LocationGroupLocation
+    {
+        public Guid DataExchangeIdentifier { get; set; }
+
+        public Guid AuthenticationLocationID { get; set; }
+    }
+}
