@@ -29,7 +29,6 @@ using NorveNex.Models.ServiceRequests.PushNotifications;
 using NorveNex.Models.Settings;
 using NorveNex.UI;
 using NorveNex.UI.Home;
-using NorveNex.UI.Locations;
 using NorveNex.UI.Messaging;
 using NorveNex.UI.Reminders;
 using NorveNex.UI.ReusableControls;
@@ -43,17 +42,10 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using NorveNex.Models.Utility;
 using NorveNex.Models.ServiceRequests;
-using NorveNex.Models.PrescriptionHistoryUnion;
 using Realms;
-using NorveNex.Models.Appointments;
 using FFImageLoading.Forms.Platform;
-using NorveNex.UI.Effects;
 using Telerik.XamarinForms.Common;
-using NorveNex.Effects;
-using NorveNex.Models.ServiceRequests.ProcessedResponses;
-using NorveNex.Models.ServiceRequests.MyPrescriptions;
 using NorveNex.Models.Refill;
-using NorveNex.Models.ServiceRequests.ProcessedDevices;
 
 namespace NorveNex
 {

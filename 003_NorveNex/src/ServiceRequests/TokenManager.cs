@@ -10,7 +10,6 @@ using NorveNex.Models.ServiceRequests;
 using Serilog;
 using System.Linq;
 using System.Threading.Tasks;
-using NorveNex.Helpers;
 using NorveNex.Models;
 using NorveNex.Models.Security;
 using NorveNex.Models.Security.User;

@@ -1,16 +1,11 @@
 using Xamarin.Forms;
 using Realms;
-using Rx.Model;
-using NorveNex.Data;
-using NorveNex.Auth;
-using NorveNex.Helpers;
 using System.Net.NetworkInformation;
 using Xamarin.Essentials;
 using Newtonsoft.Json;
 using System.Net.Http;
 using NorveNex.UI.ReusableControls;
 using NorveNex.UI.UIStandards;
-using NorveNex.UI.Navigation;
 using System.IO.Compression;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlTypes;

@@ -1,7 +1,5 @@
 using System;
 using Realms;
-using NorveNex.Data;
-using NorveNex.IO.Rx;
 using NorveNex.Model.Account;
 using NorveNex.UI.ReusableControls;
 using Serilog;
@@ -10,17 +8,11 @@ using Telerik.XamarinForms.Primitives;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using NorveNex.Model.Rx;
-using Telerik.XamarinForms.Common.ObjectModel;
 using NorveNex.UI.Messaging;
 using SkiaSharp;
 using Microsoft.AppCenter.Crashes;
-using NorveNex.IO.Files;
-using NorveNex.IO;
 using NorveNex.UI.UIStandards;
 using FFImageLoading;
-using NorveNex.UI.Notifications;
-using NorveNex.Utils;
 
 namespace NorveNex.UI
 {

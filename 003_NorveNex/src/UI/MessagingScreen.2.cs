@@ -12,7 +12,6 @@ using NorveNex.UI.UIStandards;
 using Telerik.XamarinForms.Primitives;
 using System.Linq;
 using NorveNex.Controllers;
-using NorveNex.Framework.Serializables;
 
 namespace NorveNex.UI
 { 

@@ -1,5 +1,4 @@
 using FFImageLoading.Forms;
-using NorveNex.Shared;
 using NorveNex.UI.UIStandards;
 using Telerik.XamarinForms.ConversationalUI;
 using Telerik.XamarinForms.Primitives;

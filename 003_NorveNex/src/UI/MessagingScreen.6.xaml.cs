@@ -1,14 +1,12 @@
 using Forms9Patch;
 using NorveNex.Framework;
 using NorveNex.UI.Helpers;
-using NorveNex.UI.Models;
 using NorveNex.UI.ReusableControls;
 using Serilog;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Telerik.XamarinForms.ConversationalUI;
 using Realms;
-using NorveNex.UI.ViewModels;
 using static NorveNex.UI.App;
 
 namespace NorveNex.UI

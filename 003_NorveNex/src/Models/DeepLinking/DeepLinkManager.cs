@@ -178,7 +178,7 @@ namespace NorveNex.Models.DeepLinking {
             RegistrationCodeEntryContentView.DeepLinkValidationCode = registrationCode;
             BaseWizardPage currentPage = Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() as BaseWizardPage;
             if (currentPage != null && currentPage.ResourceTypeName == typeof(RegistrationCodeEntryContentView).Name) {
-                if (Device.RuntimePlatform == Device.iOS)
+                if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS)
                     await (currentPage.ContentView as RegistrationCodeEntryContentView).DeepLinkPromptAutoFill();
             }
             else

@@ -6,7 +6,6 @@
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using NorveNex.Util;
 using System;
 using System.Net.Http;
 using System.Reflection;
@@ -66,7 +65,7 @@ namespace NorveNex.Models.Logging
         public static string GetAppId() 
         {
             // Every platform other than iOS gets the Android id.
-            return Device.RuntimePlatform == Device.iOS ? IosId : AndroidId;
+            return Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS ? IosId : AndroidId;
         }
     }
 }

@@ -1,4 +1,3 @@
-using NorveNex.Models.Enums;
 
 namespace NorveNex.Models.Messaging
 {

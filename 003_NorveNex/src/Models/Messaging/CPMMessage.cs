@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NorveNex.Models.Enums;
 
 namespace NorveNex.Models.Messaging
 {

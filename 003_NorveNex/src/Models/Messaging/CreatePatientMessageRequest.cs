@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using NorveNex.Models.Enums;
 using NorveNex.Models.Headers;
 using NorveNex.Models.Locations;
 using NorveNex.Models.ServiceRequests;
@@ -114,7 +113,7 @@ namespace NorveNex.Models.Messaging
         public static async Task<CPMRequestBody> BuildRequestBody(string locationName, string locationDataExchangeIdentifier, Attachment attachment, User about, User sender, string ipAddress, String body, string sourceMessageID = null)
         {
             CPMRequestBody requestBody = null;
-            await Device.InvokeOnMainThreadAsync(() =>
+            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() =>
             {
                 requestBody = new CPMRequestBody()
                 {
@@ -144,7 +143,7 @@ namespace NorveNex.Models.Messaging
                         {
                             ClientWidth = DeviceDisplay.MainDisplayInfo.Width,
                             DeviceModel = DeviceInfo.Model,
-                            DeviceType = (Device.RuntimePlatform == "Android") ? (int?)DeviceTypeEnum.Android : (int?)DeviceTypeEnum.Apple,
+                            DeviceType = (Xamarin.Forms.Device.RuntimePlatform == "Android") ? (int?)DeviceTypeEnum.Android : (int?)DeviceTypeEnum.Apple,
                             ScreenHeight = DeviceDisplay.MainDisplayInfo.Height,
                             ClientHeight = DeviceDisplay.MainDisplayInfo.Height,
                             IpAddress = ipAddress,
@@ -156,7 +155,7 @@ namespace NorveNex.Models.Messaging
                             UserAgent = "NorveNex Messaging",
                             ScreenWidth = DeviceDisplay.MainDisplayInfo.Width,
                             DeviceSystemName = DeviceInfo.Platform.ToString(),
-                            MobileDeviceTypeID = (Device.RuntimePlatform == "Android")
+                            MobileDeviceTypeID = (Xamarin.Forms.Device.RuntimePlatform == "Android")
                                 ? (int?)DeviceTypeEnum.Android
                                 : (int?)DeviceTypeEnum.Apple
                         },

@@ -98,9 +98,9 @@ namespace NorveNex.Models.Messaging
         /// </summary>
         async void OnTapped(object sender, EventArgs e)
         {
-            switch (Device.RuntimePlatform)
+            switch (Xamarin.Forms.Device.RuntimePlatform)
             {
-                case Device.iOS:
+                case Xamarin.Forms.Device.iOS:
                     if (Content.Scale > MinScale)
                     {
                         // Only the translation is awaited; both animations last 250 ms, and the
@@ -149,7 +149,7 @@ namespace NorveNex.Models.Messaging
                     }
                     break;
                     
-                case Device.Android:
+                case Xamarin.Forms.Device.Android:
                     // On Android the page itself is scaled around its centre rather than the
                     // content.
                     if (this.Scale > MinScale)
@@ -172,9 +172,9 @@ namespace NorveNex.Models.Messaging
         /// </summary>
         async void OnPinchUpdated(object sender, PinchGestureUpdatedEventArgs e)
         {
-            switch (Device.RuntimePlatform)
+            switch (Xamarin.Forms.Device.RuntimePlatform)
             {
-                case Device.iOS:
+                case Xamarin.Forms.Device.iOS:
                     switch (e.Status)
                     {
                         case GestureStatus.Started:
@@ -189,7 +189,7 @@ namespace NorveNex.Models.Messaging
                     }
                     break;
                     
-                case Device.Android:
+                case Xamarin.Forms.Device.Android:
                     switch (e.Status)
                     {
                         case GestureStatus.Started:
@@ -237,9 +237,9 @@ namespace NorveNex.Models.Messaging
 
         void OnPanUpdated(object sender, PanUpdatedEventArgs e)
         {
-            switch (Device.RuntimePlatform)
+            switch (Xamarin.Forms.Device.RuntimePlatform)
             {
-                case Device.iOS:
+                case Xamarin.Forms.Device.iOS:
                     switch (e.StatusType)
                     {
                         case GestureStatus.Running:
@@ -263,7 +263,7 @@ namespace NorveNex.Models.Messaging
                     }
                     break;
                     
-                case Device.Android:
+                case Xamarin.Forms.Device.Android:
                     switch (e.StatusType)
                     {
                         case GestureStatus.Started:
@@ -402,7 +402,7 @@ namespace NorveNex.Models.Messaging
             string shareImage = "share.png";
             string print = "print.png";
             
-            if (Device.RuntimePlatform.Equals(Device.iOS))
+            if (Xamarin.Forms.Device.RuntimePlatform.Equals(Xamarin.Forms.Device.iOS))
             {
                 shareImage = "ic_share.png";
             }
@@ -411,7 +411,7 @@ namespace NorveNex.Models.Messaging
             // IsImage use case-insensitive EndsWith.
             if (path.Contains(".png") || path.Contains(".Png") || path.Contains(".jpg") || path.Contains(".bmp") || path.Contains(".gif") || path.Contains(".jpeg") || path.Contains(".pdf") || path.Contains(".txt"))
             {
-                if ((Device.RuntimePlatform.Equals(Device.Android) && (path.Contains(".txt") || path.Contains(".pdf"))) || (Device.RuntimePlatform.Equals(Device.iOS) && path.Contains(".txt")))
+                if ((Xamarin.Forms.Device.RuntimePlatform.Equals(Xamarin.Forms.Device.Android) && (path.Contains(".txt") || path.Contains(".pdf"))) || (Xamarin.Forms.Device.RuntimePlatform.Equals(Xamarin.Forms.Device.iOS) && path.Contains(".txt")))
                 {
                     // Print receives whatever Content is at this moment, so this must run after
                     // FileSetup has set the view.
@@ -469,7 +469,7 @@ namespace NorveNex.Models.Messaging
                     FileHandler.SaveAbsolutePath(decryptedFilePath, data);
 
 
-                    if (Device.RuntimePlatform.Equals("Android"))
+                    if (Xamarin.Forms.Device.RuntimePlatform.Equals("Android"))
                     {
                         // Android loads a pdf.js viewer from app assets and passes the URL-encoded
                         // path as its file parameter; other platforms point the web view at the

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using NorveNex.Annotations;
 
 namespace NorveNex.Models.Messaging
 {

@@ -16,7 +16,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using NorveNex.DependencyServices;
-using NorveNex.Extensions;
 using NorveNex.Models.Device;
 using NorveNex.Models.Headers;
 using NorveNex.Models.ServiceRequests;

@@ -17,7 +17,6 @@ using System.Collections.Generic;
 using NorveNex.UI.LoginMain;
 
 using NorveNex.UI.Utilities;
-using NorveNex.UI.Messages.Attachments;
 using NorveNex.Models.Utility;
 using Serilog;
 using NorveNex.UI.ReusableControls.Onboarding;
@@ -69,7 +68,7 @@ namespace NorveNex.Models.Messaging
 
         private static void DisplayNewMessagePromptForPatients(List<(string pioneerId, string dataExchangeIdentifier)> patients)
         {
-            Device.BeginInvokeOnMainThread(async () =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
                 IsShown = true;
                 var patient = Patient.GetPatient(patients.FirstOrDefault().pioneerId, patients.FirstOrDefault().dataExchangeIdentifier);                

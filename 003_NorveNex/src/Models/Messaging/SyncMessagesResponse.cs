@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using NorveNex.Annotations;
 using NorveNex.Models.ServiceRequests;
 
 namespace NorveNex.Models.Messaging

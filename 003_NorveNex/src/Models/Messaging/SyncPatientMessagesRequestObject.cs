@@ -3,7 +3,6 @@ namespace NorveNex.Models.Messaging
     using System;
     using System.Collections.Generic;
     using NorveNex.Models.Patients;
-    using NorveNex.Models.Serialization;
 
     public class SyncPatientMessagesRequestObject
     {

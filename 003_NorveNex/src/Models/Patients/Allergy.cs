@@ -1,7 +1,6 @@
 using System.Reflection;
 using Newtonsoft.Json;
 using Realms;
-using NorveNex.Interfaces;
 
 namespace NorveNex.Models.Patients
 {

@@ -4,7 +4,6 @@ using NorveNex.Models.Settings;
 using NorveNex;
 using System;
 using System.Net.Http;
-using System.Security.Policy;
 using System.Net.Http.Headers;
 using Realms;
 using System.Linq;

@@ -6,12 +6,10 @@ using NorveNex.Models.ServiceRequests;
 using NorveNex.Models.Settings;
 using NorveNex.Models;
 using System.Net.Http;
-using System.Security.Policy;
 using System.Net.Http.Headers;
 using Realms;
 using System.Linq;
 using NorveNex.Models.Headers;
-using Realms.Sync;
 
 namespace NorveNex.Models.Patients
 {

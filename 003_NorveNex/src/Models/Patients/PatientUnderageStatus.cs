@@ -4,10 +4,8 @@ using NorveNex.Models.Settings;
 using NorveNex;
 using System;
 using System.Net.Http;
-using System.Security.Policy;
 using System.Net.Http.Headers;
 using Realms;
-using Realms.Sync;
 
 namespace NorveNex.Models.Patients
 {

@@ -1,4 +1,3 @@
-using NorveNex.Interfaces;
 using NorveNex.Models.Extensions;
 
 namespace NorveNex.Models.Refill

@@ -2,7 +2,6 @@
  * Lists the permission identifiers a user holds at one location, keyed by the location's
  * authentication ID and data exchange identifier; LoginDetails carries a list of these.
  */
-using NorveNex.Models.ProductReactions;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;

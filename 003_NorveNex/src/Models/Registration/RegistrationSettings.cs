@@ -2,7 +2,6 @@ using NorveNex.Models.ServiceRequests;
 using NorveNex.Models.ServiceRequests.Registration;
 using NorveNex.Models.Settings;
 using NorveNex.Models.Validation;
-using NorveNex.Settings;
 using Serilog;
 using System.Net.Http;
 using System.Threading;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using NorveNex.Framework.Models;
 using Mobile.XamarinLib.LocalAuthentication;
 using Realms;
 using Xamarin.Forms;
@@ -71,7 +70,7 @@ namespace NorveNex.Models.Security
 		{
 			_currentAuthenticationType = newType;
 
-			Device.BeginInvokeOnMainThread(() =>
+			Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
 			{
 				RealmManager.Write(() =>
 				{

@@ -1,5 +1,4 @@
 using System.Linq;
-using NorveNex.Framework.Models;
 using NorveNex.Models.ServiceRequests.Security;
 using NorveNex.Models.Security.User;
 using Realms;

@@ -38,7 +38,7 @@ namespace NorveNex.Models.ServiceRequests
 
         public static async Task<UpdateAttachmentTrackingHistory> UpdateAttachmentTrackingHistory(List<UpdateAttachmentTrackingItem> attachmentTrackingList)
         {
-            int platform = Device.RuntimePlatform == "Android" ? 1 : 3; //3 for iOS, 1 for Android
+            int platform = Xamarin.Forms.Device.RuntimePlatform == "Android" ? 1 : 3; //3 for iOS, 1 for Android
             var lib = new
             {
                 platformType = platform,

@@ -3,7 +3,6 @@ using NorveNex.Models.ServiceRequests;
 using NorveNex;
 using System;
 using System.Net.Http;
-using System.Security.Policy;
 using System.Net.Http.Headers;
 using Realms;
 using System.Collections.Generic;

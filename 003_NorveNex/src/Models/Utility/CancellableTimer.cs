@@ -27,7 +27,7 @@ namespace NorveNex.Models.Utility
             // The loop keeps the source it started with, so Stop still cancels it after the field
             // has been replaced. Two Starts without a Stop give two loops that end together.
             var cts = Cancellation; // safe copy
-            Device.StartTimer(Timespan,
+            Xamarin.Forms.Device.StartTimer(Timespan,
                 () =>
                 {
                     if (!cts.IsCancellationRequested)

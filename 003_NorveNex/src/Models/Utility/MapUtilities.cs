@@ -11,7 +11,7 @@ namespace NorveNex.Models.Utility
     {
         public static void LaunchMapApplication(string Address, string City, string State)
         {
-            switch (Device.RuntimePlatform)
+            switch (Xamarin.Forms.Device.RuntimePlatform)
             {
                 case "Android":
                     Launcher.OpenAsync(new System.Uri($"geo:0,0?q=" + Address + "+" + City + " " + State));

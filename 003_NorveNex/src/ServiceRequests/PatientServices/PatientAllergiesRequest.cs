@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using NorveNex.Models.Patients;
 using System.Threading;
 using System.Threading.Tasks;
-using NorveNex.Models.Protocol;
 using System;
 
 namespace NorveNex.ServiceRequests.PatientServices

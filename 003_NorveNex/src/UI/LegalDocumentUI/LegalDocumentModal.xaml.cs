@@ -1,10 +1,8 @@
 using NorveNex.DependencyServices;
-using NorveNex.Extensions;
 using NorveNex.Models;
 using NorveNex.Models.GlobalID;
 using NorveNex.Models.ServiceRequests;
 using NorveNex.UI.ReusableControls;
-using NorveNex.UI.UserProfile;
 using Serilog;
 using System;
 using System.Threading.Tasks;

@@ -13,14 +13,10 @@ using System;
 using Xamarin.Essentials;
 using NorveNex.Models.ServiceRequests.Security;
 using NorveNex.Models.ServiceRequests;
-using NorveNex.Models.Model.Login;
 using NorveNex.Models.Utility;
 using NorveNex.DependencyServices;
-using NorveNex.Models.Cache;
 using Realms;
 using NorveNex.UI.Profile;
-using NorveNex.Models.HomeScreen;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace NorveNex.UI.LoginMain
 {

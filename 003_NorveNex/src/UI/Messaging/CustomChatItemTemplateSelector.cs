@@ -6,7 +6,6 @@
  * Items without a MessageItemModel, or with a category not listed, fall back to the Telerik base
  * selector.
  */
-using NorveNex.Messaging;
 using Telerik.XamarinForms.ConversationalUI;
 using Xamarin.Forms;
 

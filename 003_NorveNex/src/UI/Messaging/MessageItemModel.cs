@@ -11,7 +11,6 @@ using System.IO;
 using Telerik.XamarinForms.ConversationalUI;
 using Xamarin.Forms;
 using System.Collections.Generic;
-using NorveNex.Messaging;
 using NorveNex.Models.Messaging;
 using NorveNex.Models.Security;
 

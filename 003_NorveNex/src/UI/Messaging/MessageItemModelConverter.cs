@@ -2,7 +2,6 @@
  * Maps between the app's MessageItemModel and Telerik chat items. Models become text messages that
  * keep the model as Data, and text the user types becomes an outgoing model.
  */
-using NorveNex.Messaging;
 using Telerik.XamarinForms.ConversationalUI;
 
 namespace NorveNex.UI.Messaging

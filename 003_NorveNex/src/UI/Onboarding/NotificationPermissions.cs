@@ -3,13 +3,8 @@ using System.Threading.Tasks;
 
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using NorveNex.UI.General;
 using NorveNex.DependencyServices;
-using NorveNex.UI.SideEffects;
-using NorveNex.Models.Notifications;
 using NorveNex.Models.Patients;
-using NorveNex.Services;
-using NorveNex.UI.Navigation;
 using NorveNex.UI.Medication;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Crashes;

@@ -1,12 +1,8 @@
 using NorveNex.Models.Messaging;
 using NorveNex.Models.Patients;
 using NorveNex.Models.Settings;
-using NorveNex.Services;
 using NorveNex.UI.Medication;
-using NorveNex.UI.PayOwnPrescription;
-using NorveNex.UI.Refills;
 using NorveNex.UI.ReusableControls;
-using NorveNex.UI.Subscription;
 using NorveNex.UI.UIStandards;
 using System;
 using System.Collections.Generic;

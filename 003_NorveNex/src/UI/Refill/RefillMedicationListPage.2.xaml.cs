@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 using NorveNex.UI.ReusableControls;
 using NorveNex.Framework;
 using NorveNex.UI.UIStandards;
-using NorveNex.Src.Framework;
 
 namespace NorveNex.UI.Refill
 {

@@ -6,7 +6,6 @@ using Serilog;
 
 using Xamarin.Forms;
 using NorveNex.Models;
-using NorveNex.Models.Home;
 using NorveNex.Models.Locations;
 using NorveNex.Models.Patients;
 using NorveNex.Models.Refill;

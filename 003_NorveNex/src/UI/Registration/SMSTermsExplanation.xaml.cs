@@ -1,10 +1,8 @@
 using System;
 using NorveNex.DependencyServices;
-using NorveNex.Models.CustomCaching;
 using NorveNex.Models.Utility;
 using NorveNex.UI.ReusableControls;
 using NorveNex.UI.Wizards;
-using NorveNex.UI.Wizards.WizardButtons;
 using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,8 +1,6 @@
 using NorveNex.DependencyServices;
-using NorveNex.Models.Configuaration;
 using NorveNex.Models.Permissions;
 using NorveNex.Models.Reminders;
-using NorveNex.UI.Moments.ReminderScreen;
 using NorveNex.UI.Onboarding;
 using NorveNex.UI.ReusableControls;
 using System;

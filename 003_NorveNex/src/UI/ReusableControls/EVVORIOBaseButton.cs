@@ -2,8 +2,6 @@
  * A Button that, on Android only, passes itself to ButtonUtilities.ClickActionWithDelay with a 425
  * ms delay after each click; on other platforms clicks pass through unchanged.
  */
-using NorveNex.Security;
-using NorveNex.Native;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NorveNex.UI.Utilities;

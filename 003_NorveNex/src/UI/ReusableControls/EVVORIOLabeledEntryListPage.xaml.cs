@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
-using NorveNex.Service;
 using NorveNex.UI.UIStandards;
 
 namespace NorveNex.UI.ReusableControls

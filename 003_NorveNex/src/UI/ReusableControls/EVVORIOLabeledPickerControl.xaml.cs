@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Forms9Patch;
-using NorveNex.Checkers;
 using NorveNex.UI.UIStandards;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NorveNex.UI.UIStandards;
-using NorveNex.Models.Insurance.SmartCards;
 
 
 namespace NorveNex.UI.ReusableControls

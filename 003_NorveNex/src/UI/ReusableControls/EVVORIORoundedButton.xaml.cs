@@ -14,7 +14,7 @@ using NorveNex.UI.Utilities;
 using SkiaSharp.Views.Forms;
 using System;
 using Xamarin.Forms;
-using static NorveNex.UI.UIStandards;
+using NorveNex.UI.UIStandards;
 
 namespace NorveNex.UI.ReusableControls
 {

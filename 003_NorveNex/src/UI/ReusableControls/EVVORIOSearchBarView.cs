@@ -1,7 +1,6 @@
 /*
  * A search bar subclass that adds nothing to SearchBar.
  */
-using System.Web.Services.Description;
 using Xamarin.Forms;
 
 namespace NorveNex.UI.ReusableControls

@@ -1,13 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using Rx2Framework.Helpers;
-using NorveNex.Framework.UI.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using NorveNex.Constants;
-using NorveNex.ExtendedToolbar;
-using Rx2Framework;
-using NorveNex.Helpers;
 using Color = Xamarin.Forms.Color;
 using System;
 using Xamarin.Essentials;

@@ -4,12 +4,7 @@
  * one, or pushes this page for several. The page builds one button per location and keeps a copy
  * of the list, and each time it appears it reloads only when that copy differs from a fresh fetch.
  */
-using NorveNex.MobileData;
-using NorveNex.Models.Authentication;
-using NorveNex.Models.Communication.HistoryMesages;
 using NorveNex.Models.Locations;
-using NorveNex.Security;
-using NorveNex.UI.Native;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using NorveNex.Models.Validation;
 using NorveNex.UI.Registration.OnboardingWizard.WizardContentAreas;
 using NorveNex.UI.Wizards;
-using NorveNex.UI.Wizards.OnboardingWizard.WizardContentAreas;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

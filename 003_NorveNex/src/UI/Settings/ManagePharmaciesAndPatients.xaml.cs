@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using NorveNex.Enums;
 using NorveNex.Models.Locations;
 using NorveNex.UI.Home;
 using NorveNex.UI.ReusableControls;

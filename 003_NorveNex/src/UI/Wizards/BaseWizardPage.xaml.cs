@@ -12,8 +12,6 @@ using NorveNex.DependencyServices;
 using NorveNex.Models.Validation;
 using NorveNex.UI.ReusableControls;
 using NorveNex.UI.UIStandards;
-using NorveNex.Utils;
-using NorveNex.UI.Locker;
 using Realms;
 using Serilog;
 using System;

@@ -1,7 +1,6 @@
 using System;
 using NorveNex.Framework.Attributes;
 using NorveNex.Framework.Model.Auth;
-using NorveNex.Framework.Tools;
 using NorveNex.Framework.Model.General;
 
 namespace NorveNex.Framework.Model.Account

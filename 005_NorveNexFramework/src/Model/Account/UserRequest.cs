@@ -1,6 +1,5 @@
 using System;
 using NorveNex.Framework.Attributes;
-using NorveNex.Framework.Model.Validation;
 using NorveNex.Framework.Model.Auth;
 using NorveNex.Framework.Model.General;
 

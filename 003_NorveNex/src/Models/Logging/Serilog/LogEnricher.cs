@@ -29,7 +29,7 @@ namespace NorveNex.Models.Logging.Serilog
         {
             var stringProperties = new List<KeyValuePair<string, string>>()
                                        {
-                                           new KeyValuePair<string, string>("SourceContext", Device.RuntimePlatform == Device.Android ? "NorveNex.Android" : "NorveNex.iOS"),
+                                           new KeyValuePair<string, string>("SourceContext", Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android ? "NorveNex.Android" : "NorveNex.iOS"),
                                            new KeyValuePair<string, string>("DeviceID", UserSession.GetUserSession()?.DeviceID ?? "none"),
                                        };
 

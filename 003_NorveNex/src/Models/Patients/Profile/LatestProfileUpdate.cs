@@ -4,10 +4,8 @@ using NorveNex.Models.Settings;
 using NorveNex;
 using System;
 using System.Net.Http;
-using System.Security.Policy;
 using Realms;
 using System.Linq;
-using Realms.Sync;
 using NorveNex.Models.Patients;
 
 namespace NorveNex.Models.Patients.Profile

@@ -1,5 +1,4 @@
 using NorveNex.Framework;
-using NorveNex.Models.AppConfig;
 using NorveNex.Models.Headers;
 using NorveNex.Models.Security;
 using NorveNex.Models.Security.User;

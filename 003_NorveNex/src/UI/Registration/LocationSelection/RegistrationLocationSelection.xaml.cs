@@ -7,18 +7,13 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using NorveNex.Models.Attributes;
 using NorveNex.Models.Locations;
 
 using NorveNex.Models.Registration;
 
 using NorveNex.Models.ServiceRequests;
-using NorveNex.Models.ServiceRequests.Registration.LocationSelection;
 using NorveNex.DependencyServices;
 using NorveNex.UI.ReusableControls;
-using NorveNex.UI.Registration.GettingStarted;
-using NorveNex.UI.Registration.Phone;
-using NorveNex.UI.Registration.EmailVerification;
 
 using PlatformConfiguration = Xamarin.Forms.PlatformConfiguration;
 

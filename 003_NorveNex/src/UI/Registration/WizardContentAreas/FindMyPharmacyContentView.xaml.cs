@@ -4,7 +4,6 @@ namespace NorveNex.UI.Registration.WizardContentAreas
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using NorveNex.Models;
-    using NorveNex.Models.EmailAddress;
     using NorveNex.Models.Locations;
     using NorveNex.Models.Registration;
     using NorveNex.UI.ReusableControls;

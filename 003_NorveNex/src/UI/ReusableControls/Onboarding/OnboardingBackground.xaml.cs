@@ -1,4 +1,3 @@
-using NorveNex.UI.ReusableControls.Video;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

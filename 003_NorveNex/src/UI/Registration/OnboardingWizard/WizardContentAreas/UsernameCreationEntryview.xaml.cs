@@ -1,9 +1,5 @@
-using NorveNex.Framework.Logging.UserContextObjects;
-using NorveNex.Models.Controller;
 using NorveNex.Models.ServiceRequests;
-using NorveNex.Models.ServiceRequests.General;
 using NorveNex.Models.Validation;
-using NorveNex.UI.Pharmacies.PharmacyLocator;
 using NorveNex.UI.ReusableControls;
 using NorveNex.UI.Wizards;
 using System;

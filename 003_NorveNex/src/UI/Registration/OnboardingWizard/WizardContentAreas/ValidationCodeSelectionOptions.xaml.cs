@@ -1,11 +1,7 @@
 using NorveNex.Models;
 using NorveNex.Models.Device;
-using NorveNex.Models.ServiceRequests.HttpBundles;
 using NorveNex.Models.ServiceRequests.Security;
-using NorveNex.Models.Services;
 using NorveNex.Models.Utility;
-using NorveNex.UI.Pages;
-using NorveNex.UI.Pages.BounceBackDelivery;
 using NorveNex.UI.Wizards;
 using System;
 using System.Collections.Generic;

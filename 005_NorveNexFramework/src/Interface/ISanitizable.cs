@@ -1,0 +1,6 @@
+namespace NorveNex.Framework.Interface
+{
+    public interface ISanitizable
+    {
+    }
+}
