@@ -9,7 +9,6 @@ using Telerik.XamarinForms.ConversationalUI;
 using FFImageLoading.Transformations;
 using FFImageLoading;
 using NorveNex.Framework.MessagingSupport;
-using FFImageLoading.Config;
 using NorveNex.Models;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

@@ -33,6 +33,9 @@ namespace NorveNex.Models.ServiceRequests
         }
 
         public virtual HttpResponseHeaders Headers { get; set; }
+
+        [Newtonsoft.Json.JsonIgnore]
+        public System.Net.HttpStatusCode? StatusCode { get; set; }
     }
 
     public class BaseResponseJSONArray<T> : BaseResponse

@@ -16,5 +16,11 @@ namespace NorveNex.Models.ServiceRequests
 
         [JsonIgnore]
         public abstract Dictionary<string, string> Headers { get; }
+
+        [JsonIgnore]
+        public virtual bool IncludeToken => true;
+
+        [JsonIgnore]
+        public virtual NorveNex.ServiceRequests.KeycloakAuthTokenInfo KeycloakAuthToken => new NorveNex.ServiceRequests.KeycloakAuthTokenInfo(IncludeToken);
     }
 }

@@ -1,7 +1,6 @@
 #pragma warning disable 0162
 
 using FFImageLoading;
-using FFImageLoading.Cache;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using Realms;

@@ -3,7 +3,6 @@ namespace NorveNex.UI.Registration.WizardContentAreas
 	using NorveNex.UI.Wizards;
 
 	[Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-	[Xamarin.Forms.Xaml.XamlFilePathAttribute("UI/Registration/WizardContentAreas/AccountFound.xaml")]
 	public partial class AccountFound : WizardContentView
 	{
 		public override bool ShowsKeyboard => false;
