@@ -4363,5 +4363,179 @@ namespace NorveNex {
                 return ResourceManager.GetString("ServiceStatus_Unavailable", resourceCulture);
             }
         }
+        
+        public static string AlreadyHaveAccount_EmailNameLabel {
+            get {
+                return ResourceManager.GetString("AlreadyHaveAccount_EmailNameLabel", resourceCulture);
+            }
+        }
+        
+        public static string AttachmentSendingError {
+            get {
+                return ResourceManager.GetString("AttachmentSendingError", resourceCulture);
+            }
+        }
+        
+        public static string CreateNorveNexPatient_MissingIDError {
+            get {
+                return ResourceManager.GetString("CreateNorveNexPatient_MissingIDError", resourceCulture);
+            }
+        }
+        
+        public static string DeepLinkLoginErrorMessage {
+            get {
+                return ResourceManager.GetString("DeepLinkLoginErrorMessage", resourceCulture);
+            }
+        }
+        
+        public static string DeepLinkPatientErrorMessage {
+            get {
+                return ResourceManager.GetString("DeepLinkPatientErrorMessage", resourceCulture);
+            }
+        }
+        
+        public static string DeepLinkUnknownErrorMessage {
+            get {
+                return ResourceManager.GetString("DeepLinkUnknownErrorMessage", resourceCulture);
+            }
+        }
+        
+        public static string DeviceRootedMessage {
+            get {
+                return ResourceManager.GetString("DeviceRootedMessage", resourceCulture);
+            }
+        }
+        
+        public static string ErrorExceptionMessage {
+            get {
+                return ResourceManager.GetString("ErrorExceptionMessage", resourceCulture);
+            }
+        }
+        
+        public static string ErrorHeader {
+            get {
+                return ResourceManager.GetString("ErrorHeader", resourceCulture);
+            }
+        }
+        
+        public static string ForceLogoutMessage {
+            get {
+                return ResourceManager.GetString("ForceLogoutMessage", resourceCulture);
+            }
+        }
+        
+        public static string ForceLogoutTitle {
+            get {
+                return ResourceManager.GetString("ForceLogoutTitle", resourceCulture);
+            }
+        }
+        
+        public static string LoadingMessage_CreatingPatient {
+            get {
+                return ResourceManager.GetString("LoadingMessage_CreatingPatient", resourceCulture);
+            }
+        }
+        
+        public static string LoadingMessage_DownloadingAccountInfo {
+            get {
+                return ResourceManager.GetString("LoadingMessage_DownloadingAccountInfo", resourceCulture);
+            }
+        }
+        
+        public static string MessageAddError {
+            get {
+                return ResourceManager.GetString("MessageAddError", resourceCulture);
+            }
+        }
+        
+        public static string MessageAddError_Title {
+            get {
+                return ResourceManager.GetString("MessageAddError_Title", resourceCulture);
+            }
+        }
+        
+        public static string Messaging_Changed_Team_Authorization_All {
+            get {
+                return ResourceManager.GetString("Messaging_Changed_Team_Authorization_All", resourceCulture);
+            }
+        }
+        
+        public static string Messaging_Changed_Team_Authorization_All_No_PCP_Selected {
+            get {
+                return ResourceManager.GetString("Messaging_Changed_Team_Authorization_All_No_PCP_Selected", resourceCulture);
+            }
+        }
+        
+        public static string Messaging_Changed_Team_Authorization_All_Pcp_Selected {
+            get {
+                return ResourceManager.GetString("Messaging_Changed_Team_Authorization_All_Pcp_Selected", resourceCulture);
+            }
+        }
+        
+        public static string MessagingScreen_Message_Remote_Message {
+            get {
+                return ResourceManager.GetString("MessagingScreen_Message_Remote_Message", resourceCulture);
+            }
+        }
+        
+        public static string MessagingScreen_Message_Send_Failure {
+            get {
+                return ResourceManager.GetString("MessagingScreen_Message_Send_Failure", resourceCulture);
+            }
+        }
+        
+        public static string MessagingScreen_Message_Service_Outage_Remote_Message {
+            get {
+                return ResourceManager.GetString("MessagingScreen_Message_Service_Outage_Remote_Message", resourceCulture);
+            }
+        }
+        
+        public static string MessagingScreen_Message_Too_Long_Description {
+            get {
+                return ResourceManager.GetString("MessagingScreen_Message_Too_Long_Description", resourceCulture);
+            }
+        }
+        
+        public static string MessagingScreen_Message_Too_Long_Title {
+            get {
+                return ResourceManager.GetString("MessagingScreen_Message_Too_Long_Title", resourceCulture);
+            }
+        }
+        
+        public static string OkayButtonMessage {
+            get {
+                return ResourceManager.GetString("OkayButtonMessage", resourceCulture);
+            }
+        }
+        
+        public static string PatientEductionAnimationPageLabel {
+            get {
+                return ResourceManager.GetString("PatientEductionAnimationPageLabel", resourceCulture);
+            }
+        }
+        
+        public static string Update_Error_PinReset_TimeOut_Description {
+            get {
+                return ResourceManager.GetString("Update_Error_PinReset_TimeOut_Description", resourceCulture);
+            }
+        }
+        
+        public static string Update_Error_PinReset_TimeOut_Title {
+            get {
+                return ResourceManager.GetString("Update_Error_PinReset_TimeOut_Title", resourceCulture);
+            }
+        }
+        
+        public static string ValidationCodeSelectionError {
+            get {
+                return ResourceManager.GetString("ValidationCodeSelectionError", resourceCulture);
+            }
+        }
+        
+        public static string WebAuthenticatorGenericError {
+            get {
+                return ResourceManager.GetString("WebAuthenticatorGenericError", resourceCulture);
+            }
+        }
     }
 }

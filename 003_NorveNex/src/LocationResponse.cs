@@ -15,6 +15,7 @@ public class LocationResponse : BaseResponse
     public string DataExchangeIdentifier;
     public string AuthenticationLocationID;
     public string PatientPersonID;
+    public System.Guid NorveNexPatientId;
     public string Name;
     public string AddressLine1;
     public string AddressLine2;

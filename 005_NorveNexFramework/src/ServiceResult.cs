@@ -209,6 +209,18 @@ namespace NorveNex.Framework
         DatabaseTimeoutError,
         RecaptchaAPICallError,
         LocationGroupHasNoOtherAdmin,
-        UserExistsInNorveNex
+        UserExistsInNorveNex,
+        AccountInformationNotValid,
+        RecordUpdated,
+        Error,
+        Framework_AccountHasBeenUsed,
+        Framework_AccountNotAuthenticated,
+        Framework_AccountNotFound,
+        Framework_PasswordIsExpired,
+        Framework_UniqueUsernameIsRequired,
+        Framework_UsernameIsNotFamilyFriendly,
+        Framework_UsernameIsNotLongEnough,
+        OK = Success,
+        NoErrors = Unknown
     }
 }

@@ -174,7 +174,7 @@ namespace NorveNex.Models
 						if (locations.Any())
 						{
 							Guid norveNexPatientID = locations.First().NorveNexPatientId;
-							Patient patient = realm.Find<Patient>(norveNexPatientID.ToString());
+							Patient patient = realm.All<Patient>().ToList().FirstOrDefault(p => p.NorveNexPatientIDGuid == norveNexPatientID);
 
 							patient?.UpdateLocations(locations.Select(l => new PatientLocation(l.PatientPersonID, l.DataExchangeIdentifier, norveNexPatientID)).ToList());
 

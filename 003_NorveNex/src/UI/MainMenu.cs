@@ -5,7 +5,6 @@ namespace NorveNex.UI
     using NorveNex.UI.Registration.OnboardingWizard;
     using NorveNex.UI.ReusableControls;
     using NorveNex.UI.Wizards;
-    using static NorveNex.Models.Onboarding.RegistrationData;
 
     internal class MainMenu : BaseWizardPage
     {

@@ -1,3 +1,5 @@
+using System.Net.Http;
+using Realms;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -70,12 +70,12 @@ namespace NorveNex.Models.Messaging
 
         public void SaveToCache()
         {
-            Attachment.SaveAttachmentToCache(AttachmentID, (AttachmentType?)AttachmentType ?? Models.AttachmentType.Unknown, Convert.FromBase64String(this.AttachmentBytes));
+            Attachment.SaveAttachmentToCache(AttachmentID, (AttachmentType?)AttachmentType ?? NorveNex.Models.Messaging.AttachmentType.Unknown, Convert.FromBase64String(this.AttachmentBytes));
         }
 
         public string GetPath()
         {
-            return Attachment.GetPathForAttachment(AttachmentID, AttachmentType ?? Models.AttachmentType.Unknown);
+            return Attachment.GetPathForAttachment(AttachmentID, AttachmentType ?? NorveNex.Models.Messaging.AttachmentType.Unknown);
         }
 
         public static void DeleteAttachmentsFromDisk()

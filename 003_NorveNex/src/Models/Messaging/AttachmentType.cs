@@ -32,5 +32,6 @@ namespace NorveNex.Models.Messaging
 		Sdml = 76,
 		Text = 77,
 		Txt = 78,
+		Unknown = 0,
 	}
 }

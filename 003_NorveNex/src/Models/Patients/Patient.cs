@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using NorveNex.DependencyServices;
-using NorveNex.LocalDB;
 using NorveNex.Models.Locations;
 using NorveNex.Models.Medication;
 using NorveNex.Models.Messaging;
@@ -163,7 +162,7 @@ namespace NorveNex.Models.Patients
             var location = await GetLocation();
             if (await IsAtMultipleLocations())
             {
-                var response = await LocationServices.RemovePatientLocationRequest.Remove(PioneerPersonID, location.QuariDorLocationID, location.DataExchangeIdentifier);
+                var response = await RemovePatientLocationRequest.Remove(PioneerPersonID, location.QuariDorLocationID, location.DataExchangeIdentifier);
 
                 if (response.IsError)
                     return response.ErrorMessage;
@@ -403,6 +402,118 @@ namespace NorveNex.Models.Patients
             }
             return patientLocationCount > 1;
         }
+
+        #region Group and location members
+
+        [WovenProperty, Preserve]
+        public int Age { get; set; }
+
+        [WovenProperty, Preserve]
+        public string DisplayName { get; set; }
+
+        [WovenProperty, Preserve]
+        public string PreferredName { get; set; }
+
+        [WovenProperty, Preserve]
+        public string EmailAddress { get; set; }
+
+        [WovenProperty, Preserve]
+        public string Gender { get; set; }
+
+        [WovenProperty, Preserve]
+        public string UserName { get; set; }
+
+        [WovenProperty, Preserve]
+        public string GroupOwnerID { get; set; }
+
+        [WovenProperty, Preserve]
+        public bool IsGroupOwner { get; set; }
+
+        [WovenProperty, Preserve]
+        public bool IsGroupMember { get; set; }
+
+        [WovenProperty, Preserve]
+        public bool IsPrimary { get; set; }
+
+        [WovenProperty, Preserve]
+        public DateTimeOffset? TimeOfLastProfileDownload { get; set; }
+
+        [WovenProperty, Preserve]
+        public IList<string> GroupNorveNexPatientIDs { get; }
+
+        /// <summary>
+        /// The pharmacies this patient is linked to, with the patient's record ID at each.
+        /// </summary>
+        [WovenProperty, Preserve]
+        public IList<PatientLocation> Locations { get; }
+
+        public Guid? NorveNexPatientIDGuid => Guid.TryParse(NorveNexPatientID, out Guid id) ? id : (Guid?)null;
+
+        public Guid? DataExchangeIdentifierGuid => Guid.TryParse(DataExchangeIdentifier, out Guid id) ? id : (Guid?)null;
+
+        /// <summary>
+        /// Replaces the patient's pharmacy links; the record ID at the patient's own pharmacy (else the first)
+        /// becomes PioneerPersonID.
+        /// </summary>
+        public void UpdateLocations(IList<PatientLocation> locations)
+        {
+            RealmManager.Write(() =>
+            {
+                RealmManager.Remove(Locations.ToList());
+                Locations.Clear();
+                foreach (var location in locations)
+                    Locations.Add(location);
+
+                var own = locations.FirstOrDefault(l => l.DataExchangeIdentifier == DataExchangeIdentifierGuid) ?? locations.FirstOrDefault();
+                if (own != null)
+                {
+                    PioneerPersonID = own.PioneerPersonIDString;
+                    if (DataExchangeIdentifier == null)
+                        DataExchangeIdentifier = own.DataExchangeIdentifierString;
+                }
+            });
+        }
+
+        public string GetPioneerPersonID(string dataExchangeIdentifier)
+        {
+            return Locations.FirstOrDefault(l => string.Equals(l.DataExchangeIdentifierString, dataExchangeIdentifier, StringComparison.OrdinalIgnoreCase))?.PioneerPersonIDString
+                ?? PioneerPersonID;
+        }
+
+        public List<Message> GetMessages(string pioneerPersonID, string dataExchangeIdentifier)
+        {
+            return RealmManager.All<Message>().ToList()
+                .Where(m => m.MessageAboutUsers.Any(u => string.Equals(u.PioneerRecordID, pioneerPersonID, StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(u.DataExchangeIdentifierID?.ToString(), dataExchangeIdentifier, StringComparison.OrdinalIgnoreCase)))
+                .ToList();
+        }
+
+        public async Task<List<MedicationInformation>> GetMedicationsAsync(bool shouldDisplayErrorAlert = false)
+        {
+            return (await GetMedicationsAsync(shouldDisplayErrorAlert, false))?.ToList() ?? new List<MedicationInformation>();
+        }
+
+        public static Patient GetPatientByNorveNexPatientID(string norveNexPatientID)
+        {
+            return RealmManager.All<Patient>().ToList().FirstOrDefault(p => string.Equals(p.NorveNexPatientID, norveNexPatientID, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public static bool IsPatientAtLocation(string norveNexPatientID, Guid dataExchangeIdentifier)
+        {
+            var patient = GetPatientByNorveNexPatientID(norveNexPatientID);
+            return patient != null && (patient.DataExchangeIdentifierGuid == dataExchangeIdentifier || patient.Locations.Any(l => l.DataExchangeIdentifier == dataExchangeIdentifier));
+        }
+
+        /// <summary>
+        /// The signed-in account holder's record ID at the given pharmacy.
+        /// </summary>
+        public static string GetAccountHolderPioneerPersonID(string dataExchangeIdentifier)
+        {
+            var holder = GetPatientByNorveNexPatientID(Security.User.AccountUser.Current?.NorveNexPatientID);
+            return holder?.Locations.FirstOrDefault(l => string.Equals(l.DataExchangeIdentifierString, dataExchangeIdentifier, StringComparison.OrdinalIgnoreCase))?.PioneerPersonIDString;
+        }
+
+        #endregion
 
         #region Static Methods
         public static Patient GetPatient(string pioneerRecordID, string DataExchangeIdentifier)

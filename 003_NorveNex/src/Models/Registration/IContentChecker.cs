@@ -1,3 +1,4 @@
+using NorveNex.Framework.Interface;
 using System.Collections.Generic;
 
 namespace NorveNex.Models.Registration

@@ -68,7 +68,7 @@ namespace NorveNex.Models.ServiceRequests
         public static Task<BaseResponseByteArray> MakeByteArrayServiceCall(ServiceRequest request, object data = null,
             Dictionary<string, string> parameters = null, CancellationToken token = default(CancellationToken))
         {
-            return Send(request, data, parameters, token, null, null, null);
+            return Send<BaseResponseByteArray>(request, data, parameters, token, null, null, null);
         }
 
         static async Task<T> Send<T>(ServiceRequest request, object data, Dictionary<string, string> parameters, CancellationToken token,

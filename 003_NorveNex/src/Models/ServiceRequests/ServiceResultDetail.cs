@@ -129,11 +129,11 @@ namespace NorveNex.Models.ServiceRequests
         /// </summary>
         /// <param name="result"></param> the <see cref="ServiceResult"/> object from a service call
         /// <returns>User display message based on the service result</returns>
-        public static string ToUserMessage(ServiceResult result)
+        public static string ToUserMessage(this ServiceResult result)
         {
             switch (result)
             {
-                case ServiceResult.SignInFailed:
+                case ServiceResult.UsernamePasswordIncorrect:
                     return "The username or password you entered was incorrect.";
                 default:
                     return result.ToString();

@@ -12,7 +12,6 @@ using NorveNex.Models.Registration;
 using NorveNex.UI.Home;
 using NorveNex.Models.Security;
 using System.Threading;
-using NorveNex.Resources;
 using System.Linq;
 using NorveNex.Models.Patients.Profile;
 using NorveNex.Models.ServiceRequests;

@@ -53,7 +53,8 @@ namespace NorveNex.ServiceRequests.PatientServices
             Patient patient = new Patient
             {
                 Age = Age,
-                DataExchangeIdentifier = DataExchangeIdentifier.ToString()
+                DataExchangeIdentifier = DataExchangeIdentifier.ToString(),
+                Key = NorveNexPatientID.ToString()
             };
             Patient patientFromReponce = patient;
             DateTime? bornOn = BornOn;

@@ -1,4 +1,5 @@
 using NorveNex.DependencyServices;
+using NorveNex.Framework;
 using NorveNex.Models;
 using NorveNex.Models.Locations;
 using NorveNex.Models.Patients;
@@ -6,6 +7,7 @@ using NorveNex.ServiceRequests.Refill.GetRefills;
 using NorveNex.UI.Medication;
 using NorveNex.UI.Refill.Sorting;
 using NorveNex.UI.ReusableControls;
+using NorveNex.UI.UIStandards;
 using NorveNex.UI.Utilities;
 using Serilog;
 using System;

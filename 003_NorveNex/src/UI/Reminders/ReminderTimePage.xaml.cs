@@ -9,6 +9,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using PermissionManager = NorveNex.Models.Permissions.PermissionManager;
 
 namespace NorveNex.UI.Reminders
 {

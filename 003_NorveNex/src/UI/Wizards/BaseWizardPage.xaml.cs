@@ -499,7 +499,7 @@ namespace NorveNex.UI.Wizards
         {
             base.OnDisappearing();
 
-            WizardContentView?.OnDisappering();
+            WizardContentView?.OnDisappearing();
         }
 
         public Element GetControlWithFocus()

@@ -28,7 +28,7 @@ namespace NorveNex.UI.Wizards
 
         }
 
-        public virtual void OnDisappering()
+        public virtual void OnDisappearing()
         {
 
         }

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
-using static NorveNex.Models.User;
 
 namespace NorveNex.Models.ServiceRequests.PatientServices
 {

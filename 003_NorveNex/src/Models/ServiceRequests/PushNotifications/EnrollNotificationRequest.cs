@@ -12,7 +12,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static NorveNex.Models.User;
 using Location = NorveNex.Models.Locations.Location;
 
 namespace NorveNex.Models.ServiceRequests.PushNotifications

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using static NorveNex.Models.User;
 
 namespace NorveNex.Models.ServiceRequests.Refill
 {

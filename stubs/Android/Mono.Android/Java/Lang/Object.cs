@@ -3,6 +3,8 @@ namespace Java.Lang
 {
     public class Object : System.IDisposable
     {
-        public virtual void Dispose() { }
+        public virtual void Dispose() => Dispose(true);
+
+        protected virtual void Dispose(bool disposing) { }
     }
 }

@@ -95,9 +95,9 @@ namespace NorveNex.UI.Registration.OnboardingWizard.WizardContentAreas
 
         bool ScrollLabelHasBeenFormatted = false;
 
-        public override void OnDisappering()
+        public override void OnDisappearing()
         {
-            base.OnDisappering();
+            base.OnDisappearing();
             ScrollLabelHasBeenFormatted = false;
         }
 

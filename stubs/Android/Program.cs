@@ -1,0 +1,50 @@
+// The phone's stand-in, as a console program: starts the app and reads commands from standard input, one a line.
+using System;
+using System.IO;
+using System.Reflection;
+
+namespace NorveNex.Phone
+{
+    static class Program
+    {
+        /// <summary>
+        /// The app is the Android head (NorveNex.Droid), or the assembly named by the first argument or by
+        /// NORVENEX_APP_ASSEMBLY. `--link URL` starts it with that link. Lines starting with # are skipped.
+        /// </summary>
+        static int Main(string[] args)
+        {
+            string path = Environment.GetEnvironmentVariable("NORVENEX_APP_ASSEMBLY"), link = null;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--link" && i + 1 < args.Length)
+                    link = args[++i];
+                else
+                    path = args[i];
+            }
+            Assembly app;
+            try
+            {
+                app = string.IsNullOrEmpty(path) ? Assembly.Load("NorveNex.Droid") : Assembly.LoadFrom(Path.GetFullPath(path));
+            }
+            catch (Exception e) when (e is FileNotFoundException || e is BadImageFormatException)
+            {
+                Console.Error.WriteLine($"No app to start ({e.Message}): build 004_NorveNexDroid, or name an assembly with a launcher activity.");
+                return 2;
+            }
+            var phone = new PhoneDevice(app) { Echo = Console.WriteLine };
+            phone.Start(link);
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                    continue;
+                Console.WriteLine("> " + line);
+                if (line == "quit")
+                    break;
+                phone.Run(line);
+            }
+            return 0;
+        }
+    }
+}
