@@ -422,7 +422,7 @@ namespace NorveNex
                             snoozeNotif.NotificationID = snoozeID != null && snoozeID != "" ? snoozeID : Guid.NewGuid().ToString();
 
                             snoozeNotif.FireDate = fireDate;
-                            snoozeNotif.ReminderIDs.AddRange(reminderIDs);
+                            foreach (var reminderID in reminderIDs) snoozeNotif.ReminderIDs.Add(reminderID);
 
                             RealmManager.Realm.Write(() =>
                             {

@@ -2492,6 +2492,42 @@ namespace NorveNex {
             }
         }
         
+        public static string Notification_Permissions_Button2Text {
+            get {
+                return ResourceManager.GetString("Notification_Permissions_Button2Text", resourceCulture);
+            }
+        }
+        
+        public static string Notification_Permissions_ButtonText {
+            get {
+                return ResourceManager.GetString("Notification_Permissions_ButtonText", resourceCulture);
+            }
+        }
+        
+        public static string Notification_Permissions_Reminders_Button2Text {
+            get {
+                return ResourceManager.GetString("Notification_Permissions_Reminders_Button2Text", resourceCulture);
+            }
+        }
+        
+        public static string Notification_Permissions_Reminders_ButtonText {
+            get {
+                return ResourceManager.GetString("Notification_Permissions_Reminders_ButtonText", resourceCulture);
+            }
+        }
+        
+        public static string Notification_Permissions_Reminders_ContentText {
+            get {
+                return ResourceManager.GetString("Notification_Permissions_Reminders_ContentText", resourceCulture);
+            }
+        }
+        
+        public static string Notification_Permissions_Title {
+            get {
+                return ResourceManager.GetString("Notification_Permissions_Title", resourceCulture);
+            }
+        }
+        
         public static string Notification_Permissions_ContentText {
             get {
                 return ResourceManager.GetString("Notification_Permissions_ContentText", resourceCulture);

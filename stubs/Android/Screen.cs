@@ -58,7 +58,7 @@ namespace NorveNex.Phone
             var page = Shown(app, out var path);
             if (page == null)
             {
-                screen.Header = "page: (none)";
+                screen.Header = "page: (none: the app is not on the screen)";
                 return screen;
             }
             bool modal = app.MainPage.Navigation.ModalStack.Contains(path[0]);

@@ -2,6 +2,7 @@ using NorveNex.UI.Messaging;
 using System;
 using System.Threading.Tasks;
 using Mobile.XamarinLib.DevicePermissions;
+using NorveNex.Models.Permissions;
 using Xamarin.Forms;
 
 namespace NorveNex.DependencyServices
@@ -13,26 +14,18 @@ namespace NorveNex.DependencyServices
 
         public static async Task<bool> RequestNotificationPermission()
         {
-            return await permission.RequestNotificationPermission();
+            return await permission.RequestPermission(DevicePermission.Notifications) == true;
         }
 
-        public static async Task<PermissionStatus> GetNotificationStatus()
+        public static Task<PermissionStatus> GetNotificationStatus()
         {
-            return await permission.GetNotificationStatus();
-        }
-
-        public static PermissionStatus LocationStatus
-        {
-            get
-            {
-                return StatusFromCode(permission.LocationStatus);
-            }
+            return Task.FromResult(permission.NotificationStatus);
         }
 
         public static PermissionStatus CameraStatus
         {
             get {
-                return StatusFromCode(permission.CameraStatus);
+                return permission.CameraStatus;
             }
         }
 
@@ -40,7 +33,7 @@ namespace NorveNex.DependencyServices
         {
             get
             {
-                return StatusFromCode(permission.PhotoStatus);
+                return permission.PhotoStatus;
             }
         }
 
@@ -48,21 +41,8 @@ namespace NorveNex.DependencyServices
         {
             get
             {
-                return StatusFromCode(permission.ContactsStatus);
+                return permission.ContactsStatus;
             }
-        }
-
-        private static PermissionStatus StatusFromCode(int statusCode)
-        {
-            switch (statusCode)
-            {
-                case 0:
-                    return PermissionStatus.Prompt;
-                case 2:
-                    return PermissionStatus.Granted;
-            }
-
-            return PermissionStatus.Denied;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace NorveNex.Models
     {
         public static bool UserIsLoggedIn => UserSession.GetUserSession() != null;
 
-        public static async Task Logout([CallerMemberName] string method = "")
+        public static async Task Logout([CallerMemberName] string method = "", LogoutNavigateToPage navigateTo = LogoutNavigateToPage.MainMenu)
         {
             AuditOnboardingEventRequest.AuditOnboardingEvent(OnboardingEvent.NavigateToLogin);
             await PopToLoginPage();

@@ -128,7 +128,7 @@ namespace NorveNex.Models
                         settingsResponse.LatestVersionInfo.MigratedOn = currentVersionInfo.MigratedOn;
                         settingsResponse.LatestVersionInfo.MigratedPrimaryPersonID = currentVersionInfo.MigratedPrimaryPersonID;
 
-                        RealmManager.RemoveAll<LatestVersionInfo>(skipTextSearchIndex: true);
+                        RealmManager.RemoveAll<LatestVersionInfo>(inWriteTransaction: true);
                         RealmManager.AddOrUpdate(settingsResponse.LatestVersionInfo);
                     }
                     else

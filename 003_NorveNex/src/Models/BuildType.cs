@@ -5,5 +5,6 @@ namespace NorveNex.Models
         Production = 0,
         Beta = 1,
         Dev = 2,
+        PROD = Production,
     }
 }

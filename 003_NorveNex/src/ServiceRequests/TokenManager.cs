@@ -121,8 +121,7 @@ namespace NorveNex.ServiceRequests
                 RedirectUri = _redirectUrl,
                 PostLogoutRedirectUri = _redirectUrl,
                 Scope = _scope, 
-                Browser = new WebAuthenticatorBrowser(),
-                DisablePushedAuthorization = true
+                Browser = new WebAuthenticatorBrowser()
             };
             
             var client = new OidcClient(options);

@@ -14,7 +14,7 @@ namespace NorveNex.UI
         private bool CommingFromWaitTimeScreen;
 
         public MainMenu(bool commingFromWaitTimeScreen = false)
-            : base("MainMenu")
+            : base("MainMenu", null)
         {
             CommingFromWaitTimeScreen = commingFromWaitTimeScreen;
             ExplanationContentArea explanationContentArea = new ExplanationContentArea();

@@ -16,6 +16,7 @@ using NorveNex.Models.Patients;
 using System;
 using NorveNex.UI.Reminders;
 using NorveNex.UI.Registration.OnboardingWizard;
+using NorveNex.Models.DeepLinking.LinkActions;
 
 namespace NorveNex.Models.DeepLinking {
     public class DeepLinkManager {

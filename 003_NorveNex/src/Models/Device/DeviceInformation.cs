@@ -76,7 +76,7 @@ namespace NorveNex.Models.Device
             {
                 case(Security.AuthenticationType.None):
                     var authType = await Authentication.GetAuthenticationTypeAsync();
-                    if (authType == Mobile.XamarinLib.LocalAuthentication.AuthenticationType.FaceID)
+                    if (authType == Mobile.XamarinLib.LocalAuthentication.AuthenticationType.Face)
                         return DeviceSecurityMethod.Face;
                     else
                         return DeviceSecurityMethod.Fingerprint;

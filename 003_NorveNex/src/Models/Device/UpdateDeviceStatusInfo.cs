@@ -47,7 +47,7 @@ namespace NorveNex.Models.Device
         public override Dictionary<string, string> Headers => new MessagingNorveNex(MessagingNorveNex.AuthenticationType.SharedKey).Headers;
 
         // Send informations about the device to the server
-        public static async Task<UpdateDeviceStatusInfoResponse> UpdateDeviceStatusInfo(bool loggingOut)
+        public static async Task<UpdateDeviceStatusInfoResponse> UpdateDeviceStatusInfo(bool loggingOut = false)
         {
             try
             {
@@ -69,7 +69,7 @@ namespace NorveNex.Models.Device
                 int loginType = 1;
                 switch (authenticationType)
                 {
-                    case Mobile.XamarinLib.LocalAuthentication.AuthenticationType.FaceID:
+                    case Mobile.XamarinLib.LocalAuthentication.AuthenticationType.Face:
                         loginType = 3;
                         break;
                     case Mobile.XamarinLib.LocalAuthentication.AuthenticationType.Fingerprint:
@@ -88,12 +88,12 @@ namespace NorveNex.Models.Device
                     IsLoggingOut = loggingOut,
                     CameraStatus = DependencyService.Get<IPermissions>().CameraStatus,
                     PhotoLibraryStatus = DependencyService.Get<IPermissions>().PhotoStatus,
-                    NotificationStatus = (await DependencyService.Get<IPermissions>().GetNotificationStatus()) == Mobile.XamarinLib.DevicePermissions.PermissionStatus.Granted ? 2 : 1,
+                    NotificationStatus = DependencyService.Get<IPermissions>().NotificationStatus == Mobile.XamarinLib.DevicePermissions.PermissionStatus.Granted ? 2 : 1,
                     // Login Type, 1 = No 2 = Finger print, 3 = Iris, 4 = Passcode only
                     LoginType = loginType,
                     // When the device addresses were sent
                     DateTimeLastRecorded = DateTime.Now,
-                    LocationPermission = DependencyService.Get<IPermissions>().LocationStatus,
+                    LocationPermission = await Mobile.XamarinLib.DevicePermissions.Permissions.CheckPermission(Mobile.XamarinLib.DevicePermissions.Permission.Location),
                     // List of lists containing data exchange id, person id, and a migration id (if this person id is from a migrated profile)
                     PatientLocation = patientLocationList
                 };

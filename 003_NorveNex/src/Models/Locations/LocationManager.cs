@@ -59,6 +59,11 @@ namespace NorveNex.Models.Locations
             return null;
         }
 
+        public static Task<List<Location>> GetAllLocationsAsync()
+        {
+            return GetAllLocationsAsync(shouldDisplayErrorAlert: false, shouldShowLoadingDialog: false);
+        }
+
         public static List<Location> GetAllLocations()
         {
             var realmLocations = RealmManager.All<Location>();
@@ -166,6 +171,11 @@ namespace NorveNex.Models.Locations
                 Console.WriteLine("Removing Images failed with error:  " + e.Message);
             }
         }
+
+        // Locations whose messaging goes through Lorriria, and those using the legacy messaging service
+        public static bool AtLeastOneLorriria() => GetAllLocations().Any(l => l.HasLorriria);
+
+        public static bool AtLeastOneLegacyMessaging() => GetAllLocations().Any(l => !l.HasLorriria);
 
         public static int GetAllPatientsCount()
         {

@@ -5,6 +5,7 @@ namespace NorveNex.Models.Permissions
         Camera = 2,
         Contacts = 3,
         Photos = 7,
+        Gallery = Photos,
         Storage = 11,
         Notifications = 16
     }

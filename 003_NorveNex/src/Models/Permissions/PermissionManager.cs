@@ -124,7 +124,7 @@ namespace NorveNex.Models.Permissions
 
         public void NotificationPermissionsAsked()
         {
-            var realm = RealmManager.GetRealm();
+            var realm = RealmManager.Realm;
             // When no row exists a new unmanaged object is created, and its Realm stays null until
             // it is added.
             var onBoarding = realm.All<OnboardingStatus>().ToList().FirstOrDefault() ?? new OnboardingStatus();

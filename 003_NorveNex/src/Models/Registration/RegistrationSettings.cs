@@ -34,7 +34,7 @@ namespace NorveNex.Models.Registration
             CannotContainSameCasedUsername
         }
 
-        public static async Task<AdvancedResponse<RegistrationSettings>> GetSettings(CancellationToken token, string smsPhone = null)
+        public static async Task<AdvancedResponse<RegistrationSettings>> GetSettings(CancellationToken token = default, string smsPhone = null)
         {
             try
             {

@@ -56,6 +56,10 @@ namespace NorveNex.Models.Reminders
         }
 
         public ScheduledReminder ScheduleTracker { get; set; }
+
+        /// <summary>The local time of day its tracker fired (the row's reminder time).</summary>
+        public string ReminderTimeText => ScheduleTracker?.FireDate.LocalDateTime.ToShortTimeString();
+
         protected virtual void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -91,7 +91,7 @@ namespace NorveNex.Models.Security
 
 			var availability = await Authentication.GetAvailabilityAsync(false);
 
-			if(_currentAuthenticationType == AuthenticationType.Biometric && availability != BiometricAvailability.Available)
+			if(_currentAuthenticationType == AuthenticationType.BioAuthentication && availability != BiometricAvailability.Available)
 			{
 				SetAuthenticationType(AuthenticationType.None);
 			}

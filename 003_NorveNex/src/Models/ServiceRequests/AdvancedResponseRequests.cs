@@ -86,6 +86,9 @@ namespace NorveNex.Models.ServiceRequests
 
 		public T Result { get; set; }
 
+        public Task<bool> HandleResponse(Page page, Action<T, AdvancedResponse<T>, ActionType> completion, Action<T, AdvancedResponse<T>> failureCompletion = null)
+            => HandleResponse(page, null, completion, failureCompletion);
+
         public async Task<bool> HandleResponse(Page page, Action<T, AdvancedResponse<T>> onSuccess = null, Action<T, AdvancedResponse<T>, ActionType> onAction = null, Action<T, AdvancedResponse<T>> onError = null)
         {
             if (!IsError && string.IsNullOrEmpty(WaitTimeSeconds?.ToString()))

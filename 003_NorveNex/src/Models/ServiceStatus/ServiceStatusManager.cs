@@ -24,7 +24,7 @@ namespace NorveNex.Models.ServiceStatus
         /// ahead; for example, a maintenance status dated an hour from now keeps the window open
         /// for that hour.
         /// </summary>
-        private static bool InMaintenanceWindow
+        public static bool InMaintenanceWindow
         {
             get
             {

@@ -12,6 +12,7 @@ using NorveNex.Models.Registration;
 using NorveNex.UI.Home;
 using NorveNex.Models.Security;
 using System.Threading;
+using NorveNex.Resources;
 using System.Linq;
 using NorveNex.Models.Patients.Profile;
 using NorveNex.Models.ServiceRequests;
@@ -224,7 +225,7 @@ namespace NorveNex.Models.Utility
         public static async Task AuthenticateAndUpdate()
         {
             AuthenticationType authType = await AuthenticationSettings.GetAuthenticationType();
-            if (authType == AuthenticationType.Biometric)
+            if (authType == AuthenticationType.BioAuthentication)
             {
                 AuthenticationInProgress = true;
                 await App.Current.MainPage.Navigation.PushAsync(new BioAuthPage(async () =>
@@ -1074,7 +1075,7 @@ namespace NorveNex.Models.Utility
                     AddLogoutButtonIfNeeded(page1);
                     await App.Current.MainPage.Navigation.PushAsync(page1);
                     return null;
-                }, showFooter: true, bodyContent: termsHTML);
+                }, locationProvided: true, locationTermsHTML: termsHTML);
                 NavigationPage.SetHasBackButton(legalPage, false);
                 AddLogoutButtonIfNeeded(legalPage);
                 App.Current.MainPage.Navigation.PushAsync(legalPage);

@@ -60,7 +60,7 @@ namespace NorveNex.Models.Validation
         /// <param name="control">The control that is the validation rule is associated with</param>
         /// <param name="additionalCustomValidation">Additional custom validation method to optionally run</param>
         /// <returns>The results of the validation</returns>
-        public ValidationRuleResults Validate(string value, string fieldName, View control, CustomValidation additionalCustomValidation )
+        public ValidationRuleResults Validate(string value, string fieldName = null, View control = null, CustomValidation additionalCustomValidation = null)
         {
             if (additionalCustomValidation != null)
             {

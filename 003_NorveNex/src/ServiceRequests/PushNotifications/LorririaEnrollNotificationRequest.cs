@@ -33,7 +33,7 @@ namespace NorveNex.ServiceRequests.PushNotifications
                 deviceId = UserSession.GetUserSession()?.DeviceID,
                 deviceName = DeviceInformation.Instance.DeviceName,
                 platform = DeviceInformation.Instance.DeviceSystemName,
-                remoteNotificationToken = NotificationServiceToken.CurrentFCMToken
+                remoteNotificationToken = NotificationServiceToken.CurrentToken
             };
 
             if (!string.IsNullOrEmpty(body.remoteNotificationToken))

@@ -51,7 +51,7 @@ namespace NorveNex.UI.CredentialRecovery
             actionButton.Text = pageInfo[(int)pageID].btnText;
 
             actionButton.Clicked += delegate {
-                performAction(pageID, UserInput.EVVORIOEntry.Text);
+                performAction(pageID, UserInput.InnerEntry.Text);
             };
         }
 

@@ -57,7 +57,7 @@ namespace NorveNex.UI.LegalDocumentUI
                             await DependencyService.Get<ILoadingScreen>().PerformCancellableTask("Loading ...",
                                 async (token) =>
                                 {
-                                    result = await Models.GlobalID.LegalDocument.AcceptLegalDocument(type, legalDocument.Value);
+                                    result = await Models.GlobalID.LegalDocument.AcceptLegalDocument(type, legalDocument.Value, true, token);
                                     await DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
                                 });
                             return result;
@@ -75,6 +75,7 @@ namespace NorveNex.UI.LegalDocumentUI
         {
             Type = type;
             InitializeComponent();
+            Title = title;
             this.LocationProvided = locationProvided;
             // Null becomes an empty string, so the web view never receives null HTML.
             this.LocationTermsHTML = String.IsNullOrEmpty(locationTermsHTML) ? "" : locationTermsHTML;
@@ -226,7 +227,7 @@ namespace NorveNex.UI.LegalDocumentUI
                                                   await this.Navigation.PopAsync();
                                               }
                                           },
-                                      cancel: async () =>
+                                      cancelled: async () =>
                                       {
                                           // Cancelling the load closes the page, since it has no
                                           // document to display.

@@ -61,6 +61,34 @@ namespace NorveNex.UI.LoginMain
             }
         }
 
+        /// <summary>
+        /// Takes up a hosted (browser) sign-in. A new login result's tokens become the session; with no
+        /// result (null) the session already held is used, e.g. after the registration wizard linked a
+        /// pharmacy patient to the signed-in account. Then the NorveNex token and, when refreshUserInfo,
+        /// the account's user data are fetched for it; when showHome, the sign-in continues with the
+        /// initial download and Home as a password login does.
+        /// </summary>
+        public static async Task ProcessLoginResult(IdentityModel.OidcClient.LoginResult loginResult, bool showHome, bool refreshUserInfo)
+        {
+            if (loginResult != null && !loginResult.IsError)
+            {
+                Models.Security.User.UserSession.SetUserSession(new Models.Security.User.UserSession { Token = loginResult.AccessToken, IdentityToken = loginResult.IdentityToken });
+                Models.Security.RefreshToken.Save(loginResult.RefreshToken);
+            }
+
+            await NorveNex.ServiceRequests.TokenManager.GetAndStoreNorveNexToken();
+
+            if (refreshUserInfo)
+            {
+                await GetUserInfoRequest.GetUserInfo();
+            }
+
+            if (showHome)
+            {
+                await LoginUtilities.SettingsPinCreation(AppResources.LoadingMessage_DownloadingAccountInfo);
+            }
+        }
+
         #endregion
     }
 }

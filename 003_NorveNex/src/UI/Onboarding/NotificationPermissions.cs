@@ -15,6 +15,34 @@ namespace NorveNex.UI.Onboarding
 {
     public class NotificationPermissions : BaseWizardPage
     {
+        /// <summary>Whether the user was asked for notification permission before this page.</summary>
+        public bool HasAskedBefore { get; }
+
+        public NotificationPermissions(bool hasBackButton, Action completion)
+            : this(hasBackButton, false, false, completion)
+        {
+        }
+
+        /// <summary>
+        /// An explanation page (texts from the resource keys prefixed with resourceTypeName): its first
+        /// button asks for the permission, its second declines; both then run the completion.
+        /// </summary>
+        public NotificationPermissions(bool hasBackButton, bool hasAskedBefore, bool hasLogoutButton, Action completion, string resourceTypeName = "Notification_Permissions")
+            : base(resourceTypeName, new ExplanationContentArea(), hasBackButton)
+        {
+            HasAskedBefore = hasAskedBefore;
+            if (hasLogoutButton)
+            {
+                Models.Utility.LoginUtilities.AddLogoutButtonIfNeeded(this);
+            }
+            ButtonClicked += (s, e) =>
+            {
+                new Models.Permissions.PermissionManager().NotificationPermissionsAsked();
+                NativeNotificationPermissionRequest(s, e, completion);
+            };
+            Button2Clicked += async (s, e) => await DisableNotifications(completion);
+        }
+
         async void NativeNotificationPermissionRequest(object s, EventArgs e, Action completion)
         {
             bool notificationsEnabled = false;
@@ -33,14 +61,14 @@ namespace NorveNex.UI.Onboarding
                     bool enable = await DisplayAlert(AppResources.Notification_Permissions_Enable_Notifications, AppResources.Notification_Permissions_Android_Explanation, AppResources.Enable, AppResources.Cancel);
                     if(enable)
                     {
-                        notificationsEnabled = await DependencyService.Get<IPermissions>().RequestNotificationPermission();
+                        notificationsEnabled = await PermissionManager.RequestNotificationPermission();
                         await Task.Delay(1);
                     }
                 }
             }
             else
             {
-                notificationsEnabled = await DependencyService.Get<IPermissions>().RequestNotificationPermission();
+                notificationsEnabled = await PermissionManager.RequestNotificationPermission();
             }
 
             if(!notificationsEnabled)
@@ -67,7 +95,7 @@ namespace NorveNex.UI.Onboarding
                 bool disable = await DisplayAlert(AppResources.Notification_Permissions_Disable, explanation + AppResources.Notification_Permissions_Disable_Android, AppResources.Disable, AppResources.Cancel);
                 if (disable)
                 {
-                    await DependencyService.Get<IPermissions>().RequestNotificationPermission();
+                    await PermissionManager.RequestNotificationPermission();
                     await Task.Delay(1);
                 }
             }

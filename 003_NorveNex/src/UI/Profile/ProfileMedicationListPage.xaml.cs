@@ -27,7 +27,7 @@ namespace NorveNex.UI.Profile
 
             foreach (Models.Medication.MedicationInformation m in med)
             {
-                medListViewSources.Add(new Medication.MedicationListViewSource(m,false));
+                medListViewSources.Add(new Medication.MedicationListViewSource(m, false, false));
             }
 
             ProfileMedicationListView.DisplayMedications(medListViewSources);

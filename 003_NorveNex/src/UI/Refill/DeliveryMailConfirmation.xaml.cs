@@ -28,7 +28,7 @@ namespace NorveNex.UI.Refill
             DistributionMethod = distributionMethod;
 
             backgroundImage.Source = "baseWizardImageBackground.png";
-            image.Source = distributionMethod == PickupType.HomeDelivery ? AppResources.DeliveryConfirm_ImageSource : AppResources.MailConfirm_ImageSource;
+            image.Source = distributionMethod == PickupType.Delivery ? AppResources.DeliveryConfirm_ImageSource : AppResources.MailConfirm_ImageSource;
 
             if (patients.Count > 1)
             {
@@ -49,7 +49,7 @@ namespace NorveNex.UI.Refill
         {
             SinglePatientScroll.IsVisible = true;
 
-            var address = DistributionMethod == PickupType.HomeDelivery
+            var address = DistributionMethod == PickupType.Delivery
                       ? Patients.FirstOrDefault()?.DeliveryAddress
                       : Patients.FirstOrDefault()?.MailingAddress;
 
@@ -59,7 +59,7 @@ namespace NorveNex.UI.Refill
 
             var formattedPhoneNumber = Patients.FirstOrDefault()?.PatientPhone.ToFormattedPhone() ?? AppResources.No_Phone_Number;
 
-            sentToLabel.Text = DistributionMethod == PickupType.HomeDelivery
+            sentToLabel.Text = DistributionMethod == PickupType.Delivery
                            ? AppResources.DeliveryConfirm_SendText
                            : AppResources.MailConfirm_SendText;
 
@@ -92,7 +92,7 @@ namespace NorveNex.UI.Refill
 
             var instructionLabel = new Forms9Patch.Label()
             {
-                Text = DistributionMethod == PickupType.HomeDelivery
+                Text = DistributionMethod == PickupType.Delivery
                        ? AppResources.MultiPatientRefill_Delivery
                        : AppResources.MultiPatientRefill_Mail,
                 FontSize = 22,
@@ -107,7 +107,7 @@ namespace NorveNex.UI.Refill
             var addressIndex = new List<(string, string)>();
             foreach (var patient in Patients)
             {
-                var address = DistributionMethod == PickupType.HomeDelivery
+                var address = DistributionMethod == PickupType.Delivery
                        ? patient.DeliveryAddress
                        : patient.MailingAddress;
 

@@ -31,7 +31,7 @@ namespace NorveNex.UI.Refill
         public RefillInProgressListPage(IList<RefillPrescriptionInfo> refills)
         {
             InitializeComponent();
-            SetBinding(PopulateRefillsCommandProperty, nameof(RefillInProgressListViewModel.PopulateRefills));
+            this.SetBinding(PopulateRefillsCommandProperty, nameof(RefillInProgressListViewModel.PopulateRefills));
             PopulateRefillsCommand?.Execute(refills);
         }
 

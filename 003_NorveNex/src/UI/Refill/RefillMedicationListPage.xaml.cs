@@ -4,6 +4,7 @@ using NorveNex.Models;
 using NorveNex.Models.Locations;
 using NorveNex.Models.Patients;
 using NorveNex.ServiceRequests.Refill.GetRefills;
+using NorveNex.ServiceRequests.Refill.UpdateRefillMedStatus;
 using NorveNex.UI.Medication;
 using NorveNex.UI.Refill.Sorting;
 using NorveNex.UI.ReusableControls;
@@ -123,7 +124,7 @@ namespace NorveNex.UI.Refill
                 {
                     List<MedicationListViewSource> preSelectedItems = GetSelectedListViewItems();
 
-                    IRefillMedicationSortingStrategy sorter = SortingFactory.GetSortingStrategy(SortingFactory.SortingStrategy.RefillPageDefault);
+                    ISortingStrategy sorter = SortingFactory.GetSortingStrategy(SortingFactory.SortingStrategy.RefillPageDefault);
                     List<RefillPrescriptionInfo> sortedRefills = sorter.SortRefills(response.Refills);
 
                     foreach (RefillPrescriptionInfo responseMedInfo in sortedRefills)
@@ -332,7 +333,7 @@ namespace NorveNex.UI.Refill
             // Check if the tap event came from the "Active Medications" header and display the corresponding alert.
             if (sourceGrouping.Heading == AppResources.RefillMedicationSelectionPage_ActiveTitle)
             {
-                ButtonUtilities.ClickActionWithDelay((VisualElement)sender, delay: 425, async () =>
+                ButtonUtilities.ClickActionWithDelay((VisualElement)sender, milliseconds: 425, async () =>
                 {
                     await Navigation.PushModalAsync(new MedicationActivityStatus(AppResources.MedicationActivityStatus_ActiveMedications, AppResources.MedicationActivityStatus_ActiveMedicationsContentText));
                 }, false);
@@ -340,12 +341,24 @@ namespace NorveNex.UI.Refill
             // Check if the tap event came from the "Inactive Medications" header and display the corresponding alert.
             else if (sourceGrouping.Heading == AppResources.RefillMedicationSelectionPage_InactiveTitle)
             {
-                ButtonUtilities.ClickActionWithDelay((VisualElement)sender, delay: 425, async () =>
+                ButtonUtilities.ClickActionWithDelay((VisualElement)sender, milliseconds: 425, async () =>
                 {
                     await Navigation.PushModalAsync(new MedicationActivityStatus(AppResources.MedicationActivityStatus_InactiveMedications, AppResources.MedicationActivityStatus_InactiveMedicationsContentText));
                 }, false);
             }
             Log.Information("REFILL : User needed more info on Group Headings. Details: {@Details}", new { DEI = UserLocation?.DataExchangeIdentifier ?? "DEI was null", Heading = sourceGrouping.Heading ?? "Heading was null" });
+        }
+
+        /// <summary>
+        /// Opens the details of the medication whose Learn More was tapped.
+        /// </summary>
+        private async void LaunchMedDetails(object sender, EventArgs args)
+        {
+            var source = ((args as TappedEventArgs)?.Parameter ?? (sender as EVVORIORoundedButton)?.CommandParameter) as MedicationListViewSource;
+            if (source?.MedInformation != null)
+            {
+                await Navigation.PushAsync(new MedicationDetailsPage(source.MedInformation, false, true));
+            }
         }
 
          private void ActivityButtonClicked(object sender, EventArgs args)
@@ -593,6 +606,38 @@ namespace NorveNex.UI.Refill
             {
                 await RunStatusCall(false, TrackNewInactive);
             }
+        }
+
+        /// <summary>
+        /// Saves the new status of the moved medications; if the pharmacy refuses, tells the user and moves them back.
+        /// </summary>
+        /// <param name="active">Whether the medications were moved to Active</param>
+        /// <param name="medications">The tracked medications, emptied once saved or returned</param>
+        /// <returns>Void - Async Task</returns>
+        private async Task RunStatusCall(bool active, List<MedicationListViewSource> medications)
+        {
+            await DependencyService.Get<ILoadingScreen>().ShowLoadingScreen(AppResources.LoadingMessage_UpdatingMedicationStatuses);
+            var response = await UpdateRefillMedStatusRequest.SendUpdateRefillMedStatusRequest(UserLocation?.DataExchangeIdentifier, active, medications.Select(m => m.MedInformation.RxID).ToList());
+            await DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
+
+            if (response.IsError)
+            {
+                string medNames = string.Join(", ", medications.Select(m => m.MedicationItemName).Where(name => !string.IsNullOrWhiteSpace(name)));
+                await DisplayAlert(AppResources.Error, AppResources.RefillMedicationSelectionPage_StatusErrorPretext + (string.IsNullOrEmpty(medNames) ? AppResources.RefillMedicationSelectionPage_StatusErrorDefaultMedName : medNames), AppResources.StandardButtons_Ok);
+                Log.Error(new Exception("REFILL : Update Medication Status Call Failed"), "REFILL : Update Medication Status Call Failed, {@Details}", new
+                {
+                    DEI = UserLocation?.DataExchangeIdentifier ?? "DEI was null",
+                    Active = active.ToString(),
+                    ErrorMessage = response.ErrorMessage ?? "Error Message was null",
+                });
+
+                foreach (var medication in medications.ToList())
+                {
+                    ToggleMedicationStatus(medication, true);
+                }
+            }
+
+            medications.Clear();
         }
         #endregion
     }

@@ -94,7 +94,7 @@ namespace NorveNex.UI.Refill
                         MedsToRefill = selectedMedications
                     };
 
-                    if(((_refillRequestInfo.ChosenDistributionMethod == PickupType.InStorePickup) && (refillSettingsManager.HasPickupDisclaimers)) ||
+                    if(((_refillRequestInfo.ChosenDistributionMethod == PickupType.Pickup) && (refillSettingsManager.HasPickupDisclaimers)) ||
                         ((_refillRequestInfo.ChosenDistributionMethod == PickupType.Delivery) && (refillSettingsManager.HasDeliveryDisclaimers)) ||
                         ((_refillRequestInfo.ChosenDistributionMethod == PickupType.Mail) && (refillSettingsManager.HasMailDisclaimers)))
                     {
@@ -102,7 +102,7 @@ namespace NorveNex.UI.Refill
                     }
                     else
                     {
-                        if(_refillRequestInfo.ChosenDistributionMethod == PickupType.InStorePickup)
+                        if(_refillRequestInfo.ChosenDistributionMethod == PickupType.Pickup)
                         {
                             ShowPickUpTime(_refillRequestInfo, refillSettingsManager);
                         }
@@ -118,7 +118,7 @@ namespace NorveNex.UI.Refill
         {
             Application.Current.MainPage.Navigation.PushAsync(new RefillDisclaimerPage(refillRequestInfo.Location, refillRequestInfo.ChosenDistributionMethod, refillSettingsManager.ConveyanceOptionsResponse,
                 () => {
-                    if(refillRequestInfo.ChosenDistributionMethod == PickupType.InStorePickup)
+                    if(refillRequestInfo.ChosenDistributionMethod == PickupType.Pickup)
                     {
                         ShowPickUpTime(refillRequestInfo, refillSettingsManager);
                     }
@@ -148,7 +148,7 @@ namespace NorveNex.UI.Refill
 						DataExchangeIdentifier			= refillRequestInfo.Location.DataExchangeIdentifier ?? "DEI was null",
 						PickupOption					= (userPickupTimeSelection.ToString() ?? "Pickup Option was null")
 					});
-					if(userPickupTimeSelection == PickupTimeType.LaterInTheDay)
+					if(userPickupTimeSelection == PickupTimeType.Later)
 					{
 						ShowLaterPickUpTime(refillRequestInfo, refillSettingsManager);
 					}
@@ -169,7 +169,7 @@ namespace NorveNex.UI.Refill
 
         void ShowLastNoteIfNeededAndSubmitRefill(RefillRequestInfo refillRequestInfo, RefillSettingsManager refillSettingsManager)
         {
-            if(((refillRequestInfo.ChosenDistributionMethod == PickupType.InStorePickup) && (refillSettingsManager.HasPickupLastNote)) ||
+            if(((refillRequestInfo.ChosenDistributionMethod == PickupType.Pickup) && (refillSettingsManager.HasPickupLastNote)) ||
                ((refillRequestInfo.ChosenDistributionMethod == PickupType.Delivery) && (refillSettingsManager.HasDeliveryLastNote)) ||
                ((refillRequestInfo.ChosenDistributionMethod == PickupType.Mail) && (refillSettingsManager.HasMailLastNote)))
             {

@@ -23,6 +23,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using static NorveNex.UI.Wizards.BaseWizardPage;
+using RegistrationSettings = NorveNex.ServiceRequests.Registration.RegistrationSettings;
+using RegistrationLookupRequest = NorveNex.ServiceRequests.Registration.RegistrationLookupRequest;
+using RegistrationService = NorveNex.ServiceRequests.Registration.RegistrationService;
+using AccountCreateRequest = NorveNex.ServiceRequests.Registration.AccountCreateRequest;
 
 namespace NorveNex.UI.Registration
 {
@@ -151,7 +155,7 @@ namespace NorveNex.UI.Registration
 
 		private async Task ShowPatientInfoPage()
 		{
-			var patientInformationPage = new BaseWizardPage(contentView: new NameDOBEntryContentArea(Settings.FirstNameValidationRule, Settings.LastNameValidationRule, Settings.DateOfBirthValidationRule, Settings.MinimumUserAge));
+			var patientInformationPage = new BaseWizardPage(view: new NameDOBEntryContentArea(Settings.FirstNameValidationRule, Settings.LastNameValidationRule, Settings.DateOfBirthValidationRule, Settings.MinimumUserAge));
 			patientInformationPage.ButtonClicked += NameDOB_ButtonClicked;
             await App.Current.MainPage.Navigation.PushAsync(patientInformationPage);
 		}
@@ -189,7 +193,7 @@ namespace NorveNex.UI.Registration
 
 			IDictionary<string, string> prefillData = new Dictionary<string, string>() { {"CellPhoneNumber", prefillPhoneNumber } };
 
-			var page = new BaseWizardPage(contentView: new CellEntryContentView(Settings.CellPhoneValidationRule, prefillData));
+			var page = new BaseWizardPage(view: new CellEntryContentView(Settings.CellPhoneValidationRule, prefillData));
 			page.ButtonClicked += CellEntry_ButtonClicked;
             await App.Current.MainPage.Navigation.PushAsync(page);
 		}

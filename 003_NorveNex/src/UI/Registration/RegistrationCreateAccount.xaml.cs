@@ -24,6 +24,15 @@ namespace NorveNex.UI.Registration
         private bool ValidationSucessfulResponseReceived = false;
         private bool MigratingLegacyUser = false;
 
+        enum entryPositions
+        {
+            UserNamePosition,
+            PasswordPosition,
+            ConfirmPasswordPosition,
+            EmailPosition,
+            PhoneNumberPosition
+        }
+
 
         public RegistrationCreateAccount(int currentPage, int totalPages, RegistrationUser registrationUser = null, bool migratingLegacyUser = false)
             : base(new EVVORIOPager(currentPage, totalPages))

@@ -82,7 +82,7 @@ namespace NorveNex.UI.Reminders
                     passedRemindersList[w].DayOfMonth = MonthlyDatePicker.SelectedIndex + 1;
                 }
 
-                Navigation.PushAsync(new ReminderTimePage(passedRemindersList, CurrentPage, TotalPages, previousRemindersList, _action, ScheduledTracker));
+                Navigation.PushAsync(new ReminderTimePage(passedRemindersList, CurrentPage, TotalPages, previousRemindersList, _action, ScheduledTracker?.ScheduleID));
             }
             else
             {

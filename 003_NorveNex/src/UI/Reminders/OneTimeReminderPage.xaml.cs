@@ -52,7 +52,7 @@ namespace NorveNex.UI.Reminders
                         passedRemindersList[w].OneTimeDate = parsedDate;
                     }
 
-                    Navigation.PushAsync(new ReminderTimePage(passedRemindersList, CurrentPage, TotalPages, previousRemindersList, _action, ScheduledTracker));
+                    Navigation.PushAsync(new ReminderTimePage(passedRemindersList, CurrentPage, TotalPages, previousRemindersList, _action, ScheduledTracker?.ScheduleID));
                     return;
                 }
             }

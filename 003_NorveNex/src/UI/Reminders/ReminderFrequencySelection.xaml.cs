@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace NorveNex.UI.Reminders
 {
-    [XamlFilePath("UI/Reminders/ReminderFrequencySelection.xaml")]
     public partial class ReminderFrequencySelection : EVVORIOThemedContentPage
     {
         public ReminderFrequencySelection(List<Reminder> reminders, int currentPage, int totalPages, List<Reminder> oldReminders, Action action, ScheduledReminder scheduledReminder = null)
@@ -30,7 +29,7 @@ namespace NorveNex.UI.Reminders
                     for (int i = 0; i < reminders.Count(); i++) {
                         reminders[i].Type = ReminderType.Daily;
                     }
-                    await Navigation.PushAsync(new ReminderTimePage(reminders, currentPage,  totalPages, oldReminders, action, scheduledReminder));
+                    await Navigation.PushAsync(new ReminderTimePage(reminders, currentPage,  totalPages, oldReminders, action, scheduledReminder?.ScheduleID));
                 }), null),
                 new EVVORIORoundedButton(AppResources.ReminderFrequency_Weekly_LabelText, new Action(async () =>
                 {

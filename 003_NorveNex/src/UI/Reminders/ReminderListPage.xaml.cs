@@ -219,7 +219,7 @@ namespace NorveNex.UI.Reminders
                 })));
             }
 
-            ((ListView)sender).SelectedItem = null;
+            ((Xamarin.Forms.ListView)sender).SelectedItem = null;
         }
 
 
@@ -315,7 +315,7 @@ namespace NorveNex.UI.Reminders
 
                                                              if (patients.Count > 1)
                                                              {
-                                                                 var patientSelect = new PatientSelectionList(AppResources.PS_Reminder, Location, showAllLocations: false);
+                                                                 var patientSelect = new PatientSelectionList(AppResources.PS_Reminder, Location, showEveryoneOption: false);
 
                                                                  await PatientSelectionList.ChoosePatient(patientSelect, async (List<Patient> patientList) =>
                                                                  {
@@ -346,7 +346,7 @@ namespace NorveNex.UI.Reminders
                                                              {
                                                                  await DisplayAlert(AppResources.AdvancedResponse_DefaultErrorTitle, AppResources.NoPatientsFound_AlertText, AppResources.Okay);
                                                              }
-                                                         }, message: AppResources.LocationSelectionPage_InstructionText);
+                                                         }, instructionText: AppResources.LocationSelectionPage_InstructionText);
 
 
         }

@@ -108,7 +108,8 @@ namespace NorveNex.UI.Reminders
                             NotificationID = Guid.NewGuid().ToString(),
                             FireDate = result,
                         };
-                        snoozeNotif.ReminderIDs.AddRange(selectedRemindersList);
+                        foreach (var reminderID in selectedRemindersList)
+                            snoozeNotif.ReminderIDs.Add(reminderID);
 
                         RealmManager.Realm.Write(() =>
                         {

@@ -145,7 +145,7 @@ namespace NorveNex.UI.Reminders
                 }
             }
 
-            await Navigation.PushAsync(new ReminderTimePage(passedRemindersList, CurrentPage, TotalPages, previousRemindersList, _action, ScheduledTracker));
+            await Navigation.PushAsync(new ReminderTimePage(passedRemindersList, CurrentPage, TotalPages, previousRemindersList, _action, ScheduledTracker?.ScheduleID));
         }
     }
 }

@@ -59,16 +59,16 @@ namespace NorveNex.UI.Security
 
         public async void SetOrRemoveBiometricButton()
         {
-            LocalAuthenticationType authType = await Authentication.GetAuthenticationTypeAsync();
+            LocalAuthenticationType authType = await Mobile.XamarinLib.LocalAuthentication.Authentication.GetAuthenticationTypeAsync();
 
             this.authType = authType;
 
             switch (this.authType)
             {
-                case LocalAuthenticationType.TouchId:
+                case LocalAuthenticationType.Fingerprint:
                     this.button.TitleText = (Device.RuntimePlatform == "iOS" ? AppResources.SecurityOptions_UseTouchID : AppResources.SecurityOptions_UseFingerprint);
                     break;
-                case LocalAuthenticationType.FaceId:
+                case LocalAuthenticationType.Face:
                     if (Device.RuntimePlatform == "Android")
                         this.button.IsVisible = false;
                     else if (Device.RuntimePlatform == "iOS")
@@ -84,13 +84,13 @@ namespace NorveNex.UI.Security
         private async void Biometric(object sender, EventArgs e)
         {
             string authTypeStr;
-            if (authType == LocalAuthenticationType.TouchId)
+            if (authType == LocalAuthenticationType.Fingerprint)
                 authTypeStr = (Device.RuntimePlatform == "iOS" ? AppResources.SecurityOptions_TouchID : AppResources.SecurityOptions_Fingerprint);
             else
                 authTypeStr = AppResources.SecurityOptions_FaceID;
-            if (await Authentication.IsAvailableAsync())
+            if (await Mobile.XamarinLib.LocalAuthentication.Authentication.IsAvailableAsync())
             {
-                if (authType == LocalAuthenticationType.TouchId && Device.RuntimePlatform == "Android")
+                if (authType == LocalAuthenticationType.Fingerprint && Device.RuntimePlatform == "Android")
                     authTypeStr = AppResources.SecurityOptions_YourFingerprint;
 
 

@@ -74,9 +74,9 @@ namespace NorveNex.UI.Settings
         {
             await DependencyService.Get<ILoadingScreen>().ShowLoadingScreen(AppResources.ChangeEmail_Loading_Message);
             UpdateUserProfileResponse emailResponse = await UpdateUserProfileRequest.SendUpdateUserProfileRequest(
-                currentPassword: password,
-                updateEmail: true,
-                email: newEmail
+                password: password,
+                ignorePhone: true,
+                emailAddress: newEmail
             );
             await DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
             if (!emailResponse.IsError)

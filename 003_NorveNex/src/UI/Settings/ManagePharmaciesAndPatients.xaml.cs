@@ -47,7 +47,7 @@ namespace NorveNex.UI.Settings
                 }
             };
 
-        public ManagePharmaciesAndPatients(ManageType manageType, Location location)
+        public ManagePharmaciesAndPatients(ManageType manageType, Location location = null)
         {
             InitializeComponent();
 

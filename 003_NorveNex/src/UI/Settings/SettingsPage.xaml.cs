@@ -79,26 +79,26 @@ namespace NorveNex.UI.Settings
                     {
                         Navigation.PushAsync (new ManagePharmaciesAndPatients (ManageTypeEnum.ManageType.FamilyMember, location));
                     }, AppResources.LocationSelectionPage_ManagePatients_InstructionText);
-                }),
+                }, null),
                 new EVVORIOButtonCell ("Manage Pharmacies", false, () => {
                     Navigation.PushAsync (new ManagePharmaciesAndPatients (ManageTypeEnum.ManageType.Pharmacy));
-                }),
+                }, null),
                 NotificationPermissionToggle,
                 PhotoPermissionToggle,
                 CameraPermissionToggle,
                 ContactsPermissionToggle,
                 new EVVORIOButtonCell ("Delete Account", false, () => {
                     Navigation.PushAsync (new DeleteAccountPage ());
-                }),
+                }, null),
                 new EVVORIOButtonCell ("Change Password", false, () => {
                     Navigation.PushAsync (new ChangePasswordPage ());
-                }),
+                }, null),
                 new EVVORIOButtonCell ("Change Email", false, () => {
                     Navigation.PushAsync (new ChangeEmailPage ());
-                }),
+                }, null),
                 new EVVORIOButtonCell ("Logout", false, () => {
                     Navigation.PushAsync (new LogoutConfirmationPage ());
-                }),
+                }, null),
 
             };
         }

@@ -30,7 +30,7 @@ namespace NorveNex.Models.Patients.Profile
         {
             // The token is passed by name here, unlike the positional argument used by the other
             // requests.
-            return await PatientMedicationsRequest.Send(GroupOwnerID, norveNexPatientID, cancellationToken: cancellationToken);
+            return await PatientMedicationsRequest.Send(GroupOwnerID, norveNexPatientID, token: cancellationToken);
         }
 
         public async Task<BaseResponseJSONArray<InsurancePolicy>> Insurance(string norveNexPatientID, CancellationToken cancellationToken = default) 

@@ -76,6 +76,8 @@ namespace NorveNex.Models.Security.User
         [Realms.Preserve]
         public string SessionID { get; set; }
 
+        public string PrimaryAuthenticationLocationID { get; set; }
+
         [Realms.Preserve]
         public int AccountType { get; set; }
 

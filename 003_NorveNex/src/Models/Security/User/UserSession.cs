@@ -38,6 +38,15 @@ namespace NorveNex.Models.Security.User
         [Realms.Preserve]
         public string Token { get; set; }
 
+        [Realms.Preserve]
+        public string IdentityToken { get; set; }
+
+        /// <summary>
+        ///     The token for the NorveNex services, exchanged for the session token (TokenManager.GetAndStoreNorveNexToken).
+        /// </summary>
+        [Realms.Preserve]
+        public string NorveNexToken { get; set; }
+
         #endregion
 
         #region Static Methods
@@ -45,8 +54,11 @@ namespace NorveNex.Models.Security.User
         /// <summary>
         ///     A Device ONLY gets one UserSession. No Electron multiple login madness.
         /// </summary>
-        public static void SetUserSession (UserSession session)
+        public static void SetUserSession (UserSession session, bool renewed = false)
         {
+            // A renewed session keeps the NorveNex token until a new one is fetched.
+            if (renewed && session != null && session.NorveNexToken == null)
+                session.NorveNexToken = GetSessionNorveNexToken();
             currentSession = session;
             RealmManager.Write(() =>
             {
@@ -101,6 +113,25 @@ namespace NorveNex.Models.Security.User
             }
         }
 
+
+        public static string GetSessionNorveNexToken()
+        {
+            return GetUserSession()?.NorveNexToken;
+        }
+
+        public static void SetSessionNorveNexToken(string token)
+        {
+            var session = GetUserSession();
+            if (session != null)
+                RealmManager.Write(() => session.NorveNexToken = token);
+        }
+
+        public static void SetPrimaryLocation(string authenticationLocationID)
+        {
+            var session = GetUserSession();
+            if (session != null)
+                RealmManager.Write(() => session.AuthenticationLocationID = authenticationLocationID);
+        }
 
         public static void WipeUserSession()
         {

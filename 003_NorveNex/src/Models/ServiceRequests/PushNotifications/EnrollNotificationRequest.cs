@@ -51,7 +51,7 @@ namespace NorveNex.Models.ServiceRequests.PushNotifications
 			}
 
 			// get os type
-			int OSType = (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android) ? (int)OSTypes.Android : (int)OSTypes.iPhone;
+			int OSType = (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android) ? (int)Settings.DeviceOSType.Android : (int)Settings.DeviceOSType.IOS;
 
 			double screenWidth = 0;
 			double screenHeight = 0;

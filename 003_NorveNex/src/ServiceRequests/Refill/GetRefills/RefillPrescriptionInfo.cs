@@ -1,5 +1,5 @@
 using System;
-using System.Linq;
+using System.Collections.Generic;
 using NorveNex.Models.Medication;
 using NorveNex.Models.Patients;
 
@@ -19,13 +19,19 @@ namespace NorveNex.ServiceRequests.Refill.GetRefills
 
         public string RxID { get; set; }
 
-        public string RxNumber { get; set; }
+        public int RxNumber { get; set; }
 
         public string DispensedItemName { get; set; }
+
+        public string PrescribedItemName { get; set; }
+
+        public bool Discontinued { get; set; }
 
         public string PatientPersonID { get; set; }
 
         public string NorveNexPatientID { get; set; }
+
+        public string PatientName { get; set; }
 
         public string DataExchangeIdentifier { get; set; }
 
@@ -45,7 +51,30 @@ namespace NorveNex.ServiceRequests.Refill.GetRefills
 
         public DateTimeOffset? LastSoldOn { get; set; }
 
+        public int? DaysSupply { get; set; }
+
+        public DateTimeOffset? DaysSupplyEndsOn { get; set; }
+
         public DateTimeOffset? DataExchangeLastUpdatedOn { get; set; }
+
+        public string NDC { get; set; }
+
+        public string Directions { get; set; }
+
+        public string ItemImprintDescription { get; set; }
+
+        public string ItemImprintSide1 { get; set; }
+
+        public string ItemImprintSide2 { get; set; }
+
+        public string MedsOnCueURL { get; set; }
+
+        public List<MedicationDetail> ListItems { get; set; }
+
+        /// <summary>
+        /// The medication's name as the patient knows it: the dispensed name, else the prescribed one.
+        /// </summary>
+        public string Name => string.IsNullOrWhiteSpace(DispensedItemName) ? PrescribedItemName : DispensedItemName;
 
         public Patient GetPatient()
         {
@@ -53,11 +82,38 @@ namespace NorveNex.ServiceRequests.Refill.GetRefills
         }
 
         /// <summary>
-        /// The stored medication of this prescription, from its patient's health profile.
+        /// This prescription as a (not stored) MedicationInformation, for the medication rows, the details page and the cache.
         /// </summary>
         public MedicationInformation GetMedicationInfo()
         {
-            return GetPatient()?.Medications.FirstOrDefault(m => string.Equals(m.RxID, RxID, StringComparison.OrdinalIgnoreCase));
+            var medication = new MedicationInformation
+            {
+                RxID = RxID,
+                RxNumber = RxNumber,
+                PioneerPersonID = PatientPersonID,
+                PersonID = PatientPersonID,
+                PatientName = PatientName,
+                DispensedItemName = DispensedItemName,
+                PrescribedItemName = PrescribedItemName,
+                Discontinued = Discontinued,
+                NDC = NDC,
+                Directions = Directions,
+                ItemImprintDescription = ItemImprintDescription,
+                ItemImprintSide1 = ItemImprintSide1,
+                ItemImprintSide2 = ItemImprintSide2,
+                MedsOnCueURL = MedsOnCueURL,
+                RefillRequestSortOrder = RefillRequestSortOrder,
+                LastSoldOn = LastSoldOn,
+                DaysSupply = DaysSupply,
+                DaysSupplyEndsOn = DaysSupplyEndsOn,
+            };
+            foreach (var item in ListItems ?? new List<MedicationDetail>())
+            {
+                var detail = new MedicationDetail(item.Title, item.Data) { RxID = RxID };
+                detail.SetKey();
+                medication.ListItems.Add(detail);
+            }
+            return medication;
         }
     }
 }

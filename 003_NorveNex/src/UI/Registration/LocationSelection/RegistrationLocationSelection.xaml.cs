@@ -12,6 +12,7 @@ using NorveNex.Models.Locations;
 using NorveNex.Models.Registration;
 
 using NorveNex.Models.ServiceRequests;
+using NorveNex.Models.ServiceRequests.Registration.LocationSelection;
 using NorveNex.DependencyServices;
 using NorveNex.UI.ReusableControls;
 

@@ -155,7 +155,7 @@ namespace NorveNex.UI.Registration.OnboardingWizard
             await DependencyService.Get<ILoadingScreen>().PerformCancellableTask(AppResources.LoadingMessage_RegistrationSettings, async (token) =>
             {
                 var response = await RegistrationSettings.GetSettings(token);
-                bool waitTimeReturned = await response.HandleResponse<RegistrationSettings>(App.Current.MainPage, null, LoginUtilities.GenerateActionHandler<RegistrationSettings>(async () => await NorveNex.Models.Utility.LoginUtilities.didPopWaitTimeSecondsPage()), null);
+                bool waitTimeReturned = await response.HandleResponse(App.Current.MainPage, null, LoginUtilities.GenerateActionHandler<RegistrationSettings>(async () => await NorveNex.Models.Utility.LoginUtilities.didPopWaitTimeSecondsPage()), null);
 
                 await Xamarin.Forms.DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
                 if (waitTimeReturned)
@@ -314,7 +314,7 @@ namespace NorveNex.UI.Registration.OnboardingWizard
 
                 await Xamarin.Forms.DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
 
-                bool waitTimeReturned = await response.HandleResponse<RegistrationLookupResponse>(App.Current.MainPage, null, LoginUtilities.GenerateActionHandler<RegistrationLookupResponse>(async () =>
+                bool waitTimeReturned = await response.HandleResponse(App.Current.MainPage, null, LoginUtilities.GenerateActionHandler<RegistrationLookupResponse>(async () =>
                 {
                     if (!await NorveNex.Models.Utility.LoginUtilities.didPopWaitTimeSecondsPage(App.Current.MainPage.Navigation.NavigationStack.ToList().Where(p => p is BaseWizardPage && ((BaseWizardPage)p).ResourceTypeName == "PatientInformationExplanationPage").FirstOrDefault()))
                     {
@@ -773,7 +773,7 @@ namespace NorveNex.UI.Registration.OnboardingWizard
                     await Xamarin.Forms.DependencyService.
                   Get<ILoadingScreen>().HideLoadingScreen();
 
-                    bool waitTimeReturned = await response.HandleResponse<NorveNex.Framework.ServiceResult>(App.Current.MainPage, null, LoginUtilities.GenerateActionHandler<NorveNex.Framework.ServiceResult>(async () =>
+                    bool waitTimeReturned = await response.HandleResponse(App.Current.MainPage, null, LoginUtilities.GenerateActionHandler<NorveNex.Framework.ServiceResult>(async () =>
                     {
                         await NorveNex.Models.Utility.LoginUtilities.didPopWaitTimeSecondsPage();
                         await PasswordEntry_ButtonClicked(args, resettingPassword);
@@ -828,7 +828,7 @@ namespace NorveNex.UI.Registration.OnboardingWizard
                 {
                     AuthenticationResult data = resp.Data;
 
-                    var result = Models.ServiceRequests.Security.ValidateCredentialsRequest.ProcessAuthenticationResult(data);
+                    Models.ServiceRequests.Security.ValidateCredentialsRequest.ProcessAuthenticationResult(data);
 
                     // Update the terms
                     Models.Security.LastTermsAccepted.UpdateTermsInRealm(Models.Security.TermsOfUseType.TermsOfUse, TermsOfUseID, true, data?.UserData?.PrimaryPersonID);
@@ -894,7 +894,7 @@ namespace NorveNex.UI.Registration.OnboardingWizard
                     shouldIgnoreProviderPromptEcLimit = true;
                 }
 
-                await LoginUtilities.CheckLoginResponse(response, passwordText, shouldIgnoreProviderPromptEcLimit: shouldIgnoreProviderPromptEcLimit);
+                await LoginUtilities.CheckLoginResponse(response, passwordText);
             }
         }
 

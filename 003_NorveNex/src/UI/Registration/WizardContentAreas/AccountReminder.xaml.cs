@@ -2,7 +2,6 @@ namespace NorveNex.UI.Registration.WizardContentAreas
 {
 	using NorveNex.UI.Wizards;
 
-	[Xamarin.Forms.Xaml.XamlFilePathAttribute("UI/Registration/WizardContentAreas/AccountReminder.xaml")]
 	public partial class AccountReminder : WizardContentView
 	{
 		public override bool ShowsKeyboard => false;

@@ -12,7 +12,6 @@ namespace NorveNex.UI.Registration.WizardContentAreas
 	using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 	using Xamarin.Forms.Xaml;
 
-	[XamlFilePath("UI/Registration/WizardContentAreas/CellEntryContentView.xaml")]
 	public partial class CellEntryContentView : WizardContentView
 	{
 		public string CellPhoneNumber

@@ -23,7 +23,6 @@ namespace NorveNex.UI.Registration.WizardContentAreas
         }
     }
 
-    [XamlFilePath("UI/Registration/WizardContentAreas/FindMyPharmacyContentView.xaml")]
     public partial class FindMyPharmacyContentView : WizardContentView
     {
         public override bool ShowsKeyboard => false;

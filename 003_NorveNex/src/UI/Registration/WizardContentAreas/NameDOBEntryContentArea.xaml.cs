@@ -12,7 +12,6 @@ using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace NorveNex.UI.Registration.WizardContentAreas {
-    [XamlFilePath("UI/Registration/WizardContentAreas/NameDOBEntryContentArea.xaml")]
     public partial class NameDOBEntryContentArea : WizardContentView {
         public override bool ShowsKeyboard {
             get {
@@ -57,15 +56,15 @@ namespace NorveNex.UI.Registration.WizardContentAreas {
         public override void OnAppearing () {
             base.OnAppearing ();
             if (Device.RuntimePlatform == "Android") {
-                Application.Current.On<Android> ().UseWindowSoftInputModeAdjust (WindowSoftInputModeAdjust.Resize);
+                Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android> ().UseWindowSoftInputModeAdjust (WindowSoftInputModeAdjust.Resize);
             }
-            firstName.EVVORIOEntry.Focus ();
+            firstName.Entry.Focus ();
         }
 
         public override void OnDisappearing () {
             base.OnDisappearing ();
             if (Device.RuntimePlatform == "Android") {
-                Application.Current.On<Android> ().UseWindowSoftInputModeAdjust (WindowSoftInputModeAdjust.Pan);
+                Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android> ().UseWindowSoftInputModeAdjust (WindowSoftInputModeAdjust.Pan);
             }
         }
 

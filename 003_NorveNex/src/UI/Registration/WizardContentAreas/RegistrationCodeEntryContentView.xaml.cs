@@ -8,7 +8,6 @@ using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace NorveNex.UI.Registration.WizardContentAreas {
-    [XamlFilePath("UI/Registration/WizardContentAreas/RegistrationCodeEntryContentView.xaml")]
     public partial class RegistrationCodeEntryContentView : WizardContentView {
         public override bool ShowsKeyboard {
             get {
@@ -18,7 +17,7 @@ namespace NorveNex.UI.Registration.WizardContentAreas {
 
         public RegistrationCodeEntryContentView (string maskedNumber, int? validationCodeLength = null) {
             InitializeComponent ();
-            ValidationCodeEntry.Behaviors.Add (new MaxLengthBehavior () { MaxLength = validationCodeLength ?? 8 });
+            ValidationCodeEntry.Entry.Behaviors.Add (new MaxLengthBehavior () { MaxLength = validationCodeLength ?? 8 });
             ValidationCodeEntry.Entry.TextContentType = EVVORIOEntry.ContentType.OneTimeCode;
             ValidationCodeEntry.Entry.IsTextPredictionEnabled = true;
             ValidationCodeEntry.Entry.IsSpellCheckEnabled = false;
@@ -28,7 +27,7 @@ namespace NorveNex.UI.Registration.WizardContentAreas {
         public override void OnAppearing () {
             base.OnAppearing ();
             if (Device.RuntimePlatform == "Android") {
-                Application.Current.On<Android> ().UseWindowSoftInputModeAdjust (WindowSoftInputModeAdjust.Resize);
+                Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android> ().UseWindowSoftInputModeAdjust (WindowSoftInputModeAdjust.Resize);
             }
             ValidationCodeEntry.Entry.Focus ();
         }
@@ -36,7 +35,7 @@ namespace NorveNex.UI.Registration.WizardContentAreas {
         public override void OnDisappearing () {
             base.OnDisappearing ();
             if (Device.RuntimePlatform == "Android") {
-                Application.Current.On<Android> ().UseWindowSoftInputModeAdjust (WindowSoftInputModeAdjust.Pan);
+                Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android> ().UseWindowSoftInputModeAdjust (WindowSoftInputModeAdjust.Pan);
             }
         }
     }

@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace NorveNex.UI.Registration.WizardContentAreas
 {
-    [XamlFilePath("UI/Registration/WizardContentAreas/ValidationCodeSelectionOptions.xaml")]
     public partial class ValidationCodeSelectionOptions : WizardContentView
     {
         public string PhoneNumber;
@@ -47,15 +46,15 @@ namespace NorveNex.UI.Registration.WizardContentAreas
 
         public async void RefreshView(List<ValidationPhoneNumber> cellPhoneNumbers)
         {
-            if (PhoneNumberUtilities.NumberOfValidContacts(cellPhoneNumbers) > 1)
+            if (OnboardingWizard.WizardContentAreas.ValidationCodeSelectionOptions.NumberOfValidContacts(cellPhoneNumbers, null) > 1)
             {
                 SetUpListView(cellPhoneNumbers);
                 return;
             }
-            if(PhoneNumberUtilities.FirstValidNumber(cellPhoneNumbers) != null)
+            if(OnboardingWizard.WizardContentAreas.ValidationCodeSelectionOptions.FirstValidNumber(cellPhoneNumbers) != null)
             {
                 SetSingleSelectionProperties(cellPhoneNumbers);
-                var cellOrEmail = PhoneNumberUtilities.FirstValidNumber(cellPhoneNumbers)?.PhoneNumber;
+                var cellOrEmail = OnboardingWizard.WizardContentAreas.ValidationCodeSelectionOptions.FirstValidNumber(cellPhoneNumbers)?.PhoneNumber;
                 SingleSelectionLayoutSetup(cellOrEmail);
                 return;
             }
@@ -155,7 +154,7 @@ namespace NorveNex.UI.Registration.WizardContentAreas
 
         void SetSingleSelectionProperties(IEnumerable<ValidationPhoneNumber> cellPhoneNumbers)
         {
-            var phoneNumber = PhoneNumberUtilities.FirstValidNumber(cellPhoneNumbers);
+            var phoneNumber = OnboardingWizard.WizardContentAreas.ValidationCodeSelectionOptions.FirstValidNumber(cellPhoneNumbers?.ToList());
             if(phoneNumber != null && phoneNumber.PhoneNumber != null && !string.IsNullOrWhiteSpace(phoneNumber.PhoneNumber))
             {
                 PhoneNumberSelected = true;

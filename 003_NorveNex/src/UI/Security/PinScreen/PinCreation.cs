@@ -22,7 +22,7 @@ namespace NorveNex.UI.Security.PinScreen
 
         public enum PinCreationPages { CreatePin , ChangePin };
 
-        public PinCreation(PinCreationPages pinCreationPage, bool hasBackButton, Action completion) : base("PinCreation", hasBackButton: hasBackButton, hasShareButton: true)
+        public PinCreation(PinCreationPages pinCreationPage, bool hasBackButton, Action completion) : base("PinCreation", null, hasBackButton: hasBackButton)
         {
             List<pinCreationDetails> pages = new List<pinCreationDetails>()
             {

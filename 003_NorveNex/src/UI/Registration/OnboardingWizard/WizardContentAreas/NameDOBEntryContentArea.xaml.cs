@@ -72,7 +72,7 @@ namespace NorveNex.UI.Registration.OnboardingWizard.WizardContentAreas
 		public override void OnAppearing()
 		{
 			base.OnAppearing();
-			firstName.EVVORIOEntry.Focus();
+			firstName.Entry.Focus();
 		}
 
 		public override async Task<ValidationRuleResults> Validate()

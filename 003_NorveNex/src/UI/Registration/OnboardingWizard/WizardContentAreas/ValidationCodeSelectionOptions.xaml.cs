@@ -305,7 +305,7 @@ namespace NorveNex.UI.Registration.OnboardingWizard.WizardContentAreas
             phoneRow.Children.Add(cellWrapper);
         }
 
-        public static int NumberOfValidContacts(List<ValidationPhoneNumber> phoneNumbers, string email)
+        public static int NumberOfValidContacts(List<ValidationPhoneNumber> phoneNumbers, string email = null)
         {
             var count = 0;
 
