@@ -296,6 +296,12 @@ namespace NorveNex {
             }
         }
         
+        public static string CancelFullCapital {
+            get {
+                return ResourceManager.GetString("CancelFullCapital", resourceCulture);
+            }
+        }
+        
         public static string CellEmailExplanationPage_ContentText {
             get {
                 return ResourceManager.GetString("CellEmailExplanationPage_ContentText", resourceCulture);
@@ -1187,6 +1193,12 @@ namespace NorveNex {
         public static string HomePage_Logout_MenuButton {
             get {
                 return ResourceManager.GetString("HomePage_Logout_MenuButton", resourceCulture);
+            }
+        }
+        
+        public static string HomePage_MenuButtonText {
+            get {
+                return ResourceManager.GetString("HomePage_MenuButtonText", resourceCulture);
             }
         }
         
@@ -2879,6 +2891,36 @@ namespace NorveNex {
         public static string Pixel3a_Msg_Title {
             get {
                 return ResourceManager.GetString("Pixel3a_Msg_Title", resourceCulture);
+            }
+        }
+        
+        public static string PrintPreviewPDF_Error {
+            get {
+                return ResourceManager.GetString("PrintPreviewPDF_Error", resourceCulture);
+            }
+        }
+        
+        public static string PrintPreviewTextFile_Error {
+            get {
+                return ResourceManager.GetString("PrintPreviewTextFile_Error", resourceCulture);
+            }
+        }
+        
+        public static string PrintPreviewUnsupportedError {
+            get {
+                return ResourceManager.GetString("PrintPreviewUnsupportedError", resourceCulture);
+            }
+        }
+        
+        public static string PrinterPDFDefaultName {
+            get {
+                return ResourceManager.GetString("PrinterPDFDefaultName", resourceCulture);
+            }
+        }
+        
+        public static string PrinterTextFileDefaultName {
+            get {
+                return ResourceManager.GetString("PrinterTextFileDefaultName", resourceCulture);
             }
         }
         

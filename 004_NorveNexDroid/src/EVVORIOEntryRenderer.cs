@@ -41,7 +41,7 @@ namespace NorveNex.Droid
                             break;
 
 
-                        case EVVORIOEntry.ContentType.AddressCountry:
+                        case EVVORIOEntry.ContentType.CountryName:
                             Control.SetAutofillHints("addressCountry");
                             break;
 
@@ -102,63 +102,63 @@ namespace NorveNex.Droid
                             Control.SetAutofillHints(Android.Views.View.AutofillHintPostalCode);
                             break;
 
-                        case EVVORIOEntry.ContentType.Street:
+                        case EVVORIOEntry.ContentType.StreetAddressLine1:
 
                             Control.SetAutofillHints("streetAddress");
                             break;
 
 
-                        case EVVORIOEntry.ContentType.Telephone:
+                        case EVVORIOEntry.ContentType.TelephoneNumber:
 
                             Control.SetAutofillHints("phoneNumber");
                             break;
 
-                        case EVVORIOEntry.ContentType.UserName:
+                        case EVVORIOEntry.ContentType.Username:
 
                             Control.SetAutofillHints(Android.Views.View.AutofillHintUsername);
                             break;
-                        case EVVORIOEntry.ContentType.BirthDateDay:
+                        case EVVORIOEntry.ContentType.DOB_Date:
                     
                                 Control.SetAutofillHints("birthDateDay");
 
                             break;
-                        case EVVORIOEntry.ContentType.BirthDateFull:
+                        case EVVORIOEntry.ContentType.DOB:
 
                                 Control.SetAutofillHints("birthDateFull");
 
                             break;
-                        case EVVORIOEntry.ContentType.BirthDateMonth:
+                        case EVVORIOEntry.ContentType.DOB_Month:
 
                                 Control.SetAutofillHints("birthDateMonth");
 
                             break;
-                        case EVVORIOEntry.ContentType.BirthDateYear:
+                        case EVVORIOEntry.ContentType.DOB_Year:
 
                                 Control.SetAutofillHints("birthDateYear");
 
                             break;
-                        case EVVORIOEntry.ContentType.CreditCardExpirationDate:
+                        case EVVORIOEntry.ContentType.CreditCard_ExpirationDate:
 
                                 Control.SetAutofillHints(Android.Views.View.AutofillHintCreditCardExpirationDate);
 
 
                             break;
-                        case EVVORIOEntry.ContentType.CreditCardExpirationDay:
+                        case EVVORIOEntry.ContentType.CreditCard_ExpirationDay:
 
                                 Control.SetAutofillHints(Android.Views.View.AutofillHintCreditCardExpirationDay);
 
                             break;
-                        case EVVORIOEntry.ContentType.CreditCardExpirationMonth:
+                        case EVVORIOEntry.ContentType.CreditCard_ExpirationMonth:
 
                                 Control.SetAutofillHints(Android.Views.View.AutofillHintCreditCardExpirationMonth);
 
                             break;
-                        case EVVORIOEntry.ContentType.CreditCardExpirationYear:
+                        case EVVORIOEntry.ContentType.CreditCard_ExpirationYear:
 
                                 Control.SetAutofillHints(Android.Views.View.AutofillHintCreditCardExpirationYear);
 
                             break;
-                        case EVVORIOEntry.ContentType.CreditCardSecurityCode:
+                        case EVVORIOEntry.ContentType.CreditCard_SecurityCode:
 
                                 Control.SetAutofillHints(Android.Views.View.AutofillHintCreditCardSecurityCode);
 
@@ -168,25 +168,25 @@ namespace NorveNex.Droid
                                 Control.SetAutofillHints("gender");
 
                             break;
-                        case EVVORIOEntry.ContentType.NewUserName:
+                        case EVVORIOEntry.ContentType.NewUsername:
 
                                 Control.SetAutofillHints("newUsername");
 
                             break;
-                        case EVVORIOEntry.ContentType.PersonMiddleInitial:
+                        case EVVORIOEntry.ContentType.MiddleNameInitial:
                                 Control.SetAutofillHints("personMiddleInitial");
 
                             break;
-                        case EVVORIOEntry.ContentType.PhoneCountryCode:
+                        case EVVORIOEntry.ContentType.PhoneNumber_CountryCode:
                                 Control.SetAutofillHints("phoneCountryCode");
 
                             break;
-                        case EVVORIOEntry.ContentType.PhoneNumberDevice:
+                        case EVVORIOEntry.ContentType.PhoneNumber_Device:
 
                                 Control.SetAutofillHints("phoneNumberDevice");
 
                             break;
-                        case EVVORIOEntry.ContentType.AddressCityLocality:
+                        case EVVORIOEntry.ContentType.Address_Locality:
                                 Control.SetAutofillHints("addressLocality");
 
                             break;

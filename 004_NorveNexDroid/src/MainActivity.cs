@@ -21,8 +21,6 @@ using NorveNex.UI;
 using NorveNex.UI.ReusableControls;
 using NorveNex.UI.ReusableControls.PatientSelection;
 using NorveNex.UI.Utilities;
-using NorveNex.UI.ViewModels;
-using NorveNex.Web;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -32,7 +30,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Maps.Android;
 using Xamarin.Forms.Platform.Android.AppLinks;
 using Java.Interop;
 using AndroidX.Core.Content;
@@ -144,7 +141,7 @@ namespace NorveNex.Droid
                     .MinimumLevel.Debug()
                     .Enrich.FromLogContext()
                     .Enrich.With(new LogEnricher())
-                    .WriteTo.AndroidLog(Serilog.Events.LogEventLevel.Verbose, "[{Level}] {Message:l}{NewLine:l}{Exception:l}", null)
+                    .WriteTo.Debug(Serilog.Events.LogEventLevel.Verbose, "[{Level}] {Message:l}{NewLine:l}{Exception:l}", null)
                     .WriteTo.Conditional(c => c.Level == Serilog.Events.LogEventLevel.Information, sc => sc.Sink(new AppCenterInfoSink(), Serilog.Events.LogEventLevel.Verbose))
                     .WriteTo.Sink(new AppCenterCrashSink(LogConfig.GetErrorAttachments), Serilog.Events.LogEventLevel.Warning)
                     .WriteTo.File(LogConfig.File,
@@ -205,7 +202,11 @@ namespace NorveNex.Droid
             base.OnBackPressed();
         }
 
-        protected override void OnNewIntent(Intent intent) => ProcessIntent(intent);
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            ProcessIntent(intent);
+        }
 
         private async void ProcessIntent(Intent intent)
         {
@@ -240,11 +241,16 @@ namespace NorveNex.Droid
                         await NewMessageNotification.HandleNavigationStack(messagePage);
                     }
                 }
+                else if (intent.Extras.KeySet()?.Contains("ReminderIDs") ?? false)
+                {
+                    // A tapped reminder notification (ReminderReceiver).
+                    App.LocalNotificationOpenedApp(intent.GetStringArrayExtra("ReminderIDs")?.ToList(), intent.GetStringExtra("SnoozeID"));
+                }
 
                 Xamarin.Forms.Application thisApp = Xamarin.Forms.Application.Current;
                 if (thisApp is App app && intent.DataString != null)
                 {
-                    app.HandleUri(new Uri(intent.DataString));
+                    app.HandleURI(new Uri(intent.DataString));
                 }
             }
         }

@@ -33,6 +33,7 @@ namespace NorveNex.Phone
             }
             var phone = new PhoneDevice(app) { Echo = Console.WriteLine };
             phone.Start(link);
+            Console.WriteLine();
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -43,6 +44,7 @@ namespace NorveNex.Phone
                 if (line == "quit")
                     break;
                 phone.Run(line);
+                Console.WriteLine(); // a blank line ends each command's output
             }
             return 0;
         }

@@ -165,6 +165,13 @@ namespace Telerik.XamarinForms.ConversationalUI
     /// source's changes; the default template lists them with ItemTemplateSelector above an entry bound
     /// to Message and a send button.
     /// </summary>
+    /// <summary>The message list inside a chat's template: an ItemsControl with the chat's scroll settings.</summary>
+    public class ChatListView : Telerik.XamarinForms.DataControls.ItemsControl
+    {
+        public static readonly BindableProperty AutoScrollModeProperty = BindableProperty.Create("AutoScrollMode", typeof(object), typeof(ChatListView));
+        public static readonly BindableProperty ScrollMediatorProperty = BindableProperty.Create("ScrollMediator", typeof(object), typeof(ChatListView));
+    }
+
     public class RadChat : TemplatedView
     {
         public static readonly BindableProperty ItemsSourceProperty =

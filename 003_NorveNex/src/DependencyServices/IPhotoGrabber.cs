@@ -1,12 +1,12 @@
 using System.IO;
 using System.Threading.Tasks;
+using NorveNex.Models;
 
 namespace NorveNex.DependencyServices
 {
     public interface IPhotoGrabber
     {
-        Task<Stream> PickPhotoAsync();
-        Task<Stream> TakePhotoAsync();
-        byte[] CheckAndShrinkImage(byte[] imageBytes);
+        Task<ImageInfo> PickPhotoAsync();
+        Task<ImageInfo> TakePhotoAsync();
     }
 }

@@ -12,6 +12,11 @@ namespace NorveNex.UI
 		FailedToSendOutgoingImage,
 		FailedToSend,
 		LoadMoreMessages,
-		TimeBreak
+		TimeBreak,
+		// The names the send path gives the same states once the server has answered.
+		SentOutgoingMessage = Outgoing,
+		SentOutgoingImageMessage = OutgoingImage,
+		FailedToSendOutgoingMessage = FailedToSend,
+		FailedToSendOutgoingImageMessage = FailedToSendOutgoingImage
 	}
 }

@@ -569,6 +569,7 @@ namespace NorveNex.UI
     }
 }
 
+// The rest of the page, one block per former piece, each with the usings it was written against.
 namespace NorveNex.UI
 {
     using System;
@@ -631,13 +632,13 @@ namespace NorveNex.UI
             messagingscreen_loaddatatemplate_grid2.ColumnSpacing = 0;
             messagingscreen_loaddatatemplate_grid2.RowSpacing = 0;
             var messagingscreen_loaddatatemplate_rowdefinition2 = new RowDefinition();
-            messagingscreen_loaddatatemplate_rowdefinition2.Height = new GridLengthTypeConverter().ConvertFromInvariantString("Auto");
+            messagingscreen_loaddatatemplate_rowdefinition2.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto");
             messagingscreen_loaddatatemplate_grid2.RowDefinitions.Add(messagingscreen_loaddatatemplate_rowdefinition2);
             var messagingscreen_loaddatatemplate_rowdefinition3 = new RowDefinition();
-            messagingscreen_loaddatatemplate_rowdefinition3.Height = new GridLengthTypeConverter().ConvertFromInvariantString("Auto");
+            messagingscreen_loaddatatemplate_rowdefinition3.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto");
             messagingscreen_loaddatatemplate_grid2.RowDefinitions.Add(messagingscreen_loaddatatemplate_rowdefinition3);
             var messagingscreen_loaddatatemplate_columndefinition3 = new ColumnDefinition();
-            messagingscreen_loaddatatemplate_columndefinition3.Width = new GridLengthTypeConverter().ConvertFromInvariantString("Auto");
+            messagingscreen_loaddatatemplate_columndefinition3.Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto");
             messagingscreen_loaddatatemplate_grid2.ColumnDefinitions.Add(messagingscreen_loaddatatemplate_columndefinition3);
             var messagingscreen_loaddatatemplate_stacklayout2 = new StackLayout { StyleId = "PharmacyImageProfile" };
             nameScope.RegisterName("PharmacyImageProfile", messagingscreen_loaddatatemplate_stacklayout2);

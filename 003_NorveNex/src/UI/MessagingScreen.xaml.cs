@@ -26,6 +26,7 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Location = NorveNex.Models.Locations.Location;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 
 
@@ -85,6 +86,10 @@ namespace NorveNex.UI
 			}) });
 
 			OnboardingStatus.ReportIfStillIncomplete();
+		}
+
+		public MessagingScreen(string pioneerPersonId, Guid dataExchangeIdentifier) : this(pioneerPersonId, dataExchangeIdentifier.ToString())
+		{
 		}
 
 
@@ -276,7 +281,7 @@ namespace NorveNex.UI
 
 							Device.BeginInvokeOnMainThread(() =>
 							{
-								this.PharmacyStatusBackground.IsVisible = false;
+								this.PharmacyStatusBackground.IsVisible = true;
 								this.PharmacyStatus.IsVisible = true;
 								switch (status.CurrentState)
 								{
@@ -399,7 +404,7 @@ namespace NorveNex.UI
 			await SyncMessagesRequest.FetchAndSyncMessages(
 				this.PioneerRecordId.ToString(),
 				this.DataExchangeIdentifier.ToString(),
-				sentOn: sentOn);
+				startDate: sentOn);
 			this.SubscribeToDoActions<Models.ServiceRequests.MessageCenterSenderClass>();
 
 			var postSyncMessageCount = RealmManager.Realm.All<Message>().ToList()
@@ -430,9 +435,54 @@ namespace NorveNex.UI
 			this.forwardNavigationOccured = true;
 			await Navigation.PushAsync(new MessageAttachmentViewer(itemModel.Attachment, itemModel.AttachmentID));
 		}
+
+		// A PDF or text file from the pharmacy: its row holds the file's path in its third view, as AttachmentView_Tap reads it.
+		private void OpenAttachmentViewerPdfOrTxt(System.Object sender, System.EventArgs e)
+		{
+			AttachmentView_Tap(sender, e);
+		}
+
+		// Sends typed text or a base64 picture (or sends a failed row again) through SendMessage.
+		Task SendMessageAsync(bool containsAttachment, string messageContents, int? retryIndex = null)
+		{
+			return SendMessage(retryIndex, containsAttachment, messageContents);
+		}
+
+		// iOS asks for the photo library or the camera only (no storage permission there).
+		async Task GetPhotoiOSAsync()
+		{
+			var action = await DisplayActionSheet(AppResources.MessagingScreen_PhotoPromptiOS, AppResources.Cancel, null, new string[] {
+				AppResources.MessagingScreen_PhotoGalleryButton, AppResources.MessagingScreen_TakeNewPictureButton});
+
+			var permission = action == AppResources.MessagingScreen_PhotoGalleryButton ? Mobile.XamarinLib.DevicePermissions.Permission.Photos
+				: action == AppResources.MessagingScreen_TakeNewPictureButton ? Mobile.XamarinLib.DevicePermissions.Permission.Camera : (Mobile.XamarinLib.DevicePermissions.Permission?)null;
+			if (permission == null)
+			{
+				return;
+			}
+
+			if (await Mobile.XamarinLib.DevicePermissions.Permissions.CheckPermission(permission.Value) != Mobile.XamarinLib.DevicePermissions.PermissionStatus.Granted)
+			{
+				await Mobile.XamarinLib.DevicePermissions.Permissions.RequestPermissions(new[] { permission.Value });
+			}
+
+			if (await Mobile.XamarinLib.DevicePermissions.Permissions.CheckPermission(permission.Value) == Mobile.XamarinLib.DevicePermissions.PermissionStatus.Granted)
+			{
+				var grabber = DependencyService.Get<IPhotoGrabber>();
+				var photo = permission == Mobile.XamarinLib.DevicePermissions.Permission.Photos ? await grabber.PickPhotoAsync() : await grabber.TakePhotoAsync();
+				CheckStreamAndSendImageMessage(photo?.Stream, null);
+			}
+			else
+			{
+				await DisplayAlert(AppResources.InsufficientPermissions,
+					permission == Mobile.XamarinLib.DevicePermissions.Permission.Photos ? AppResources.MessagingScreen_PermissionGalleryError : AppResources.MessagingScreen_PermissionCameraError,
+					AppResources.StandardButtons_Ok);
+			}
+		}
 	}
 }
 
+// The rest of the page, one block per former piece, each with the usings it was written against.
 namespace NorveNex.UI
 {
     using System;
@@ -494,7 +544,7 @@ namespace NorveNex.UI
 
                 if (photoPermission == PermissionStatus.Granted && storeagePermission == PermissionStatus.Granted)
                 {
-                    var stream = await DependencyService.Get<IPhotoGrabber>().PickPhotoAsync();
+                    var stream = (await DependencyService.Get<IPhotoGrabber>().PickPhotoAsync())?.Stream;
                     CheckStreamAndSendImageMessage(stream, null);
                 }
                 else
@@ -516,7 +566,7 @@ namespace NorveNex.UI
 
                 if (cameraPermission == PermissionStatus.Granted && storeagePermission == PermissionStatus.Granted)
                 {
-                    var stream = await DependencyService.Get<IPhotoGrabber>().TakePhotoAsync();
+                    var stream = (await DependencyService.Get<IPhotoGrabber>().TakePhotoAsync())?.Stream;
                     CheckStreamAndSendImageMessage(stream, null);
                 }
                 else
@@ -1288,7 +1338,7 @@ namespace NorveNex.UI
             return unqList;
         }
         //Saved message is stored directly in the realm, this function converts it to a mobile message
-        async void AddMessageToViewModel(int messageIndex, MessageCategory category, string sourceMessageID, string attachmentID, string errorTitle, string errorMessage)
+        async void AddMessageToViewModel(int messageIndex, MessageCategory category, string sourceMessageID, string attachmentID, string errorTitle = null, string errorMessage = null)
         {
             var CurrentMessage = chatViewModel.ListOfMessages.ElementAt(messageIndex);
             CurrentMessage.Category = category;

@@ -70,7 +70,7 @@ namespace NorveNex.Droid.Dependencies
 
 		        //Add to realm to track, and to replay in the event of a reboot
 		        ScheduledReminder reminder = new ScheduledReminder() {ScheduleID = Guid.NewGuid().ToString(), FireDate = firedate};
-		        reminder.ReminderIDs.AddRange(reminderIDs);
+		        foreach (var reminderID in reminderIDs) reminder.ReminderIDs.Add(reminderID);
 
 		        AndroidNotificationInfo notifInfo = AndroidNotificationInfo.GetAndroidNotificationInfo(instance);
 		        instance.Write(() =>

@@ -102,7 +102,7 @@ namespace NorveNex.Droid.Dependencies
                 
                 default:
 
-                    var status = await Mobile.XamarinLib.DevicePermissions.Permissions.RequestPermission(permission);
+                    var status = await Mobile.XamarinLib.DevicePermissions.Permissions.RequestPermission((Mobile.XamarinLib.DevicePermissions.Permission)permission);
                     return status == PermissionStatus.Granted;
             }
         }

@@ -6,7 +6,6 @@ using Android.Provider;
 using AndroidX.Core.Content;
 using NorveNex.DependencyServices;
 using NorveNex.Models;
-using NorveNex.UI.VisionOCR;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using File = Java.IO.File;

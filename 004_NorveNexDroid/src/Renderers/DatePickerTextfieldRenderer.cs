@@ -2,6 +2,7 @@ using System;
 using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Views;
+using NorveNex.Droid;
 using NorveNex.Droid.Renderers;
 using NorveNex.UI.ReusableControls;
 using Xamarin.Forms;

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using WebView = Android.Webkit.WebView;
 
-[assembly: ExportRenderer(typeof(NorveNex.UI.ReusableControls.EVVORIOWebView), typeof(LorririaWebViewRenderer))]
+[assembly: ExportRenderer(typeof(NorveNex.UI.ReusableControls.LorririaWebView), typeof(LorririaWebViewRenderer))]
 namespace NorveNex.Droid.Renderers
 {
     public class LorririaWebViewRenderer : WebViewRenderer

@@ -4,9 +4,7 @@ using Android.App;
 using Android.Gms.Extensions;
 using Android.Util;
 using Firebase.Messaging;
-using Plugin.BreachDetector.Rooted;
 using NorveNex.Models.Device;
-using NorveNex.Platform;
 using Xamarin.Forms;
 
 namespace NorveNex.Droid.Services
@@ -23,7 +21,6 @@ namespace NorveNex.Droid.Services
         {
             var firebasetoken = await FirebaseMessaging.Instance.GetToken();
             NotificationServiceToken.SetCurrentToken(firebasetoken?.ToString());
-            NotificationServiceToken.SetCurrentFCMToken(firebasetoken?.ToString());
         }
     }
 }

@@ -3,9 +3,8 @@ using Android.Media;
 using Android.OS;
 using Xamarin.Forms;
 using Android.App;
-using NorveNex.DependencyServices.NotificationService;
+using static NorveNex.DependencyServices.NotificationService;
 using System.Collections.Generic;
-using NorveNex.Extensions;
 
 namespace NorveNex.Droid.Services
 {

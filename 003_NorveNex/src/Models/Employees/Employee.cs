@@ -165,8 +165,11 @@ namespace NorveNex.Models.Employees
         public System.Collections.Generic.IList<Employee> Employees { get; set; }
     }
 
-    public class EmployeeInfoRequest : ServiceRequest
+    public class EmployeeInfoRequest : ServiceRequest, IEmployeeInfoRequest
     {
+        Task IEmployeeInfoRequest.GetAndSaveEmployeeInfo(System.Collections.Generic.List<EmployeeInfo> employees, int profileImageHeight, int profileImageWidth) =>
+            GetAndSaveEmployeeInfo(employees, profileImageHeight, profileImageWidth);
+
         /// <summary>
         ///     Specify the service URL to call.
         /// </summary>

@@ -30,7 +30,7 @@ namespace NorveNex.Models.Messaging
 
         public override HttpMethod Method { get => HttpMethod.Post; }
 
-        public override Dictionary<string, string> Headers { get => new MessagingNorveNex(authenticationType: MessagingNorveNex.AuthenticationType.JWT).Headers; }
+        public override Dictionary<string, string> Headers { get => new MessagingNorveNex(AuthType: MessagingNorveNex.AuthenticationType.JWT).Headers; }
        
         /// <summary>
         /// A request method used to create a patient message through the REST API.
@@ -100,7 +100,7 @@ namespace NorveNex.Models.Messaging
 
             if (sentFromPage != null && !isSentFromPage)
             {
-                MessageCenterSenderClass.Sender.SendMessagWithData("MessagesAddedOrDeleted", about.PioneerRecordID);
+                MessageCenterSenderClass.Sender.SendMessageWithData("MessagesAddedOrDeleted", about.PioneerRecordID);
             }
             response.SourceMessageID = requestBody.Message.SourceMessageID.ToString();
 
@@ -261,7 +261,7 @@ namespace NorveNex.Models.Messaging
 
             if (sentFromPage != null && !isSentFromPage)
             {
-                MessageCenterSenderClass.Sender.SendMessagWithData("MessagesAddedOrDeleted"
+                MessageCenterSenderClass.Sender.SendMessageWithData("MessagesAddedOrDeleted"
                     , about.PioneerRecordID + "|MessageAddedToRealm");
             }
         }

@@ -481,7 +481,7 @@ namespace NorveNex.Models.Messaging
                         source = decryptedFilePath;
                     }
 
-                    EVVORIOWebViewControl web = new EVVORIOWebViewControl()
+                    EVVORIOWebView web = new EVVORIOWebView()
                     {
                         Source = source,
                         HorizontalOptions = LayoutOptions.FillAndExpand,

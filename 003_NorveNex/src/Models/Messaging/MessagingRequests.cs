@@ -27,8 +27,11 @@ namespace NorveNex.Models.Messaging
 	/// Passes the given list straight through to the delivered endpoint, with no connectivity check
 	/// and no change to local records.
 	/// </summary>
-	public class UpdatePatientMessagesDeliveredRequest : ServiceRequest
+	public class UpdatePatientMessagesDeliveredRequest : ServiceRequest, IUpdatePatientMessagesDeliveredRequest
 	{
+		Task<UpdatePatientMessagesDeliveredResponse> IUpdatePatientMessagesDeliveredRequest.UpdatePatientMessagesDelivered(List<MessageInfo> messagesThatWereAddedOrUpdated) =>
+			UpdatePatientMessagesDelivered(messagesThatWereAddedOrUpdated);
+
 		/// <summary>
 		/// Url of our service request
 		/// </summary>

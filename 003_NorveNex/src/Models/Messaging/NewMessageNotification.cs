@@ -20,6 +20,7 @@ using NorveNex.UI.Utilities;
 using NorveNex.Models.Utility;
 using Serilog;
 using NorveNex.UI.ReusableControls.Onboarding;
+using BioAuthPage = NorveNex.UI.Security.BioAuthPage;
 
 namespace NorveNex.Models.Messaging
 {
@@ -64,6 +65,43 @@ namespace NorveNex.Models.Messaging
                     }                
                 }
             }
+        }
+
+        /// <summary>
+        /// A push as the Android head hands it on: one that names an app feature (a Lorriria notification) offers to
+        /// open that feature; any other syncs messages as Show does.
+        /// </summary>
+        public static void Show(bool showLoadingHUD, string appFeature, string title, string body)
+        {
+            if (appFeature == null)
+            {
+                Show(showLoadingHUD);
+                return;
+            }
+
+            Action prompt = () => Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
+            {
+                if (AccountManager.UserIsLoggedIn && await Application.Current.MainPage.DisplayAlert(title, body, "Open", "Dismiss"))
+                    await HandleNavigationActionForLorririaNotifications(appFeature);
+            });
+
+            if (LoginUtilities.StartupPromptsInProgress)
+                LoginUtilities.ActionsToPerformPostStartup.Add(prompt);
+            else
+                prompt();
+        }
+
+        /// <summary>Opens what a tapped Lorriria notification is about: Lorriria's own pages, where its messages are.</summary>
+        public static async Task HandleNavigationActionForLorririaNotifications(string appFeature)
+        {
+            if (AccountManager.UserIsLoggedIn)
+                await NorveNex.UI.Messaging.LorririaWebViewPage.LaunchLorriria();
+        }
+
+        /// <summary>Shows the page a tapped notification leads to on top of the current one.</summary>
+        public static async Task HandleNavigationStack(Page page)
+        {
+            await Application.Current.MainPage.Navigation.PushAsync(page);
         }
 
         private static void DisplayNewMessagePromptForPatients(List<(string pioneerId, string dataExchangeIdentifier)> patients)

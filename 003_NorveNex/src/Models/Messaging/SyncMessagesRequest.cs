@@ -12,8 +12,11 @@ using NorveNex.Models.ServiceRequests;
 namespace NorveNex.Models.Messaging
 {
     
-    public class SyncMessagesRequest :ServiceRequest
+    public class SyncMessagesRequest :ServiceRequest, ISyncMessagesRequest
     {
+        public Task<SyncMessagesResponse> Send(SyncPatientMessagesRequestObject body) =>
+            ServiceRequestHandler.MakeServiceCall<SyncMessagesResponse>(this, body);
+
         public override string Url => MessagingNorveNex.BaseUrl + "/SyncPatientMessages";
         public override string LogFriendlyUrl => Url;
 
@@ -25,7 +28,7 @@ namespace NorveNex.Models.Messaging
 
 
 
-        public static async Task<SyncMessagesResponse> FetchRecentMessagesForPatient(string pioneerPersonId, string dataExchangeIdentifier, bool isFirstDownload)
+        public static async Task<SyncMessagesResponse> FetchRecentMessagesForPatient(string pioneerPersonId, string dataExchangeIdentifier, bool isFirstDownload = false)
         {
             SyncMessagesResponse response;
             if (isFirstDownload)
@@ -143,7 +146,7 @@ namespace NorveNex.Models.Messaging
 
             if (needToRefreshBadge)
             {
-                MessageCenterSenderClass.Sender.SendMessagWithData("MessagesAddedOrDeleted", pioneerPersonId);
+                MessageCenterSenderClass.Sender.SendMessageWithData("MessagesAddedOrDeleted", pioneerPersonId);
             }
         }
 

@@ -507,10 +507,10 @@ namespace NorveNex.Models.Patients
         /// <summary>
         /// The signed-in account holder's record ID at the given pharmacy.
         /// </summary>
-        public static string GetAccountHolderPioneerPersonID(string dataExchangeIdentifier)
+        public static Guid? GetAccountHolderPioneerPersonID(string dataExchangeIdentifier)
         {
             var holder = GetPatientByNorveNexPatientID(Security.User.AccountUser.Current?.NorveNexPatientID);
-            return holder?.Locations.FirstOrDefault(l => string.Equals(l.DataExchangeIdentifierString, dataExchangeIdentifier, StringComparison.OrdinalIgnoreCase))?.PioneerPersonIDString;
+            return holder?.Locations.FirstOrDefault(l => string.Equals(l.DataExchangeIdentifierString, dataExchangeIdentifier, StringComparison.OrdinalIgnoreCase))?.PioneerPersonID;
         }
 
         #endregion

@@ -26,6 +26,10 @@ namespace NorveNex.UI.Dashboard
                 return new ServiceStatusDashboard(ServiceStatusManager.CurrentStatus.StatusMessage);
             }
 
+            /* A failed request keeps the Service Status Dashboard that is already shown */
+            if (mostRelevantMessage.IsError)
+                return currentDashboard;
+
             var dashboardType = RegisteredDashboards[mostRelevantMessage.MessageType];
 
             /* If there is an Active Dashboard and it is the same as what we want, we update what we have */

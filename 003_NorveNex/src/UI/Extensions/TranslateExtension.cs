@@ -42,4 +42,10 @@ namespace NorveNex.UI.Extensions
             return translation;
         }
     }
+
+    /// <summary>The phone's language and region, for the translated texts (each head implements it).</summary>
+    public interface ILocalize
+    {
+        CultureInfo GetCurrentCultureInfo();
+    }
 }

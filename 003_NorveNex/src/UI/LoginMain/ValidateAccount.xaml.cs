@@ -6,6 +6,7 @@
  * instruction label sits above the fields. Whitespace is stripped from both inputs before any
  * check or request.
  */
+using NorveNex.DependencyServices;
 using NorveNex.Models;
 using NorveNex.Models.ServiceRequests;
 using NorveNex.Models.ServiceRequests.Security;
@@ -82,7 +83,7 @@ namespace NorveNex.UI.LoginMain
             {
                 Text = "Please enter your username and the validation code sent to your email to verify your identify.",
                 FontSize = Device.RuntimePlatform == Device.iOS ? 16 : 14,
-                FontFamily = Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.iOS ? "Roboto-Light" : "Roboto-Light.ttf#Roboto-Light",
+                FontFamily = Xamarin.Essentials.DeviceInfo.Platform == Xamarin.Essentials.DevicePlatform.iOS ? "Roboto-Light" : "Roboto-Light.ttf#Roboto-Light",
                 TextColor = Color.Black,
                 HorizontalTextAlignment = TextAlignment.Start,
                 VerticalTextAlignment = TextAlignment.Center,

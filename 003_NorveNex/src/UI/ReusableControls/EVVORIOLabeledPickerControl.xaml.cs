@@ -7,6 +7,7 @@ using Xamarin.Forms.Xaml;
 
 namespace NorveNex.UI.ReusableControls
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EVVORIOLabeledPickerControl : ContentView
     {
         public static readonly BindableProperty CustomLabel = BindableProperty.Create("LabelText", typeof(string), typeof(EVVORIOLabeledEntryControl), String.Empty, BindingMode.OneWay, null,

@@ -5,6 +5,7 @@ using FFImageLoading.Forms;
 
 namespace NorveNex.UI.ReusableControls
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EVVORIOLocationImageView : ContentView
     {
         float MAX_IMAGE_HEIGHT_PERCENT = 40f;

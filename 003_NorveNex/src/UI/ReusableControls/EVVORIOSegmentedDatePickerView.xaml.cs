@@ -70,9 +70,9 @@ namespace NorveNex.UI.ReusableControls
         public void SetCustomTitle(string customTitle)
         {
             if (!string.IsNullOrWhiteSpace(customTitle))
-                dobMonth.LabelText = customTitle + " - " + NorveNex.UI.AppResources.EVVORIOSegmentedDatePickerView_MonthLabel;
+                dobMonth.LabelText = customTitle + " - " + NorveNex.AppResources.EVVORIOSegmentedDatePickerView_MonthLabel;
             else
-                dobMonth.LabelText = NorveNex.UI.AppResources.EVVORIOSegmentedDatePickerView_MonthLabel;
+                dobMonth.LabelText = NorveNex.AppResources.EVVORIOSegmentedDatePickerView_MonthLabel;
         }
 
         public EVVORIOSegmentedDatePickerView()
@@ -82,18 +82,18 @@ namespace NorveNex.UI.ReusableControls
             dobMonth.ItemsSource = new List<MonthValue>
             {
                 new MonthValue(-1, " "),
-                new MonthValue(1, NorveNex.UI.AppResources.Months_January),
-                new MonthValue(2, NorveNex.UI.AppResources.Months_February),
-                new MonthValue(3, NorveNex.UI.AppResources.Months_March),
-                new MonthValue(4, NorveNex.UI.AppResources.Months_April),
-                new MonthValue(5, NorveNex.UI.AppResources.Months_May),
-                new MonthValue(6, NorveNex.UI.AppResources.Months_June),
-                new MonthValue(7, NorveNex.UI.AppResources.Months_July),
-                new MonthValue(8, NorveNex.UI.AppResources.Months_August),
-                new MonthValue(9, NorveNex.UI.AppResources.Months_September),
-                new MonthValue(10, NorveNex.UI.AppResources.Months_October),
-                new MonthValue(11, NorveNex.UI.AppResources.Months_November),
-                new MonthValue(12, NorveNex.UI.AppResources.Months_December)
+                new MonthValue(1, NorveNex.AppResources.Months_January),
+                new MonthValue(2, NorveNex.AppResources.Months_February),
+                new MonthValue(3, NorveNex.AppResources.Months_March),
+                new MonthValue(4, NorveNex.AppResources.Months_April),
+                new MonthValue(5, NorveNex.AppResources.Months_May),
+                new MonthValue(6, NorveNex.AppResources.Months_June),
+                new MonthValue(7, NorveNex.AppResources.Months_July),
+                new MonthValue(8, NorveNex.AppResources.Months_August),
+                new MonthValue(9, NorveNex.AppResources.Months_September),
+                new MonthValue(10, NorveNex.AppResources.Months_October),
+                new MonthValue(11, NorveNex.AppResources.Months_November),
+                new MonthValue(12, NorveNex.AppResources.Months_December)
             };
         }
     }

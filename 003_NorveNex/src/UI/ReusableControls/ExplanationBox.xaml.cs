@@ -7,6 +7,7 @@ using Xamarin.Forms.Xaml;
 
 namespace NorveNex.UI.ReusableControls
 {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ExplanationBox : ContentView
 	{
 		public string Text
@@ -20,6 +21,23 @@ namespace NorveNex.UI.ReusableControls
 			{
 				this.explanationLabel.Text = value;
 			}
+		}
+
+		// A heading above the text, shown only once one is set.
+		public string ExplanationTitle
+		{
+			get => titleLabel.Text;
+			set
+			{
+				titleLabel.Text = value;
+				titleLabel.IsVisible = !string.IsNullOrEmpty(value);
+			}
+		}
+
+		public string ExplanationBody
+		{
+			get => Text;
+			set => Text = value;
 		}
 
 		public ExplanationBox ()

@@ -14,6 +14,7 @@ using Xamarin.Forms.Xaml;
 
 namespace NorveNex.UI.ReusableControls
 {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PasswordEntryView : ContentView
 	{
 		public PasswordEntryView()

@@ -12,6 +12,7 @@ namespace NorveNex.UI.UIStandards
         public static Color NavigationBarPrimaryColor { get; } = Color.FromHex("#14BEC8");
         public static Color NavigationBarGrayColor { get; } = Color.FromHex("#F3F6F6");
         public static Color StatusBarPrimaryColor { get; } = Color.FromHex("#12B1BA");
+        public static Color StatusBarGrayColor { get; } = Color.FromHex("#E8EDED"); // the light theme's status bar (ThemeLight.xaml)
 
         // Buttons
         public static Color ButtonPrimaryColor1 { get; } = Color.FromHex("#14BEC8");

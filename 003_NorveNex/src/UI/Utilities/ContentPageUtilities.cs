@@ -28,6 +28,15 @@ namespace NorveNex.UI.Utilities
         }
         #endregion
 
+        #region Get First Page of Type
+        /// <summary>
+        /// The lowest page of type T in the navigation stack, or null when there is none.
+        /// </summary>
+        public static Page GetFirstPageOfType<T>() where T : Page {
+            return App.Current.MainPage.Navigation.NavigationStack.FirstOrDefault(p => p is T);
+        }
+        #endregion
+
         #region Remove All Pages of Type
         /// <summary>
         /// 

@@ -13,7 +13,7 @@ namespace NorveNex.UI.Utilities
         /// 
         /// </summary>
         public static async Task ShowLoadingWhileDoing(Func<Task> func, string loadingText) {
-            await DependencyService.Get<ILoadingScreen>().ShowLoadingScreen(text: loadingText);
+            await DependencyService.Get<ILoadingScreen>().ShowLoadingScreen(message: loadingText);
             await func();
             await DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
         }

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 
 namespace NorveNex.UI.ReusableControls.ButtonList
 {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class EVVORIOButtonList : ScrollView
 	{
 		const int SHADE_STEP_DOWN_INTERVAL = 5;

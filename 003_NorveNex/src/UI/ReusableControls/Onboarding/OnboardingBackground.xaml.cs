@@ -1,3 +1,4 @@
+using NorveNex.UI.ReusableControls.Video;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using NorveNex.Server;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace NorveNex.Tests
+{
+    /// <summary>
+    /// The back end's stand-in, started in this process on a free port of 127.0.0.1, with the state it keeps.
+    /// </summary>
+    public sealed class Backend : IAsyncDisposable
+    {
+        public WebApplication App { get; private set; }
+        public State State => ServerHost.StateOf(App);
+        public string BaseUrl => ServerHost.BaseUrl(App);
+
+        public static async Task<Backend> Start()
+        {
+            var backend = new Backend { App = ServerHost.Build(new[] { "--urls", "http://127.0.0.1:0" }) };
+            await backend.App.StartAsync();
+            return backend;
+        }
+
+        public async ValueTask DisposeAsync() => await App.DisposeAsync();
+    }
+
+    /// <summary>
+    /// The phone's stand-in in its own process, running the app from a cold start with its own data folder,
+    /// pointed at the backend; Send gives one command and returns what the device showed.
+    /// </summary>
+    public sealed class Phone : IDisposable
+    {
+        readonly Process process;
+        public string DataDir { get; }
+        public List<string> Output { get; } = new List<string>();
+
+        public Phone(Backend backend, string dataDir = null, string link = null)
+        {
+            DataDir = dataDir ?? Directory.CreateTempSubdirectory("norvenex-").FullName;
+            var device = Path.Combine(AppContext.BaseDirectory, "NorveNex.Device.dll");
+            var start = new ProcessStartInfo("dotnet", $"exec \"{device}\"" + (link == null ? "" : $" --link \"{link}\""))
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            };
+            start.Environment["NORVENEX_BASE_URL"] = backend.BaseUrl;
+            start.Environment["NORVENEX_DATA_DIR"] = DataDir;
+            start.Environment["XDG_DATA_HOME"] = DataDir;
+            process = Process.Start(start);
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginErrorReadLine();
+            Screen = ReadUntilBlank();
+        }
+
+        /// <summary>What the device showed for the last command (or at start).</summary>
+        public string Screen { get; private set; }
+
+        public string Send(string command)
+        {
+            process.StandardInput.WriteLine(command);
+            process.StandardInput.Flush();
+            return Screen = ReadUntilBlank();
+        }
+
+        public string Send(params string[] commands) => commands.Select(c => Send(c)).Last();
+
+        /// <summary>The number the device gave the first element whose line contains the text.</summary>
+        public int Number(string text)
+        {
+            var line = Screen.Split('\n').FirstOrDefault(l => l.Contains(text) && System.Text.RegularExpressions.Regex.IsMatch(l, @"^\s+\d+\."));
+            Assert.True(line != null, $"no element with '{text}' on:\n{Screen}");
+            return int.Parse(line.Trim().Split('.')[0]);
+        }
+
+        public string Tap(string text) => Send("tap " + Number(text));
+
+        public string Type(string text, string value) => Send($"type {Number(text)} {value}");
+
+        string ReadUntilBlank()
+        {
+            var lines = new List<string>();
+            var read = Task.Run(() =>
+            {
+                string line;
+                while ((line = process.StandardOutput.ReadLine()) != null && line.Length > 0)
+                    lines.Add(line);
+            });
+            Assert.True(read.Wait(TimeSpan.FromSeconds(90)), "the device did not answer:\n" + string.Join("\n", lines));
+            Output.AddRange(lines);
+            return string.Join("\n", lines);
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                process.StandardInput.WriteLine("quit");
+                if (!process.WaitForExit(10000))
+                    process.Kill(true);
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}
