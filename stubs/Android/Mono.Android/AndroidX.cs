@@ -74,6 +74,8 @@ namespace AndroidX.Core.App
 
             public Builder SetSmallIcon(int icon) => this;
 
+            public Builder SetNumber(int number) => Set(() => notification.Number = number);
+
             public Builder SetPriority(int priority) => this;
 
             Builder Set(System.Action set)

@@ -10,6 +10,16 @@ using Android.Views;
 
 namespace Android
 {
+    /// <summary>The Android framework's own resource ids that the app names.</summary>
+    public static class Resource
+    {
+        public static class Drawable
+        {
+            public const int IcDialogEmail = 0x0108008f;
+            public const int IcPopupReminder = 0x010800c3;
+        }
+    }
+
     public sealed class Manifest
     {
         Manifest() { }
@@ -373,6 +383,7 @@ namespace Android.App
         public string Text { get; internal set; }
         public PendingIntent ContentIntent { get; internal set; }
         public bool AutoCancel { get; internal set; }
+        public int Number { get; internal set; }
     }
 
     /// <summary>Keeps the channels and the posted notifications; the device program reads Posted.</summary>

@@ -8,6 +8,12 @@ using Android.Graphics.Drawables;
 
 namespace Android.Views
 {
+    [System.Flags]
+    public enum WindowManagerFlags
+    {
+        Secure = 0x2000
+    }
+
     public class View : Java.Lang.Object
     {
         public const string AutofillHintCreditCardExpirationDate = "creditCardExpirationDate";
@@ -143,6 +149,12 @@ namespace Android.Views
         public void SetStatusBarColor(Color color) => StatusBarColor = color;
 
         public void SetDimAmount(float amount) => DimAmount = amount;
+
+        public WindowManagerFlags Flags { get; private set; }
+
+        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+
+        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
     }
 
     public interface IMenuItem
@@ -580,10 +592,24 @@ namespace Android.Webkit
 
         public void LoadUrl(string url)
         {
+            if (Url != null)
+                history.Push(Url);
             Url = url;
             var current = client;
             if (current != null)
                 OS.Looper.MainLooper.Post(() => current.OnPageFinished(this, url));
+        }
+
+        public void LoadUrl(string url, IDictionary<string, string> additionalHttpHeaders) => LoadUrl(url);
+
+        readonly Stack<string> history = new Stack<string>();
+
+        public bool CanGoBack() => history.Count > 0;
+
+        public void GoBack()
+        {
+            if (history.Count > 0)
+                Url = history.Pop();
         }
 
         public void LoadData(string data, string mimeType, string encoding) => Data = data;
