@@ -18,6 +18,24 @@ namespace NorveNex.Tests
         public const string Username = "janedoe85";
         public const string Password = "Secret123";
 
+        /// <summary>
+        /// A phone from a cold start, signed in as Jane through the Login page and the notification onboarding, on Home.
+        /// </summary>
+        public static async Task<Phone> SignInJane(Backend backend)
+        {
+            await RegisterJane(backend);
+            var phone = new Phone(backend);
+            phone.Tap("tap: " + StartTests.Text("MainMenu_ButtonText"));
+            phone.Type("entry \"Username\"", Username);
+            phone.Type("entry \"Password\"", Password);
+            phone.Tap("tap: Login");
+            phone.Tap("tap: Turn On Notifications");
+            for (int i = 0; i < 5 && !phone.Screen.StartsWith("page: HomePage") && !phone.Screen.Contains("\npage: HomePage"); i++)
+                phone.Send(phone.Screen.Contains("waiting: [permission]") ? "answer allow" : "answer 1");
+            Assert.True(phone.Screen.Contains("page: HomePage"), string.Join("\n", phone.Output));
+            return phone;
+        }
+
         public static async Task RegisterJane(Backend backend)
         {
             using var http = new HttpClient { BaseAddress = new Uri(backend.BaseUrl + "/services/") };

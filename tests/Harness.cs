@@ -44,13 +44,14 @@ namespace NorveNex.Tests
         public Phone(Backend backend, string dataDir = null, string link = null)
         {
             DataDir = dataDir ?? Directory.CreateTempSubdirectory("norvenex-").FullName;
-            var device = Path.Combine(AppContext.BaseDirectory, "NorveNex.Device.dll");
+            var device = DevicePath();
             var start = new ProcessStartInfo("dotnet", $"exec \"{device}\"" + (link == null ? "" : $" --link \"{link}\""))
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false,
+                WorkingDirectory = DataDir,
             };
             start.Environment["NORVENEX_BASE_URL"] = backend.BaseUrl;
             start.Environment["NORVENEX_DATA_DIR"] = DataDir;
@@ -59,6 +60,16 @@ namespace NorveNex.Tests
             process.ErrorDataReceived += (s, e) => { };
             process.BeginErrorReadLine();
             Screen = ReadUntilBlank();
+        }
+
+        /// <summary>The device program as its own build left it (with its own dependencies).</summary>
+        static string DevicePath()
+        {
+            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var root = output;
+            while (!File.Exists(Path.Combine(root.FullName, "NorveNex.sln")))
+                root = root.Parent;
+            return Path.Combine(root.FullName, "stubs", "Android", "bin", output.Parent.Name, output.Name, "NorveNex.Device.dll");
         }
 
         /// <summary>What the device showed for the last command (or at start).</summary>

@@ -27,5 +27,13 @@ namespace NorveNex.Tests
             phone.Tap("tap: Login");
             Assert.Contains("[alert] " + Text("Login_UsernameRequired"), phone.Screen);
         }
+    
+        [Fact]
+        public async Task SignInWithTheRightPasswordReachesHome()
+        {
+            await using var backend = await Backend.Start();
+            using var phone = await Accounts.SignInJane(backend);
+            Assert.Contains("button: " + Text("HomePage_Refills_MenuButton"), phone.Screen);
+        }
     }
 }

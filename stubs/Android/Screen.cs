@@ -75,6 +75,8 @@ namespace NorveNex.Phone
             }
             foreach (var item in path.SelectMany(p => p.ToolbarItems).Distinct())
                 screen.Add($"toolbar: {item.Text ?? item.IconImageSource?.ToString()}" + Disabled(item.IsEnabled), () => ((IMenuItemController)item).Activate(), null, item.IsEnabled);
+            if (NavigationPage.GetTitleView(page) is View titleView)
+                screen.Walk(titleView);
             screen.Walk(page);
             return screen;
         }
@@ -90,7 +92,7 @@ namespace NorveNex.Phone
 
         void Add(string line, Action tap = null, Action<string> type = null, bool enabled = true, Action enter = null)
         {
-            Elements.Add(new ScreenElement { Line = (inItem ? "  " : "") + line, Tap = enabled ? tap : null, Type = enabled ? type : null, Enter = enabled ? enter : null });
+            Elements.Add(new ScreenElement { Line = (inItem ? "  " : "") + line?.Replace("\r", "").Replace("\n", " / "), Tap = enabled ? tap : null, Type = enabled ? type : null, Enter = enabled ? enter : null });
         }
 
         static string Disabled(bool enabled) => enabled ? "" : " (disabled)";
