@@ -62,6 +62,12 @@ namespace NorveNex {
             }
         }
         
+        public static string AccounCreatedMessagePage_ButtonText {
+            get {
+                return ResourceManager.GetString("AccounCreatedMessagePage_ButtonText", resourceCulture);
+            }
+        }
+        
         public static string AccounCreatedMessagePage_ContentText {
             get {
                 return ResourceManager.GetString("AccounCreatedMessagePage_ContentText", resourceCulture);
@@ -74,6 +80,24 @@ namespace NorveNex {
             }
         }
         
+        public static string AccountCreatedMessagePage_Email_ButtonText {
+            get {
+                return ResourceManager.GetString("AccountCreatedMessagePage_Email_ButtonText", resourceCulture);
+            }
+        }
+        
+        public static string AccountCreatedMessagePage_Email_ContentText {
+            get {
+                return ResourceManager.GetString("AccountCreatedMessagePage_Email_ContentText", resourceCulture);
+            }
+        }
+        
+        public static string AccountCreationSuccessfulExplanationPage_ButtonText {
+            get {
+                return ResourceManager.GetString("AccountCreationSuccessfulExplanationPage_ButtonText", resourceCulture);
+            }
+        }
+        
         public static string AccountCreationSuccessfulExplanationPage_ContentText {
             get {
                 return ResourceManager.GetString("AccountCreationSuccessfulExplanationPage_ContentText", resourceCulture);
@@ -83,6 +107,12 @@ namespace NorveNex {
         public static string AccountCreationSuccessfulExplanationPage_ImageSource {
             get {
                 return ResourceManager.GetString("AccountCreationSuccessfulExplanationPage_ImageSource", resourceCulture);
+            }
+        }
+        
+        public static string AccountFound_ButtonText {
+            get {
+                return ResourceManager.GetString("AccountFound_ButtonText", resourceCulture);
             }
         }
         
@@ -302,6 +332,18 @@ namespace NorveNex {
             }
         }
         
+        public static string CellEmailEntryContentView_ButtonText {
+            get {
+                return ResourceManager.GetString("CellEmailEntryContentView_ButtonText", resourceCulture);
+            }
+        }
+        
+        public static string CellEmailExplanationPage_ButtonText {
+            get {
+                return ResourceManager.GetString("CellEmailExplanationPage_ButtonText", resourceCulture);
+            }
+        }
+        
         public static string CellEmailExplanationPage_ContentText {
             get {
                 return ResourceManager.GetString("CellEmailExplanationPage_ContentText", resourceCulture);
@@ -311,6 +353,24 @@ namespace NorveNex {
         public static string CellEmailExplanationPage_ImageSource {
             get {
                 return ResourceManager.GetString("CellEmailExplanationPage_ImageSource", resourceCulture);
+            }
+        }
+        
+        public static string CellEntryContentView_ButtonText {
+            get {
+                return ResourceManager.GetString("CellEntryContentView_ButtonText", resourceCulture);
+            }
+        }
+        
+        public static string CellEntryExplanationPage_Email_ButtonText {
+            get {
+                return ResourceManager.GetString("CellEntryExplanationPage_Email_ButtonText", resourceCulture);
+            }
+        }
+        
+        public static string CellEntryExplanationPage_Email_ContentText {
+            get {
+                return ResourceManager.GetString("CellEntryExplanationPage_Email_ContentText", resourceCulture);
             }
         }
         
@@ -491,6 +551,12 @@ namespace NorveNex {
         public static string Continue {
             get {
                 return ResourceManager.GetString("Continue", resourceCulture);
+            }
+        }
+        
+        public static string CreateAccountMessagePage_ButtonText {
+            get {
+                return ResourceManager.GetString("CreateAccountMessagePage_ButtonText", resourceCulture);
             }
         }
         
@@ -2420,6 +2486,12 @@ namespace NorveNex {
             }
         }
         
+        public static string NameDOBEntryContentArea_ButtonText {
+            get {
+                return ResourceManager.GetString("NameDOBEntryContentArea_ButtonText", resourceCulture);
+            }
+        }
+        
         public static string Next {
             get {
                 return ResourceManager.GetString("Next", resourceCulture);
@@ -2630,6 +2702,12 @@ namespace NorveNex {
             }
         }
         
+        public static string PasswordExplanationPage_ButtonText {
+            get {
+                return ResourceManager.GetString("PasswordExplanationPage_ButtonText", resourceCulture);
+            }
+        }
+        
         public static string PasswordExplanationPage_ContentText {
             get {
                 return ResourceManager.GetString("PasswordExplanationPage_ContentText", resourceCulture);
@@ -2654,6 +2732,12 @@ namespace NorveNex {
             }
         }
         
+        public static string PasswordResetSuccessPage_ButtonText {
+            get {
+                return ResourceManager.GetString("PasswordResetSuccessPage_ButtonText", resourceCulture);
+            }
+        }
+        
         public static string PasswordResetSuccessPage_ContentText {
             get {
                 return ResourceManager.GetString("PasswordResetSuccessPage_ContentText", resourceCulture);
@@ -2663,6 +2747,12 @@ namespace NorveNex {
         public static string PasswordResetSuccessPage_ImageSource {
             get {
                 return ResourceManager.GetString("PasswordResetSuccessPage_ImageSource", resourceCulture);
+            }
+        }
+        
+        public static string PasswordSelection_ButtonText {
+            get {
+                return ResourceManager.GetString("PasswordSelection_ButtonText", resourceCulture);
             }
         }
         
@@ -2681,6 +2771,12 @@ namespace NorveNex {
         public static string PatientDefaultName {
             get {
                 return ResourceManager.GetString("PatientDefaultName", resourceCulture);
+            }
+        }
+        
+        public static string PatientInformationExplanationPage_ButtonText {
+            get {
+                return ResourceManager.GetString("PatientInformationExplanationPage_ButtonText", resourceCulture);
             }
         }
         
@@ -3584,6 +3680,12 @@ namespace NorveNex {
             }
         }
         
+        public static string ResetLegacyPasswordExplanationPage_ButtonText {
+            get {
+                return ResourceManager.GetString("ResetLegacyPasswordExplanationPage_ButtonText", resourceCulture);
+            }
+        }
+        
         public static string ResetLegacyPasswordExplanationPage_ContentText {
             get {
                 return ResourceManager.GetString("ResetLegacyPasswordExplanationPage_ContentText", resourceCulture);
@@ -3593,6 +3695,12 @@ namespace NorveNex {
         public static string ResetLegacyPasswordExplanationPage_ImageSource {
             get {
                 return ResourceManager.GetString("ResetLegacyPasswordExplanationPage_ImageSource", resourceCulture);
+            }
+        }
+        
+        public static string ResetPasswordExplanationPage_ButtonText {
+            get {
+                return ResourceManager.GetString("ResetPasswordExplanationPage_ButtonText", resourceCulture);
             }
         }
         
@@ -3743,6 +3851,12 @@ namespace NorveNex {
         public static string SecurityQuestionsExplanationPage_ContentText {
             get {
                 return ResourceManager.GetString("SecurityQuestionsExplanationPage_ContentText", resourceCulture);
+            }
+        }
+        
+        public static string SecurityUpgradeNoticeExplanationPage_ButtonText {
+            get {
+                return ResourceManager.GetString("SecurityUpgradeNoticeExplanationPage_ButtonText", resourceCulture);
             }
         }
         
@@ -4025,6 +4139,12 @@ namespace NorveNex {
         public static string UpdateVersion_UpdateButtonText {
             get {
                 return ResourceManager.GetString("UpdateVersion_UpdateButtonText", resourceCulture);
+            }
+        }
+        
+        public static string UsernameCreationEntryView_ButtonText {
+            get {
+                return ResourceManager.GetString("UsernameCreationEntryView_ButtonText", resourceCulture);
             }
         }
         

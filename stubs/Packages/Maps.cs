@@ -100,3 +100,33 @@ namespace Xamarin
         }
     }
 }
+
+// Stand-in for Xamarin.Forms.Maps' Android renderer: the map's native view, its GoogleMap once ready, and markers for pins.
+namespace Xamarin.Forms.Maps.Android
+{
+    using global::Android.Content;
+    using global::Android.Gms.Maps;
+    using global::Android.Gms.Maps.Model;
+    using Xamarin.Forms.Platform.Android;
+
+    public class MapRenderer : ViewRenderer<Map, MapView>, IOnMapReadyCallback
+    {
+        public MapRenderer(Context context) : base(context) { }
+
+        protected GoogleMap NativeMap { get; private set; }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Map> e)
+        {
+            if (e.NewElement != null && Control == null)
+                SetNativeControl(new MapView(Context));
+            base.OnElementChanged(e);
+        }
+
+        void IOnMapReadyCallback.OnMapReady(GoogleMap googleMap) => OnMapReady(googleMap);
+
+        protected virtual void OnMapReady(GoogleMap map) => NativeMap = map;
+
+        protected virtual MarkerOptions CreateMarker(Pin pin) =>
+            new MarkerOptions().SetPosition(new LatLng(pin.Position.Latitude, pin.Position.Longitude)).SetTitle(pin.Label).SetSnippet(pin.Address);
+    }
+}
