@@ -549,7 +549,7 @@ namespace NorveNex
             string action;
 
             //web link: the action is the path
-            if (uri.Host.ToLower() == "app.pharmacy-portal.example")
+            if (uri.Host.ToLower() == "app.pharmacy-app.example")
                 action = uri.LocalPath.TrimStart(new[] { '/' });
             else //custom scheme link: the action is the host
                 action = uri.Host;

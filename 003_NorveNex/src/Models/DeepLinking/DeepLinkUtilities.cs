@@ -12,7 +12,7 @@ namespace NorveNex.Models.DeepLinking
     public static class DeepLinkUtilities
     {
         #region Constants
-        private const string UNIVERSAL_LINK = "app.refillapp.example";
+        private const string UNIVERSAL_LINK = "app.pharmacy-app.example";
         #endregion
 
         /// <summary>
