@@ -177,7 +177,7 @@ namespace NorveNex.Phone
                         Add("link: " + span.Text, () => span.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(label));
                     return;
                 case Button button:
-                    Add("button: " + button.Text + Disabled(button.IsEnabled), () => button.SendClicked(), null, button.IsEnabled);
+                    Add("button: " + button.Text + Disabled(button.IsEnabled), () => { button.SendPressed(); button.SendReleased(); button.SendClicked(); }, null, button.IsEnabled);
                     return;
                 case ImageButton imageButton:
                     Add("image button: " + imageButton.Source + Disabled(imageButton.IsEnabled), () => imageButton.SendClicked(), null, imageButton.IsEnabled);
