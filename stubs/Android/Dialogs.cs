@@ -145,6 +145,13 @@ namespace NorveNex.Phone
                 });
                 return done.Task;
             };
+            // The app's page of the system settings, as Android opens it (shown as a started activity).
+            PermissionsImplementation.Current.SettingsHandler = () =>
+            {
+                var context = Android.App.Application.Context;
+                context.StartActivity(new Android.Content.Intent(Android.Provider.Settings.ActionApplicationDetailsSettings, Android.Net.Uri.Parse("package:" + context.PackageName)));
+                return true;
+            };
 
             if (fingerprint && CrossFingerprint.Current is FingerprintImplementation sensor)
             {
