@@ -48,9 +48,6 @@ namespace NorveNex.Droid.Dependencies
                         // The flow is shown over the foreground activity that Xamarin.Essentials
                         // tracks, not over Application.Context.
                         var flow = _reviewManager.LaunchReviewFlow(Platform.CurrentActivity, (ReviewInfo)reviewInfo);
-                        // The same listener type handles the launch flow's completion, so that
-                        // completion runs back through OnComplete with this manager.
-                        flow.AddOnCompleteListener(new OnCompleteListener(_reviewManager));
                     }
                     else
                     {
