@@ -191,14 +191,14 @@ namespace NorveNex.Droid
 
             if (item.ItemId == 16908332)
             {
-                ButtonUtilities.ClickActionWithDelay();
+                ButtonUtilities.ClickActionWithDelay(backButton: true);
             }
             return base.OnOptionsItemSelected(item);
         }
 
         public override void OnBackPressed()
         {
-            ButtonUtilities.ClickActionWithDelay();
+            ButtonUtilities.ClickActionWithDelay(backButton: true);
             base.OnBackPressed();
         }
 

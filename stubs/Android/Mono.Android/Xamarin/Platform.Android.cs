@@ -120,7 +120,24 @@ namespace Xamarin.Forms.Platform.Android
             if (element is VisualElement visual && !visual.IsPlatformEnabled)
                 visual.IsPlatformEnabled = true;
             if (element is IPageContainer<Page> && containers.Add(element))
+            {
                 element.PropertyChanged += (s, e) => { if (e.PropertyName == "CurrentPage") ShowCurrentPage(); };
+                if (element is INavigationPageController navigation)
+                {
+                    // As on a phone, a push or pop finishes on a later turn of the UI thread (its animation).
+                    EventHandler<NavigationRequestedEventArgs> later = (s, e) => e.Task = NextTurn();
+                    navigation.PushRequested += later;
+                    navigation.PopRequested += later;
+                    navigation.PopToRootRequested += later;
+                }
+            }
+        }
+
+        static System.Threading.Tasks.Task<bool> NextTurn()
+        {
+            var done = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            global::Android.OS.Looper.MainLooper.Post(() => done.SetResult(true));
+            return done.Task;
         }
 
         public void ShowCurrentPage()
