@@ -165,7 +165,7 @@ namespace NorveNex.Phone
 
         void Walk(Element element)
         {
-            if (element == null || element is VisualElement visual && !visual.IsVisible)
+            if (element == null || element is VisualElement visual && (!visual.IsVisible || visual.HeightRequest == 0)) // a view asked to be 0 high shows nothing
                 return;
             var tap = element is View view ? TapOf(view) : null;
             switch (element)
@@ -213,8 +213,8 @@ namespace NorveNex.Phone
                         Add("busy");
                     return;
                 case Image image:
-                    if (tap != null)
-                        Add("image: " + image.Source, () => tap.SendTapped(image));
+                    if (tap != null || !inItem && image.Source != null)
+                        Add("image: " + image.Source, tap == null ? (Action)null : () => tap.SendTapped(image));
                     return;
                 case WebView web:
                     Add("web: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? StripHtml(html.Html) : ""));
@@ -251,6 +251,8 @@ namespace NorveNex.Phone
                 {
                     var group = items.GetGroup(g);
                     Add("group: " + Gather(group.HeaderContent));
+                    if (group.HeaderContent is ViewCell header)
+                        WalkInside(header.View);
                     for (int i = 0; i < group.Count; i++)
                     {
                         int groupIndex = g, index = i;
