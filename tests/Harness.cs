@@ -87,7 +87,13 @@ namespace NorveNex.Tests
         /// <summary>The number the device gave the first element whose line contains the text.</summary>
         public int Number(string text)
         {
-            var line = Screen.Split('\n').FirstOrDefault(l => l.Contains(text) && System.Text.RegularExpressions.Regex.IsMatch(l, @"^\s+\d+\."));
+            string Find() => Screen.Split('\n').FirstOrDefault(l => l.Contains(text) && System.Text.RegularExpressions.Regex.IsMatch(l, @"^\s+\d+\."));
+            var line = Find();
+            for (int i = 0; line == null && i < 5; i++)
+            {
+                Send("wait 1"); // a slow machine may still be on its way to the page
+                line = Find();
+            }
             Assert.True(line != null, $"no element with '{text}' on:\n{Screen}");
             return int.Parse(line.Trim().Split('.')[0]);
         }

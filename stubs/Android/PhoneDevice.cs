@@ -29,7 +29,7 @@ namespace NorveNex.Phone
     {
         public const string Help = "commands: tap N | type N TEXT | enter N | back | answer CHOICE | link URL | open ID | sleep | resume | wait SECONDS | clock +MINUTES | push KEY=VALUE ... | look | quit";
 
-        static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(300);
+        static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(500);
         static PhoneDevice current;
         readonly Type activityType;
         readonly Type pushServiceType;
