@@ -15,7 +15,7 @@ namespace NorveNex.Models.Refill
         {
             get
             {
-                return Patient.GetPatientByPatientID(NorveNexPatientID, DataExchangeIdentifier)?.FullName ?? AppResources.Unknown_Patient;
+                return Patient.GetPatientByNorveNexPatientID(NorveNexPatientID)?.FullName ?? AppResources.Unknown_Patient;
             }
         }
 
@@ -23,7 +23,7 @@ namespace NorveNex.Models.Refill
         {
             get
             {
-                return Patient.GetPatientByPatientID(NorveNexPatientID, DataExchangeIdentifier)?.PioneerPersonID;
+                return Patient.GetPatientByNorveNexPatientID(NorveNexPatientID)?.GetPioneerPersonID(DataExchangeIdentifier);
             }
         }
     }

@@ -41,7 +41,7 @@ namespace NorveNex.Models.ServiceRequests.Refill
             // get data for diagnostics
             List<string> distinctPatientIds = refillRequestInfo.MedsToRefill.Select(x => x.PatientPersonID).Distinct().ToList();
             var selectedPatientPioneerPersonId = Patient.GetPrimaryPatientByDataExchangeIdentifierID(
-                refillRequestInfo.Location.DataExchangeIdentifier).PioneerPersonID;
+                refillRequestInfo.Location.DataExchangeIdentifier)?.PioneerPersonID;
             if (result != null && result.IsError)
             {
                 Log.Information("REFILL : Submit Refill Call Failed. Details: {@Details}",
