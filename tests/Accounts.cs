@@ -21,9 +21,10 @@ namespace NorveNex.Tests
         /// <summary>
         /// A phone from a cold start, signed in as Jane through the Login page and the notification onboarding, on Home.
         /// </summary>
-        public static async Task<Phone> SignInJane(Backend backend)
+        public static async Task<Phone> SignInJane(Backend backend, bool register = true)
         {
-            await RegisterJane(backend);
+            if (register)
+                await RegisterJane(backend);
             var phone = new Phone(backend);
             phone.Tap("tap: " + StartTests.Text("MainMenu_ButtonText"));
             phone.Type("entry \"Username\"", Username);
