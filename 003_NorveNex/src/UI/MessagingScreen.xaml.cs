@@ -187,14 +187,14 @@ namespace NorveNex.UI
 		{
 			Task.Run(async () =>
 			{
-				var latestChatMessageID = chatViewModel.ListOfMessages.Last().MessageID;
+				var latestChatMessageID = chatViewModel.ListOfMessages.LastOrDefault()?.MessageID;
 				await SyncMessagesRequest.FetchRecentMessagesForPatient(this.PioneerRecordId.ToString(), this.DataExchangeIdentifier.ToString());
 				var latestMessageID = RealmManager.Realm.All<Message>().ToList()
 												.Where(m => m.MessageAboutUsers.Any(u => u.PioneerRecordID.ToLower() == this.PioneerRecordId.ToString().ToLower()))
 												.OrderBy(m => m.SentOn)
 												.ToList().LastOrDefault()?.MessageID;
 
-				if (latestChatMessageID != null && latestMessageID != null && latestChatMessageID != latestMessageID)
+				if (latestMessageID != null && latestChatMessageID != latestMessageID)
 				{
 					Device.BeginInvokeOnMainThread(() =>
 					{

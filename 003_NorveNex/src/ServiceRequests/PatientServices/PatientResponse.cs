@@ -69,7 +69,7 @@ namespace NorveNex.ServiceRequests.PatientServices
             patient.GroupOwnerID = GroupOwnerID.ToString();
             patient.IsGroupMember = IsGroupMember;
             patient.IsGroupOwner = IsGroupOwner;
-            patient.IsPrimary = IsPrimary;
+            patient.IsPrimaryAccountForLocation = IsPrimary;
             patient.LastName = LastName;
             patient.MiddleName = MiddleName;
             patient.PreferredName = PreferredName;
