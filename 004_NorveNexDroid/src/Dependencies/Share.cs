@@ -14,7 +14,8 @@ namespace NorveNex.Droid.Dependencies
                 return false;
 
             var activity = MainActivity.Instance;
-            var uri = FileProvider.GetUriForFile(activity, activity.PackageName + ".fileprovider", new Java.IO.File(filePath));
+            // The cached attachment is encrypted: the other app gets a decrypted copy beside it.
+            var uri = FileProvider.GetUriForFile(activity, activity.PackageName + ".fileprovider", new Java.IO.File(UI.Utilities.AttachmentUtilities.DecryptAndStore(filePath, "_shared", out _)));
             var send = new Intent("android.intent.action.SEND");
             send.SetType("*/*");
             send.PutExtra("android.intent.extra.STREAM", uri);

@@ -407,11 +407,11 @@ namespace NorveNex.Models.Messaging
                 shareImage = "ic_share.png";
             }
 
-            // This check is a case-sensitive Contains anywhere in the path, while FileSetup and
-            // IsImage use case-insensitive EndsWith.
-            if (path.Contains(".png") || path.Contains(".Png") || path.Contains(".jpg") || path.Contains(".bmp") || path.Contains(".gif") || path.Contains(".jpeg") || path.Contains(".pdf") || path.Contains(".txt"))
+            // Cached attachments end in the type's name (".Pdf", ".Txt"), so the test ignores case.
+            string name = path.ToLowerInvariant();
+            if (name.Contains(".png") || name.Contains(".jpg") || name.Contains(".bmp") || name.Contains(".gif") || name.Contains(".jpeg") || name.Contains(".pdf") || name.Contains(".txt"))
             {
-                if ((Xamarin.Forms.Device.RuntimePlatform.Equals(Xamarin.Forms.Device.Android) && (path.Contains(".txt") || path.Contains(".pdf"))) || (Xamarin.Forms.Device.RuntimePlatform.Equals(Xamarin.Forms.Device.iOS) && path.Contains(".txt")))
+                if ((Xamarin.Forms.Device.RuntimePlatform.Equals(Xamarin.Forms.Device.Android) && (name.Contains(".txt") || name.Contains(".pdf"))) || (Xamarin.Forms.Device.RuntimePlatform.Equals(Xamarin.Forms.Device.iOS) && name.Contains(".txt")))
                 {
                     // Print receives whatever Content is at this moment, so this must run after
                     // FileSetup has set the view.
