@@ -35,6 +35,7 @@ namespace NorveNex.Phone
         readonly Type pushServiceType;
         readonly List<string> output = new List<string>();
         readonly HashSet<Notification> shownNotifications = new HashSet<Notification>();
+        readonly HashSet<Android.Print.PrintJob> shownPrints = new HashSet<Android.Print.PrintJob>();
         readonly Dialogs dialogs;
         readonly WebTraffic web = new WebTraffic();
         TimerWatch timers;
@@ -46,7 +47,9 @@ namespace NorveNex.Phone
             var types = appAssembly.GetTypes().Where(t => !t.IsAbstract).ToList();
             activityType = types.FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
                 ?? throw new ArgumentException($"{appAssembly.GetName().Name} has no activity with [Activity(MainLauncher = true)]");
-            pushServiceType = types.FirstOrDefault(t => typeof(FirebaseMessagingService).IsAssignableFrom(t));
+            // Firebase hands messages to the service whose intent filter names MESSAGING_EVENT.
+            pushServiceType = types.FirstOrDefault(t => typeof(FirebaseMessagingService).IsAssignableFrom(t)
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions?.Contains("com.google.firebase.MESSAGING_EVENT") == true));
             dialogs = new Dialogs(Print, action => Ui.Invoke(action));
         }
 
@@ -305,7 +308,7 @@ namespace NorveNex.Phone
             foreach (var notification in NotificationManager.FromContext(Android.App.Application.Context).Posted)
                 if (shownNotifications.Add(notification))
                 {
-                    Print($"[notification] #{notification.Id} {notification.Title}: {notification.Text}");
+                    Print($"[notification] #{notification.Id} {notification.Title}: {notification.Text}" + (notification.Number > 0 ? $" (badge {notification.Number})" : ""));
                     any = true;
                 }
             while (Activity.PermissionRequests.TryDequeue(out var request))
@@ -328,19 +331,39 @@ namespace NorveNex.Phone
             while (Activity.StartedActivities.TryDequeue(out var started))
             {
                 var (intent, code) = started;
-                var line = $"[activity] {intent.Action ?? intent.ComponentType?.Name} {intent.DataString}".TrimEnd();
+                // A chooser shows what it offers: the target's action and the file it shares.
+                var shown = intent.Extras?.GetParcelable("android.intent.extra.INTENT") as Intent ?? intent;
+                var stream = shown.Extras?.GetParcelable("android.intent.extra.STREAM") as Android.Net.Uri;
+                var line = $"[activity] {shown.Action ?? shown.ComponentType?.Name} {shown.DataString ?? stream?.FilePath}".TrimEnd();
                 if (code < 0)
                     Print(line);
                 else
-                    dialogs.Ask(line + " [ok] [back]", choice =>
+                    dialogs.Ask(line + " [ok] [ok FILE] [back]", choice =>
                     {
-                        int i = new[] { "ok", "back" }.ToList().FindIndex(o => string.Equals(o, choice, StringComparison.OrdinalIgnoreCase));
-                        if (i >= 0)
-                            Activity.PerformActivityResult(code, i == 0 ? Result.Ok : Result.Canceled, null);
-                        return i >= 0;
+                        // `ok FILE`: the picker gives the file back, the camera writes it where the app asked (its output extra).
+                        var answer = Regex.Match(choice, @"^(ok|back)(?:\s+(.+))?$", RegexOptions.IgnoreCase);
+                        if (!answer.Success)
+                            return false;
+                        Intent data = null;
+                        if (answer.Groups[2].Success)
+                        {
+                            var file = System.IO.Path.GetFullPath(answer.Groups[2].Value.Trim());
+                            if (intent.Extras?.GetParcelable(Android.Provider.MediaStore.ExtraOutput) is Android.Net.Uri output)
+                                System.IO.File.Copy(file, output.FilePath, true);
+                            else
+                                data = new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(file)));
+                        }
+                        Activity.PerformActivityResult(code, answer.Groups[1].Value.ToLowerInvariant() == "ok" ? Result.Ok : Result.Canceled, data);
+                        return true;
                     });
                 any = true;
             }
+            foreach (var job in ((Android.Print.PrintManager)Android.App.Application.Context.GetSystemService(Context.PrintService)).Jobs)
+                if (job.IsCompleted && shownPrints.Add(job))
+                {
+                    Print($"[print] {job.Name}: {new System.IO.FileInfo(job.OutputPath).Length} bytes");
+                    any = true;
+                }
             var alarms = (AlarmManager)Android.App.Application.Context.GetSystemService(Context.AlarmService);
             foreach (var alarm in alarms.TakeDue(Now.ToUnixTimeMilliseconds()))
             {

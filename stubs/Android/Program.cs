@@ -31,6 +31,9 @@ namespace NorveNex.Phone
                 Console.Error.WriteLine($"No app to start ({e.Message}): build 004_NorveNexDroid, or name an assembly with a launcher activity.");
                 return 2;
             }
+            // The app's temporary folder is its own, as on a phone: under its data folder, not shared with other phones.
+            if (Environment.GetEnvironmentVariable("NORVENEX_DATA_DIR") is string data && data.Length > 0)
+                Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(data, "tmp")).FullName);
             var phone = new PhoneDevice(app) { Echo = Console.WriteLine };
             phone.Start(link);
             Console.WriteLine();

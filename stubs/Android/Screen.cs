@@ -119,6 +119,14 @@ namespace NorveNex.Phone
             throw new FormatException($"\"{text}\" is not one of the picker's items");
         }
 
+        /// <summary>A finger's tap on a button: pressed, released, clicked.</summary>
+        static void Press(IButtonController button)
+        {
+            button.SendPressed();
+            button.SendReleased();
+            button.SendClicked();
+        }
+
         static TapGestureRecognizer TapOf(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
 
         /// <summary>The label's text as shown: spans joined, markup (TextType Html) stripped.</summary>
@@ -177,10 +185,10 @@ namespace NorveNex.Phone
                         Add("link: " + span.Text, () => span.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(label));
                     return;
                 case Button button:
-                    Add("button: " + button.Text + Disabled(button.IsEnabled), () => button.SendClicked(), null, button.IsEnabled);
+                    Add("button: " + button.Text + Disabled(button.IsEnabled), () => Press(button), null, button.IsEnabled);
                     return;
                 case ImageButton imageButton:
-                    Add("image button: " + imageButton.Source + Disabled(imageButton.IsEnabled), () => imageButton.SendClicked(), null, imageButton.IsEnabled);
+                    Add("image button: " + imageButton.Source + Disabled(imageButton.IsEnabled), () => Press(imageButton), null, imageButton.IsEnabled);
                     return;
                 case Entry entry:
                     Add($"entry{Quote(entry.Placeholder)}: " + (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text) + Disabled(entry.IsEnabled),

@@ -161,7 +161,7 @@ public static class MessagingRoutes
             bool push = s.Devices.Values.Any(d => d.Str("Token") != null && d.Strs("Persons").Contains(person, StringComparer.OrdinalIgnoreCase));
             return Web.Json(new
             {
-                MessageID = m.MessageID.ToString(), SourceMessageID = msg.Str("SourceMessageID"), AttachmentIds = ids,
+                MessageID = m.MessageID.ToString(), SourceMessageID = msg.Str("SourceMessageID"), AttachmentIds = ids.Any() ? ids : null, // none: null, as the app reads it
                 PatientHasApp = true, PatientHasPushNotificationsEnabled = push, PatientIsLoggedOut = false,
             });
         });

@@ -686,7 +686,7 @@ namespace Android.Net
         public string Scheme => System.Uri.TryCreate(text, UriKind.Absolute, out var uri) ? uri.Scheme : null;
 
         /// <summary>The file a file or FileProvider URI stands for.</summary>
-        internal string FilePath
+        public string FilePath
         {
             get
             {
