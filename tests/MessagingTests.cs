@@ -1,0 +1,235 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace NorveNex.Tests
+{
+    /// <summary>
+    /// Messaging with the pharmacy (J37-J42, J55) from the program's start: Jane signs in, opens her conversation from
+    /// Home, and the pharmacist's side is the backend's documented reply request.
+    /// </summary>
+    public class MessagingTests
+    {
+        const string SamPersonID = "6b4cb242-4a23-4596-a217-beaddbc496cb";
+        static string Text(string key) => StartTests.Text(key);
+
+        /// <summary>The pharmacist's reply into Jane's conversation at Lakeside.</summary>
+        static async Task Reply(Backend backend, object extra)
+        {
+            using var http = new HttpClient();
+            var body = System.Text.Json.JsonSerializer.SerializeToNode(extra).AsObject();
+            body["PatientID"] = Accounts.JanePersonID;
+            body["LocationDEI"] = Accounts.LakesideDei;
+            var answer = await http.PostAsJsonAsync(backend.BaseUrl + "/messaging/Messaging/Test/PharmacistReply", body);
+            Assert.True(answer.IsSuccessStatusCode, await answer.Content.ReadAsStringAsync());
+        }
+
+        /// <summary>Home's Messages button, the tutorial skipped on its first slide: Jane's conversation.</summary>
+        static void OpenConversation(Phone phone)
+        {
+            phone.Tap("Message");
+            if (phone.Screen.Contains("page: OnboardingController"))
+                phone.Tap("sl_skipbutton");
+            Shows(phone, "page: MessagingScreen");
+        }
+
+        /// <summary>The device showed the text (on failure: all it showed).</summary>
+        static void Shows(Phone phone, string text) => Assert.True(phone.Screen.Contains(text), $"no '{text}' in:\n{string.Join("\n", phone.Output)}");
+
+        static int Count(string screen, string text) => Regex.Matches(screen, Regex.Escape(text)).Count;
+
+        static int Sent(Backend backend, string body) =>
+            backend.State.Messages.Count(m => m.Json["Body"]?.GetValue<string>() == body && m.Json["SourceType"]?.GetValue<int>() == 2);
+
+        [Fact]
+        public async Task J37_PatientChosenOnHomeSendsReadsRepliesAndSeesTheHours()
+        {
+            await using var backend = await Backend.Start();
+            var sam = backend.State.Seed.Patients.Single(p => p.FirstName == "Sam");
+            sam.GroupOwnerID = Guid.Parse(Accounts.JanePatientID);
+            sam.Linked.Add(Guid.Parse(Accounts.LakesideDei));
+            using var phone = await Accounts.SignInJane(backend);
+
+            phone.Tap("Message");
+            Shows(phone, "page: MessagingPatientSelectionPage");
+            Shows(phone, "Sam Lee");
+            phone.Tap("Jane Doe");
+            phone.Tap("sl_skipbutton");
+            Shows(phone, "label: Lakeside Pharmacy");
+            Shows(phone, "label: Jane Doe");
+
+            phone.Tap("ic_send_arrow");
+            Assert.Empty(backend.State.Messages);
+
+            phone.Type("editor", "Can I pick up today?");
+            phone.Tap("ic_send_arrow");
+            Assert.Equal(1, Sent(backend, "Can I pick up today?"));
+            Shows(phone, "label: Can I pick up today?");
+            Assert.DoesNotContain("Sending...", phone.Screen);
+
+            await Reply(backend, new { Body = "Yes, after 2 PM." });
+            phone.Send("push");
+            Shows(phone, "label: Yes, after 2 PM.");
+            Assert.Equal(1, Count(phone.Screen, "label: Can I pick up today?")); // stored under the server's id: no second copy
+            Assert.Equal(4, backend.State.Messages.Single(m => m.Json["Body"]?.GetValue<string>() == "Yes, after 2 PM.").Json["StatusType"]?.GetValue<int>());
+
+            phone.Send("tap " + (phone.Number("label: Lakeside Pharmacy") + 4)); // the open-status bar under the header
+            Shows(phone, "[alert] " + Text("MessagingScreen_Store_Hours") + ": Mon - Fri: 8:00 AM - 8:00 PM");
+        }
+
+        [Fact]
+        public async Task J37_AFailedMessageIsSentAgainWhenTapped()
+        {
+            await using var backend = await Backend.Start();
+            using var phone = await Accounts.SignInJane(backend);
+            OpenConversation(phone);
+
+            var jane = backend.State.Seed.Patients.Single(p => p.FirstName == "Jane");
+            jane.Linked.Clear(); // the server now refuses her messages
+            phone.Type("editor", "hello");
+            phone.Tap("ic_send_arrow");
+            Shows(phone, "[alert] " + Text("Errors_SendingMessageTitle"));
+            phone.Send("answer 1");
+            Assert.Equal(0, Sent(backend, "hello"));
+
+            jane.Linked.Add(Guid.Parse(Accounts.LakesideDei));
+            phone.Tap("tap: hello");
+            Assert.Equal(1, Sent(backend, "hello"));
+            Assert.Equal(1, Count(phone.Screen, "label: hello"));
+        }
+
+        [Fact]
+        public async Task J37_LoadMoreBringsOlderMessages()
+        {
+            await using var backend = await Backend.Start();
+            backend.State.Config.XMostRecentMessages = 3;
+            using var phone = await Accounts.SignInJane(backend);
+            for (int i = 1; i <= 5; i++)
+                await Reply(backend, new { Body = $"Note {i}" });
+            OpenConversation(phone);
+
+            Shows(phone, "Note 5");
+            Assert.DoesNotContain("Note 2", phone.Screen);
+            phone.Tap("button: Load More Messages");
+            Shows(phone, "Note 1");
+            Shows(phone, "Note 2");
+        }
+
+        [Fact]
+        public async Task J38_PickedPhotoIsSentAndAFileThatIsNoImageIsRefused()
+        {
+            await using var backend = await Backend.Start();
+            using var phone = await Accounts.SignInJane(backend);
+            OpenConversation(phone);
+            var notes = Path.Combine(phone.DataDir, "notes.txt");
+            File.WriteAllText(notes, "not a picture");
+            var card = Path.Combine(phone.DataDir, "card.png");
+            File.WriteAllBytes(card, Convert.FromBase64String(backend.State.Seed.Pharmacies[0].Image.Png));
+
+            phone.Tap("ic_camera");
+            phone.Send("answer " + Text("MessagingScreen_PhotoGalleryButton"), "answer allow", "answer allow");
+            Shows(phone, "[activity] android.intent.action.GET_CONTENT");
+            phone.Send("answer ok " + notes);
+            Shows(phone, "[alert] " + Text("Error") + ": " + Text("ImageMessageError_Corrupted"));
+            phone.Send("answer 1");
+
+            phone.Tap("ic_camera");
+            phone.Send("answer " + Text("MessagingScreen_PhotoGalleryButton"));
+            phone.Send("answer ok " + card);
+            Shows(phone, "image: Xamarin.Forms.StreamImageSource");
+            var sent = backend.State.Messages.Single();
+            Assert.Equal(42, sent.Json["Attachments"][0]["AttachmentType"].GetValue<int>()); // Png
+        }
+
+        [Fact]
+        public async Task J39_PharmacistsPdfOpensAndIsPrintedAndSharedDecrypted()
+        {
+            await using var backend = await Backend.Start();
+            using var phone = await Accounts.SignInJane(backend);
+            var pdf = "%PDF-1.4\n1 0 obj<</Type/Catalog>>endobj\ntrailer<</Root 1 0 R>>\n%%EOF\n";
+            await Reply(backend, new { AttachmentFileName = "label.pdf", AttachmentType = 20, AttachmentBase64 = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(pdf)) });
+            phone.Send("push");
+            OpenConversation(phone);
+
+            phone.Tap("tap: label.pdf");
+            Shows(phone, "page: MessageAttachmentViewer");
+            phone.Tap("toolbar: Print");
+            Shows(phone, $"[print] ");
+            Shows(phone, $": {pdf.Length} bytes");
+            phone.Tap("toolbar: Share via");
+            var shared = Regex.Match(phone.Screen, @"\[activity\] android.intent.action.SEND (\S+)").Groups[1].Value;
+            Assert.Equal(pdf, File.ReadAllText(shared));
+        }
+
+        [Fact]
+        public async Task J40_MarkdownLinkShowsItsTextAndOpensInTheViewer()
+        {
+            await using var backend = await Backend.Start();
+            using var phone = await Accounts.SignInJane(backend);
+            await Reply(backend, new { Body = "See [Refill info](https://example.com/r) today." });
+            OpenConversation(phone);
+
+            Assert.DoesNotContain("](https", phone.Screen);
+            phone.Tap("link: Refill info");
+            Shows(phone, "page: NorveNexWebViewer");
+            Shows(phone, "web: https://example.com/r");
+        }
+
+        [Fact]
+        public async Task J41_LorririaPushOpensTheWebMessagingPageSignedInAsJane()
+        {
+            await using var backend = await Backend.Start();
+            using var phone = await Accounts.SignInJane(backend);
+
+            phone.Send("push AppFeature=Messaging title=Lakeside body=\"You have a new message\"");
+            Shows(phone, "[alert] Lakeside: You have a new message [Open] [Dismiss]");
+            phone.Send("answer Open");
+            Shows(phone, "page: LorririaWebViewPage");
+            var url = Regex.Match(phone.Screen, @"web: (\S+)").Groups[1].Value;
+            Assert.StartsWith(backend.BaseUrl + "/lorriria?viewMode=Patient&access_token=", url);
+            using var http = new HttpClient();
+            Assert.Contains("Signed in as Jane Doe", await http.GetStringAsync(url));
+        }
+
+        [Fact]
+        public async Task J42_PushElsewherePromptsOpensTheConversationAndSetsTheBadge()
+        {
+            await using var backend = await Backend.Start();
+            using var phone = await Accounts.SignInJane(backend);
+            phone.Tap("button: Reminders");
+
+            await Reply(backend, new { Body = "Your refill is ready." });
+            phone.Send("push");
+            Shows(phone, "[alert] New Message for Jane");
+            phone.Send("sleep");
+            Shows(phone, "(badge 1)");
+            phone.Send("resume", "answer Open");
+            phone.Tap("sl_skipbutton");
+            Shows(phone, "page: MessagingScreen");
+            Shows(phone, "label: Your refill is ready.");
+        }
+
+        [Fact]
+        public async Task J55_TutorialClosedOnItsFirstSlideIsNotShownAgain()
+        {
+            await using var backend = await Backend.Start();
+            using var phone = await Accounts.SignInJane(backend);
+
+            phone.Tap("Message");
+            Shows(phone, "page: OnboardingController");
+            Shows(phone, "Message your pharmacy");
+            phone.Tap("sl_skipbutton");
+            Shows(phone, "page: MessagingScreen");
+
+            phone.Tap("ic_back_arrow_white");
+            phone.Tap("Message");
+            Shows(phone, "page: MessagingScreen");
+            Assert.DoesNotContain("OnboardingController", phone.Screen);
+        }
+    }
+}
