@@ -15,7 +15,6 @@ namespace NorveNex.Tests
     /// </summary>
     public class MessagingTests
     {
-        const string SamPersonID = "6b4cb242-4a23-4596-a217-beaddbc496cb";
         static string Text(string key) => StartTests.Text(key);
 
         /// <summary>The pharmacist's reply into Jane's conversation at Lakeside.</summary>
@@ -47,7 +46,7 @@ namespace NorveNex.Tests
             backend.State.Messages.Count(m => m.Json["Body"]?.GetValue<string>() == body && m.Json["SourceType"]?.GetValue<int>() == 2);
 
         [Fact]
-        public async Task J37_PatientChosenOnHomeSendsReadsRepliesAndSeesTheHours()
+        public async Task J37_PatientChosenOnHomeSendsReadsRepliesSeesTheHoursAndRetriesAFailedMessage()
         {
             await using var backend = await Backend.Start();
             var sam = backend.State.Seed.Patients.Single(p => p.FirstName == "Sam");
@@ -80,25 +79,17 @@ namespace NorveNex.Tests
 
             phone.Send("tap " + (phone.Number("label: Lakeside Pharmacy") + 4)); // the open-status bar under the header
             Shows(phone, "[alert] " + Text("MessagingScreen_Store_Hours") + ": Mon - Fri: 8:00 AM - 8:00 PM");
-        }
-
-        [Fact]
-        public async Task J37_AFailedMessageIsSentAgainWhenTapped()
-        {
-            await using var backend = await Backend.Start();
-            using var phone = await Accounts.SignInJane(backend);
-            OpenConversation(phone);
+            phone.Send("answer 1");
 
             var jane = backend.State.Seed.Patients.Single(p => p.FirstName == "Jane");
-            jane.Linked.Clear(); // the server now refuses her messages
+            jane.Linked.Remove(Guid.Parse(Accounts.LakesideDei)); // the server now refuses her messages: the bubble fails
             phone.Type("editor", "hello");
             phone.Tap("ic_send_arrow");
             Shows(phone, "[alert] " + Text("Errors_SendingMessageTitle"));
             phone.Send("answer 1");
             Assert.Equal(0, Sent(backend, "hello"));
-
             jane.Linked.Add(Guid.Parse(Accounts.LakesideDei));
-            phone.Tap("tap: hello");
+            phone.Tap("tap: hello"); // tapping the failed bubble sends it again
             Assert.Equal(1, Sent(backend, "hello"));
             Assert.Equal(1, Count(phone.Screen, "label: hello"));
         }
