@@ -207,6 +207,7 @@ namespace Realms
         void Link(RealmObjectBase obj, bool update)
         {
             var meta = TypeMeta.Get(obj.GetType());
+            meta.ToUniversalTime(obj);
             meta.WrapLists(obj, this);
             foreach (var link in meta.Links)
             {

@@ -25,6 +25,7 @@ namespace Realms
         internal readonly List<PropertyInfo> Stored = new List<PropertyInfo>();
         internal readonly List<PropertyInfo> Links = new List<PropertyInfo>();
         internal readonly List<PropertyInfo> Lists = new List<PropertyInfo>();
+        readonly List<PropertyInfo> dates = new List<PropertyInfo>();
         readonly List<(PropertyInfo Property, FieldInfo Field, Type Item)> autoLists = new List<(PropertyInfo, FieldInfo, Type)>();
 
         TypeMeta(Type type)
@@ -53,6 +54,8 @@ namespace Realms
                     }
                     else if (typeof(RealmObjectBase).IsAssignableFrom(property.PropertyType))
                         Links.Add(property);
+                    else if (property.PropertyType == typeof(DateTimeOffset) || property.PropertyType == typeof(DateTimeOffset?))
+                        dates.Add(property);
                 }
             }
 
@@ -78,6 +81,14 @@ namespace Realms
         {
             foreach (var list in autoLists.Where(l => !l.Property.CanWrite && l.Field.GetValue(obj) == null))
                 list.Field.SetValue(obj, Activator.CreateInstance(typeof(List<>).MakeGenericType(list.Item)));
+        }
+
+        /// <summary>Realm keeps a DateTimeOffset as its instant in UTC, without the offset it was given.</summary>
+        internal void ToUniversalTime(RealmObjectBase obj)
+        {
+            foreach (var date in dates)
+                if (date.GetValue(obj) is DateTimeOffset value && value.Offset != TimeSpan.Zero)
+                    date.SetValue(obj, value.ToUniversalTime());
         }
 
         internal void WrapLists(RealmObjectBase obj, Store store)
