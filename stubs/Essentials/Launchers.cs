@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials: Launcher, Sms and WebAuthenticator show on DeviceScreen what the phone would open; Geocoding, Clipboard and Vibration as a phone with no maps service.
+// Stand-in for Xamarin.Essentials: Launcher, Sms and WebAuthenticator show on DeviceScreen what the phone would open; Geocoding asks the back end's stand-in (the phone's maps service); Clipboard in memory, Vibration silent.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -85,8 +85,15 @@ namespace Xamarin.Essentials
 
     public static class Geocoding
     {
-        /// <summary>No geocoding service is reachable, so no address resolves.</summary>
-        public static Task<IEnumerable<Location>> GetLocationsAsync(string address) => Task.FromResult(Enumerable.Empty<Location>());
+        /// <summary>The phone's maps service is the back end's stand-in (/maps/geocode under NORVENEX_BASE_URL); without one no address resolves.</summary>
+        public static async Task<IEnumerable<Location>> GetLocationsAsync(string address)
+        {
+            var baseUrl = Environment.GetEnvironmentVariable("NORVENEX_BASE_URL");
+            if (string.IsNullOrEmpty(baseUrl))
+                return Enumerable.Empty<Location>();
+            using (var http = new System.Net.Http.HttpClient())
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<List<Location>>(await http.GetStringAsync(baseUrl.TrimEnd('/') + "/maps/geocode?address=" + Uri.EscapeDataString(address)));
+        }
 
         /// <summary>Nested, so that "using Xamarin.Essentials" never hides the app's own Location model.</summary>
         public class Location

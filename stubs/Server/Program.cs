@@ -16,6 +16,7 @@
 //   /lorriria                 Lorriria web messaging (a plain page)
 //   /lorriria-notifications   LorririaNotifications (push device registration)
 //   /keycloak                 Keycloak OIDC stand-in (discovery, keys, sign-in page, token with code/refresh/password grants)
+//   /maps/geocode?address=    the phone's maps service (Essentials' Geocoding): positions of the seed's pharmacies
 // Sessions are RS256 JWTs (exp in the future, "sid" names the session) sent as "Authorization: Bearer" or "evvorio-SecurityToken".
 //
 // What a real server sends by SMS or e-mail is printed on the console, one line each, and kept in State.Outbox:
@@ -63,6 +64,7 @@ public static class ServerHost
 
         AccountRoutes.Map(app.MapGroup("/services"), state);
         CareRoutes.Map(app.MapGroup("/services"), state);
+        CareRoutes.MapGeocoder(app.MapGroup("/maps"), state);
         MessagingRoutes.Map(app.MapGroup("/messaging/Messaging"), app.MapGroup("/lorriria-notifications"), state);
         SignInRoutes.MapKeycloak(app.MapGroup("/keycloak"), state);
         SignInRoutes.MapPages(app, state);

@@ -52,6 +52,9 @@ public class Pharmacy
     public string StateName { get; set; }
     public string ZIP { get; set; }
     public string ZIPPlus4 { get; set; }
+    /// <summary>Where the pharmacy is, for the phone's maps service (/maps/geocode).</summary>
+    public double? Latitude { get; set; }
+    public double? Longitude { get; set; }
     public string Phone { get; set; }
     public string PhoneExtension { get; set; }
     public string SmsPhone { get; set; }
