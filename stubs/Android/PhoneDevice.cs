@@ -330,7 +330,7 @@ namespace NorveNex.Phone
                 var (intent, code) = started;
                 var line = $"[activity] {intent.Action ?? intent.ComponentType?.Name} {intent.DataString}".TrimEnd();
                 if (code < 0)
-                    Print(line);
+                    Print(line + string.Concat(intent.Extras?.KeySet().Where(k => intent.GetStringExtra(k) != null).Select(k => $" {k}={intent.GetStringExtra(k)}") ?? new string[0]));
                 else
                     dialogs.Ask(line + " [ok] [back]", choice =>
                     {

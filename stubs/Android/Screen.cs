@@ -180,7 +180,7 @@ namespace NorveNex.Phone
                     Add("button: " + button.Text + Disabled(button.IsEnabled), () => { button.SendPressed(); button.SendReleased(); button.SendClicked(); }, null, button.IsEnabled);
                     return;
                 case ImageButton imageButton:
-                    Add("image button: " + imageButton.Source + Disabled(imageButton.IsEnabled), () => imageButton.SendClicked(), null, imageButton.IsEnabled);
+                    Add("image button: " + imageButton.Source + Disabled(imageButton.IsEnabled), () => { imageButton.SendPressed(); imageButton.SendReleased(); imageButton.SendClicked(); }, null, imageButton.IsEnabled);
                     return;
                 case Entry entry:
                     Add($"entry{Quote(entry.Placeholder)}: " + (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text) + Disabled(entry.IsEnabled),
@@ -215,6 +215,9 @@ namespace NorveNex.Phone
                 case Image image:
                     if (tap != null)
                         Add("image: " + image.Source, () => tap.SendTapped(image));
+                    return;
+                case Xamarin.Forms.Maps.Map map:
+                    Add("map" + (map.VisibleRegion == null ? "" : FormattableString.Invariant($": {map.VisibleRegion.Center.Latitude:0.0####}, {map.VisibleRegion.Center.Longitude:0.0####}")));
                     return;
                 case WebView web:
                     Add("web: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? StripHtml(html.Html) : ""));
