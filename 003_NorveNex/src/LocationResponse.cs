@@ -26,6 +26,7 @@ public class LocationResponse : BaseResponse
     public string Phone;
     public string Email;
     public string SmsPhone;
+    public string WebsiteAddress;
     public LocationTimeZone TimeZone;
     public bool RespectDST;
     public List<LocationInfoResponseHours> Hours;
@@ -63,6 +64,7 @@ public class LocationResponse : BaseResponse
             QuariDorLocationID = AuthenticationLocationID,
             PhoneNumberWithExtension = Phone,
             SmsPhone = SmsPhone,
+            WebsiteAddress = WebsiteAddress,
             NorveNexRefillsAllowRecentlyFilled = Options.NorveNexRefillsAllowRecentlyFilled == 1,
             State = State,
             ZipCode = ZIP,

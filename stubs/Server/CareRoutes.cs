@@ -102,7 +102,9 @@ public static class CareRoutes
         {
             DataExchangeIdentifier = ph.DataExchangeIdentifier.ToString(), AuthenticationLocationID = ph.AuthenticationLocationID.ToString(),
             PatientPersonID = p?.RecordAt(ph.DataExchangeIdentifier)?.PioneerPersonID.ToString(), NorveNexPatientId = p?.NorveNexPatientID,
-            ph.Name, ph.AddressLine1, ph.AddressLine2, ph.City, ph.State, ph.ZIP, ph.ZIPPlus4, ph.Phone, ph.PhoneExtension, ph.Email, ph.SmsPhone, ph.WebsiteAddress,
+            ph.Name, ph.AddressLine1, ph.AddressLine2, ph.City, ph.State, ph.ZIP, ph.ZIPPlus4,
+            // The app reads the extension out of Phone ("number x extension").
+            Phone = string.IsNullOrEmpty(ph.PhoneExtension) ? ph.Phone : ph.Phone + " x" + ph.PhoneExtension, ph.PhoneExtension, ph.Email, ph.SmsPhone, ph.WebsiteAddress,
             TimeZone = new { TimeZoneID = 1, TimeZoneName = ph.TimeZone?.Name, UtcOffset = offset, QuariDorOffset = offset, ph.TimeZone?.Abbreviation, ID = 1, Label = ph.TimeZone?.Name, SortOrder = 1 },
             RespectDST = true,
             Hours = State.HoursLines(ph).Select(l => new { DaysApplicable = l.Days, HoursForDays = l.Hours }).ToList(),
@@ -113,6 +115,12 @@ public static class CareRoutes
             ph.CompanyID, ph.NCPDP, ph.NPI, FillPriorities = new object[0], LocationImageID = ph.Image?.ImageID, Key = ph.DataExchangeIdentifier.ToString(),
         };
     }
+
+    /// <summary>The phone's maps service (Android's geocoder): an address resolves to the pharmacies whose street, city, state and ZIP it names.</summary>
+    public static void MapGeocoder(RouteGroupBuilder g, State s) =>
+        g.MapGet("/geocode", (HttpRequest r) => Web.Json(s.Seed.Pharmacies
+            .Where(p => p.Latitude.HasValue && new[] { p.AddressLine1, p.City, p.State, p.ZIP }.All(part => (r.Query("address") ?? "").Contains(part ?? "", StringComparison.OrdinalIgnoreCase)))
+            .Select(p => new { p.Latitude, p.Longitude }).ToList()));
 
     static IResult Denied() => Web.Text("This patient is not in your account.", 403);
 
