@@ -11,6 +11,7 @@ using NorveNex.Models.ServiceRequests.PatientServices;
 using NorveNex.Models.ServiceRequests.PushNotifications;
 using NorveNex.Models.Messaging;
 using NorveNex.Models.Patients.Profile;
+using NorveNex.Models.Settings;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 
@@ -55,6 +56,7 @@ namespace NorveNex.UI.ReusableControls.PatientSelection
                     }
 
                     // We need to refresh the profile, because of adding this location, so everything else can line up
+                    await SettingsRequest.Settings();
                     await ProfileInfoManager.DownloadProfileInfo();
 
                     // indicate we are at this location
@@ -92,6 +94,7 @@ namespace NorveNex.UI.ReusableControls.PatientSelection
                     } else {
 
                         // We need to refresh the profile, because of adding this location, so everything else can line up
+                        await SettingsRequest.Settings();
                         await ProfileInfoManager.DownloadProfileInfo();
 
                         // Fetch recent messages
