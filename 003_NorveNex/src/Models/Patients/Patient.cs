@@ -157,15 +157,23 @@ namespace NorveNex.Models.Patients
 
         public bool IsInRealm() => GetRealmInstance() != null;
 
-        public async Task<string> Delete(Page currentPage)
+        public async Task<string> Delete(Page currentPage, Location location = null)
         {
-            var location = await GetLocation();
+            location = location ?? await GetLocation();
             if (await IsAtMultipleLocations())
             {
-                var response = await RemovePatientLocationRequest.Remove(PioneerPersonID, location.QuariDorLocationID, location.DataExchangeIdentifier);
+                var recordID = GetPioneerPersonID(location.DataExchangeIdentifier);
+                var response = await RemovePatientLocationRequest.Remove(recordID, location.QuariDorLocationID, location.DataExchangeIdentifier);
 
                 if (response.IsError)
                     return response.ErrorMessage;
+
+                // Another pharmacy's record: the patient stays at its own pharmacy, without this link and its messages.
+                if (!string.Equals(recordID, PioneerPersonID, StringComparison.OrdinalIgnoreCase))
+                {
+                    RealmManager.Remove(GetMessages(recordID, location.DataExchangeIdentifier).Concat<RealmObject>(Locations.Where(l => l.DataExchangeIdentifier == location.DataExchangeIdentifierGuid)).ToList());
+                    return null;
+                }
             }
             else
             {

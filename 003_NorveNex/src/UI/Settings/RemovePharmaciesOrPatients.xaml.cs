@@ -148,7 +148,7 @@ namespace NorveNex.UI.Settings
             //Delete each person registered at the pharmacy, stopping at the first error
             foreach (var person in personList)
             {
-                var errorMessage = await person.Delete(App.Current.MainPage);
+                var errorMessage = await person.Delete(App.Current.MainPage, locationToDelete);
 
                 if (errorMessage != null)
                 {
@@ -398,7 +398,7 @@ namespace NorveNex.UI.Settings
                         {
                             await DependencyService.Get<ILoadingScreen>()
                                 .ShowLoadingScreen(AppResources.RemoveMemberOrPharmacy_Deleting + patient.FullName + "...");
-                            var errorMessage = await patient.Delete(App.Current.MainPage);
+                            var errorMessage = await patient.Delete(App.Current.MainPage, CurrentLocation);
                             await DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
 
                             if (errorMessage != null)
