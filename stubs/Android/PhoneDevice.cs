@@ -336,7 +336,7 @@ namespace NorveNex.Phone
                 var stream = shown.Extras?.GetParcelable("android.intent.extra.STREAM") as Android.Net.Uri;
                 var line = $"[activity] {shown.Action ?? shown.ComponentType?.Name} {shown.DataString ?? stream?.FilePath}".TrimEnd();
                 if (code < 0)
-                    Print(line);
+                    Print(line + string.Concat(intent.Extras?.KeySet().Where(k => intent.GetStringExtra(k) != null).Select(k => $" {k}={intent.GetStringExtra(k)}") ?? new string[0]));
                 else
                     dialogs.Ask(line + " [ok] [ok FILE] [back]", choice =>
                     {

@@ -224,6 +224,9 @@ namespace NorveNex.Phone
                     if (tap != null || !inItem && image.Source != null)
                         Add("image: " + image.Source, tap == null ? (Action)null : () => tap.SendTapped(image));
                     return;
+                case Xamarin.Forms.Maps.Map map:
+                    Add("map" + (map.VisibleRegion == null ? "" : FormattableString.Invariant($": {map.VisibleRegion.Center.Latitude:0.0####}, {map.VisibleRegion.Center.Longitude:0.0####}")));
+                    return;
                 case WebView web:
                     Add("web: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? StripHtml(html.Html) : ""));
                     return;
