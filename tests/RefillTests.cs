@@ -141,7 +141,7 @@ namespace NorveNex.Tests
             phone.Send("tap " + (phone.Number("item: " + Text("RefillMedicationSelectionPage_InactiveButtonText") + " | " + Atorvastatin) + 1));
             phone.Tap("toolbar: " + Text("Done"));
 
-            Assert.Matches(Regex.Escape("group: " + Text("RefillMedicationSelectionPage_InactiveTitle")) + ".*\n.*" + Regex.Escape(Atorvastatin), phone.Screen);
+            Assert.Matches(Regex.Escape("group: " + Text("RefillMedicationSelectionPage_InactiveTitle")) + @"[^\n]*(\n[^\n]*link: \?)?\n.*" + Regex.Escape(Atorvastatin), phone.Screen);
             var atorvastatin = backend.State.Seed.Patients.SelectMany(p => p.Prescriptions).First(rx => rx["SecondaryNameLabel"]?.GetValue<string>() == "Atorvastatin");
             Assert.True(atorvastatin["PatientInactive"]?.GetValue<bool>());
 
