@@ -58,6 +58,7 @@ namespace NorveNex.Models
             MedicationDetail.RemoveMedicationImages();
             Messaging.Attachment.DeleteAttachmentsFromDisk();
             UserSession.WipeUserSession();
+            NorveNex.ServiceRequests.TokenManager.Reset();
             DependencyService.Get<ILocalNotificationService>().RemoveLocalNotifications();
             AppCenter.SetUserId(DeviceID.GetDeviceID());
             RealmManager.RemoveAll(false);

@@ -85,7 +85,8 @@ namespace NorveNex.Models.ServiceRequests
 
                 var message = new HttpRequestMessage(request.Method, WithParameters(request.Url, parameters));
                 var sent = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                foreach (var header in request.Headers ?? new Dictionary<string, string>())
+                // The last value set for a name wins: the token TokenManager adds after renewing it, over the one the headers were made with
+                foreach (var header in (request.Headers ?? new Dictionary<string, string>()).Reverse())
                 {
                     if (!string.IsNullOrEmpty(header.Value) && sent.Add(header.Key))
                         message.Headers.TryAddWithoutValidation(header.Key, header.Value);

@@ -48,6 +48,7 @@ namespace NorveNex.Models.ServiceRequests.Security
                     Token = response.Token,
                 };
                 UserSession.SetUserSession(newSession);
+                RefreshToken.Save(response.RefreshToken);
             }
 
             if(response.ResultCode == ServiceResult.NoErrors && !string.IsNullOrEmpty(response.ErrorMessage)) 
