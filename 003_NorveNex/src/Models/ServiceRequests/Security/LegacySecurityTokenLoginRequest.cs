@@ -19,6 +19,7 @@ namespace NorveNex.Models.ServiceRequests.Security {
 		public static async Task<AuthenticationResult> LegacySecurityTokenLogin (object securityToken) {
 			var loginResult = await ServiceRequestHandler.MakeServiceCall<AuthenticationResult>(new LegacySecurityTokenLoginRequest(), securityToken);
 			// Make sure to properly set userSession after you make a create session call. Keep it clean.
+			ValidateCredentialsRequest.ProcessAuthenticationResult(loginResult);
 
 			return loginResult;
 		}
