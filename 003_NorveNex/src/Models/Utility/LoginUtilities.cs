@@ -53,9 +53,10 @@ namespace NorveNex.Models.Utility
             {
                 if (!response.IsUserDataValid && response.ResultCode == ServiceResult.AccountInformationNotValid)
                 {
-                    await App.Current.MainPage.Navigation.PushAsync(new UI.LoginMain.ValidateAccount(() =>
+                    await App.Current.MainPage.Navigation.PushAsync(new UI.LoginMain.ValidateAccount(async (username) =>
                     {
-                        SettingsPinCreation("Downloading account information...", optInForAccountAuthentication);
+                        // The failed sign-in left no session: the validated account signs in again, which continues as a sign-in does
+                        await new UI.LoginMain.LoginController().CheckUsersCredentials(username, password);
                     }));
 
                     return true;

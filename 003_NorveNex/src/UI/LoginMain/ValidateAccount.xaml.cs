@@ -25,16 +25,16 @@ namespace NorveNex.UI.LoginMain
     {
         /// <summary>
         /// Supplied by the creator and invoked only after a validation request returns without
-        /// error; it receives no result data.
+        /// error; it receives the username that was validated.
         /// </summary>
-        System.Action ReturnAction;
+        System.Action<string> ReturnAction;
        
         /// <summary>
         /// Index 0 holds the username entry and index 1 the code entry; both slots stay null until
         /// GetEVVORIOLabeledEntryControls fills them.
         /// </summary>
         EVVORIOLabeledEntryControl[] LabeledEntryArray = new EVVORIOLabeledEntryControl[2];
-        public ValidateAccount(Action action) : base(null)
+        public ValidateAccount(Action<string> action) : base(null)
         {
             InitializeComponent();
             this.ReturnAction = action;
@@ -148,7 +148,7 @@ namespace NorveNex.UI.LoginMain
             else
             {
                 await response.ShowMessages(this);
-                ReturnAction.Invoke();
+                ReturnAction.Invoke(username);
             }
             return null;
 
