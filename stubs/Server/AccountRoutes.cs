@@ -9,7 +9,7 @@ public static class AccountRoutes
     public const int Success = 1, UsernamePasswordIncorrect = 5, UsernameNotFound = 10, UsernameFailedValidation = 14, EmailInUse = 18,
         PasswordFailedValidation = 22, PasswordNewMatchesOld = 23, RegistrationCodeInvalid = 34, UserNotFound = 39,
         AuthenticationTokenInvalid = 47, PatientNotFound = 58, PatientUserAlreadyExists = 59, EmailValidateTokenInvalid = 92,
-        UsernameInUse = 133;
+        UsernameInUse = 133, MigrateLegacyUser = 136;
     // Members the app uses but the framework enum does not declare yet: sent by name (Newtonsoft reads enum names).
     public const string RecordUpdated = "RecordUpdated", AccountInformationNotValid = "AccountInformationNotValid";
 
@@ -77,6 +77,24 @@ public static class AccountRoutes
         };
     }
 
+    /// <summary>The AuthenticationResult of a previous app's account: 136 with its data, for the upgrade wizard.</summary>
+    static object LegacyResult(State s, LegacyAccount l)
+    {
+        var (patient, record) = s.Person(l.PersonID, l.DataExchangeIdentifier);
+        return new
+        {
+            ResultCode = MigrateLegacyUser, Succeeded = false, ErrorCodes = new[] { MigrateLegacyUser }, UserMessage = "Your account needs to be upgraded.",
+            UserData = new
+            {
+                GlobalUserID = l.GlobalUserID.ToString(), UserName = l.Username, patient.FirstName, patient.LastName, EmailAddress = l.Email, SMSPhone = l.SmsPhone,
+                ValidationPhoneNumbers = ValidationNumbers(record), PrimaryPersonID = l.PersonID.ToString(), PrimaryDataExchangeIdentifier = l.DataExchangeIdentifier.ToString(),
+            },
+            UserBornOn = patient.BornOn, IsGlobalIDUsernameNotInUse = s.AccountByName(l.Username) == null,
+            IsUsernameValidForGlobalID = s.BreaksRule("UsernameValidationRule", l.Username, "Username") == null,
+            AuthenticationLocationID = s.Pharmacy(l.DataExchangeIdentifier)?.AuthenticationLocationID.ToString(),
+        };
+    }
+
     static string Sub(string html, string pharmacyName) => html?.Replace("#PharmacyName#", pharmacyName ?? "your pharmacy");
 
     static Code LiveCode(State s, Guid? personId, Guid? dei) =>
@@ -93,6 +111,8 @@ public static class AccountRoutes
         {
             var b = await Web.Body(r);
             var a = s.AccountByName(b.Str("Username"));
+            if (a == null && s.Legacy(l => string.Equals(l.Username, b.Str("Username")?.Trim(), StringComparison.OrdinalIgnoreCase)) is LegacyAccount legacy && legacy.Password == b.Str("Password"))
+                return Web.Json(LegacyResult(s, legacy));
             if (a == null)
                 return Web.Json(new { ResultCode = UsernameNotFound, Succeeded = false, UserMessage = BadLogin, ErrorCodes = new[] { 5 } });
             if (!State.CheckPassword(a, b.Str("Password")))
@@ -106,8 +126,17 @@ public static class AccountRoutes
             return Web.Json(SignedIn(s, a));
         });
 
-        g.MapPost("/app/legacytoken", () =>
-            Web.Json(new { ResultCode = AuthenticationTokenInvalid, Succeeded = false, UserMessage = "No account from a previous app was found.", ErrorCodes = new[] { 1 } }));
+        g.MapPost("/app/legacytoken", async (HttpRequest r) =>
+        {
+            string token = (await Web.Body(r)).Str("SecurityToken");
+            var legacy = s.Seed.LegacyAccounts.FirstOrDefault(l => token != null && l.SecurityToken == token);
+            // An upgraded account signs in as the account made from it; one not yet upgraded is to be upgraded.
+            if (legacy != null && s.AccountForPatient(s.Person(legacy.PersonID).Patient.NorveNexPatientID) is Account upgraded)
+                return Web.Json(SignedIn(s, upgraded));
+            if (legacy != null && !legacy.Upgraded)
+                return Web.Json(LegacyResult(s, legacy));
+            return Web.Json(new { ResultCode = AuthenticationTokenInvalid, Succeeded = false, UserMessage = "No account from a previous app was found.", ErrorCodes = new[] { 1 } });
+        });
 
         g.MapGet("/account/getuserinfo", (HttpRequest r) =>
         {
@@ -338,6 +367,8 @@ public static class AccountRoutes
             patient.Linked.Clear();
             patient.Linked.Add(record.DataExchangeIdentifier);
             if (a.AcceptedSmsTermsID > 0) record.SmsTermsAccepted = true;
+            if (b.Bool("IsNorveNexLegacyAccount") == true && s.Legacy(l => string.Equals(l.Username, b.Str("LegacyUsername"), StringComparison.OrdinalIgnoreCase)) is LegacyAccount upgraded)
+                upgraded.Upgraded = true;
             code.Consumed = true;
             return Web.Json(new { Result = Success, Data = SignedIn(s, a) });
         });
@@ -544,6 +575,16 @@ public static class AccountRoutes
             {
                 ResponseType = 4, LocationChoiceDetails = new[] { Detail(primary) }, GlobalUserID = account.GlobalUserID, Username = account.Username,
                 EmailAddress = account.Email, SmsTermsAccepted = account.AcceptedSmsTermsID >= s.SmsTermsID, ValidationPhoneNumbers = ValidationNumbers(primary.Record),
+            });
+        }
+        if (s.Legacy(l => matches.Any(m => m.Record.PioneerPersonID == l.PersonID)) is LegacyAccount legacy)
+        {
+            // A previous app's account, not upgraded yet.
+            var found = matches.First(m => m.Record.PioneerPersonID == legacy.PersonID);
+            return Adv(new
+            {
+                ResponseType = 5, LocationChoiceDetails = new[] { Detail(found) }, GlobalUserID = legacy.GlobalUserID, Username = legacy.Username,
+                EmailAddress = legacy.Email, SmsTermsAccepted = found.Record.SmsTermsAccepted, ValidationPhoneNumbers = ValidationNumbers(found.Record),
             });
         }
         return Adv(new

@@ -13,6 +13,7 @@ public class Seed
     public List<LegalDoc> LegalDocuments { get; set; } = new();
     public List<Pharmacy> Pharmacies { get; set; } = new();
     public List<Patient> Patients { get; set; } = new();
+    public List<LegacyAccount> LegacyAccounts { get; set; } = new();
 }
 
 public class Config
@@ -132,6 +133,21 @@ public class PersonRecord
 
 public class PhoneSeed { public Guid PatientPhoneID { get; set; } public string PhoneNumber { get; set; } public string Type { get; set; } }
 
+/// <summary>An account of the previous app: sign-in answers 136 (to be upgraded) until an account is created from it.</summary>
+public class LegacyAccount
+{
+    public Guid GlobalUserID { get; set; }
+    public string Username { get; set; }
+    public string Password { get; set; }
+    public Guid PersonID { get; set; }
+    public Guid DataExchangeIdentifier { get; set; }
+    public string Email { get; set; }
+    public string SmsPhone { get; set; }
+    /// <summary>The security token the previous app left on its phone.</summary>
+    public string SecurityToken { get; set; }
+    public bool Upgraded { get; set; }
+}
+
 // ---- Runtime records ----
 
 public class Account
@@ -216,6 +232,7 @@ public sealed class State
     public Account AccountByName(string username) =>
         Accounts.FirstOrDefault(a => string.Equals(a.Username, username?.Trim(), StringComparison.OrdinalIgnoreCase));
     public Account AccountForPatient(Guid id) => Accounts.FirstOrDefault(a => a.NorveNexPatientID == id);
+    public LegacyAccount Legacy(Func<LegacyAccount, bool> match) => Seed.LegacyAccounts.FirstOrDefault(l => !l.Upgraded && match(l));
 
     /// <summary>The account holder's family group: the owner first, then the members.</summary>
     public List<Patient> Group(Account a) =>
