@@ -82,7 +82,12 @@ namespace NorveNex.Tests
             return Screen = ReadUntilBlank();
         }
 
-        public string Send(params string[] commands) => commands.Select(c => Send(c)).Last();
+        public string Send(params string[] commands)
+        {
+            foreach (var command in commands)
+                Send(command);
+            return Screen;
+        }
 
         /// <summary>The number the device gave the first element whose line contains the text.</summary>
         public int Number(string text)
