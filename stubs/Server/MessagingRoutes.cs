@@ -274,6 +274,7 @@ public static class MessagingRoutes
             var device = Device(s, id);
             device["Status"] = b.DeepClone();
             device["StatusOn"] = DateTimeOffset.UtcNow.ToString("o");
+            device["FirstInstalledVersion"] = r.Header("evvorio-app.FirstInstalledVersion");
             if (b.Bool("IsLoggingOut") == true) { device["Persons"] = new JsonArray(); device.Remove("AccountID"); }
             return Web.Json(new { Successful = true, HasNotificationToken = device.Str("Token") != null, TimeOfLastUpdate = DateTimeOffset.UtcNow });
         });
