@@ -25,7 +25,7 @@ namespace NorveNex.Tests
         {
             await RegisterJane(backend);
             var phone = new Phone(backend);
-            phone.Tap("tap: " + StartTests.Text("MainMenu_ButtonText"));
+            phone.Tap("tap: " + StartupTests.Text("MainMenu_ButtonText"));
             phone.Type("entry \"Username\"", Username);
             phone.Type("entry \"Password\"", Password);
             phone.Tap("tap: Login");
