@@ -7,7 +7,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using NorveNex.Server;
 using Xunit;
-using static NorveNex.Tests.StartTests;
+using static NorveNex.Tests.StartupTests;
 
 namespace NorveNex.Tests
 {

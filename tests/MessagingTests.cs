@@ -15,7 +15,7 @@ namespace NorveNex.Tests
     /// </summary>
     public class MessagingTests
     {
-        static string Text(string key) => StartTests.Text(key);
+        static string Text(string key) => StartupTests.Text(key);
 
         /// <summary>The pharmacist's reply into Jane's conversation at Lakeside.</summary>
         static async Task Reply(Backend backend, object extra)

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using NorveNex.Server;
 using Xunit;
-using static NorveNex.Tests.StartTests;
+using static NorveNex.Tests.StartupTests;
 
 namespace NorveNex.Tests
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
-using static NorveNex.Tests.StartTests;
+using static NorveNex.Tests.StartupTests;
 
 namespace NorveNex.Tests
 {
