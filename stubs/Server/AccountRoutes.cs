@@ -11,7 +11,10 @@ public static class AccountRoutes
         AuthenticationTokenInvalid = 47, PatientNotFound = 58, PatientUserAlreadyExists = 59, EmailValidateTokenInvalid = 92,
         UsernameInUse = 133;
     // Members the app uses but the framework enum does not declare yet: sent by name (Newtonsoft reads enum names).
-    public const string RecordUpdated = "RecordUpdated", AccountInformationNotValid = "AccountInformationNotValid";
+    public const string RecordUpdated = "RecordUpdated", AccountInformationNotValid = "AccountInformationNotValid",
+        FrameworkAccountHasBeenUsed = "Framework_AccountHasBeenUsed", FrameworkAccountNotAuthenticated = "Framework_AccountNotAuthenticated",
+        FrameworkAccountNotFound = "Framework_AccountNotFound", FrameworkUniqueUsernameIsRequired = "Framework_UniqueUsernameIsRequired",
+        FrameworkUsernameIsNotLongEnough = "Framework_UsernameIsNotLongEnough";
 
     const string BadLogin = "Incorrect username or password.";
 
@@ -342,6 +345,41 @@ public static class AccountRoutes
             return Web.Json(new { Result = Success, Data = SignedIn(s, a) });
         });
 
+        // The older one-page registration form: the rules as single patterns, availability, an existing account, security questions.
+        g.MapGet("/Account/GetUserDataValidationSettings", () =>
+        {
+            var reg = s.Config.Registration;
+            return Web.Json(new
+            {
+                UsernameValidators = Validators(reg.Obj("UsernameValidationRule"), "Username"), PasswordValidators = Validators(reg.Obj("PasswordValidationRule"), "Password"),
+                EmailValidators = Validators(reg.Obj("EmailValidationRule"), "Email"), MaxEmailLength = reg.Obj("EmailValidationRule").Int("MaximumLength") ?? 255,
+                RegexPhone = reg.Obj("CellPhoneValidationRule").Objs("Validations").FirstOrDefault()?.Str("Regex"),
+                SecurityQuestionCount = s.Config.SecurityQuestions?.Count ?? 0, MinimumUserAge = reg.Int("MinimumUserAge") ?? 0,
+            });
+        });
+
+        g.MapPost("/Account/CanRegisterAsUser", async (HttpRequest r) =>
+        {
+            var b = await Web.Body(r);
+            string username = b.Str("username")?.Trim();
+            var a = s.AccountByName(username);
+            string code = a != null
+                ? (!State.CheckPassword(a, b.Str("password")) ? FrameworkUniqueUsernameIsRequired : a.EmailValidated ? FrameworkAccountHasBeenUsed : FrameworkAccountNotAuthenticated)
+                : (username?.Length ?? 0) < (s.Config.Registration.Obj("UsernameValidationRule").Int("MinimumLength") ?? 1) ? FrameworkUsernameIsNotLongEnough : null;
+            return Web.Json(new { Codes = new object[] { new { Result = code ?? (object)Success } }, Data = new object[0] });
+        });
+
+        g.MapPost("/Account/CheckExistingUser", async (HttpRequest r) =>
+        {
+            var b = await Web.Body(r);
+            var a = s.AccountByName(b.Str("username")?.Trim());
+            if (a == null) return Web.Json(new { Codes = new[] { new { Result = FrameworkAccountNotFound, Message = "We could not find that account." } }, ErrorTextAdditional = "We could not find that account." });
+            if (!State.CheckPassword(a, b.Str("password"))) return ListFail(UsernamePasswordIncorrect, BadLogin);
+            return ListOk(new { UserID = a.GlobalUserID, Username = a.Username, EmailAddress = a.Email, SecurityQuestions = new object[0] });
+        });
+
+        g.MapPost("/Account/GetSecurityQuestions", () => Web.Json(s.Config.SecurityQuestions ?? new JsonArray()));
+
         // The newer (hosted sign-in) wizard: link the pharmacy patient, then the signed-in account to it.
         g.MapPost("/Patients", async (HttpRequest r) =>
         {
@@ -506,6 +544,16 @@ public static class AccountRoutes
         IsGroupOwner = p.NorveNexPatientID == a.NorveNexPatientID, IsGroupMember = p.NorveNexPatientID != a.NorveNexPatientID,
         GroupNorveNexPatientIDs = group.Select(x => x.NorveNexPatientID).ToList(),
     };
+
+    /// <summary>A registration rule as the one pattern the older form checks (length and each validation as look-aheads), with its message.</summary>
+    static object[] Validators(JsonObject rule, string field)
+    {
+        int min = rule.Int("MinimumLength") ?? 1, max = rule.Int("MaximumLength") ?? 255;
+        var checks = rule.Objs("Validations").ToList();
+        string message = string.Join(" ", checks.Select(v => v.Str("ErrorMessage")).Prepend($"{field} must be {min} to {max} characters."));
+        return new object[] { new { ValidationTypeID = checks.FirstOrDefault()?.Int("ValidationTypeID") ?? 0, UserMessage = message, ErrorMessage = message,
+            Regex = $"^(?=.{{{min},{max}}}$)" + string.Concat(checks.Select(v => $"(?=.*?(?:{v.Str("Regex")}))")) } };
+    }
 
     /// <summary>Registration look-up: the person's pharmacy records by name and birth date, narrowed by pharmacy and cell phone.</summary>
     static IResult Lookup(State s, JsonObject b)

@@ -29,6 +29,7 @@ public class Config
     public JsonObject LatestVersionInfo { get; set; }
     public JsonObject Registration { get; set; }
     public JsonObject SmsTerms { get; set; }
+    public JsonArray SecurityQuestions { get; set; }
     public JsonArray PickupTimeOptions { get; set; }
 }
 
