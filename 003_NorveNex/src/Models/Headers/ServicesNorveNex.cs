@@ -19,7 +19,7 @@ namespace NorveNex.Models.Headers
             {
                 {"evvorio-app.id", deviceInfo.ApplicationID},
                 {"norvenex_mobile_ss", "YOUR_MOBILE_SHARED_SECRET" },
-                {"evvorio_dei", userSession?.UserData.PrimaryDataExchangeIdentifier},
+                {"evvorio_dei", userSession?.UserData?.PrimaryDataExchangeIdentifier},
                 {"evvorio-device.culture", System.Globalization.CultureInfo.CurrentCulture?.ToString()}
                 
             };
