@@ -63,7 +63,7 @@ namespace NorveNex.Tests
         }
 
         /// <summary>The device program as its own build left it (with its own dependencies).</summary>
-        static string DevicePath()
+        internal static string DevicePath()
         {
             var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             var root = output;
