@@ -25,7 +25,7 @@ namespace NorveNex.Tests
     /// </summary>
     public class RegistrationTests
     {
-        static string Text(string key) => StartTests.Text(key);
+        static string Text(string key) => StartupTests.Text(key);
 
         /// <summary>Main Menu button 3 through the wizard's identity pages to the page that shows Jane's username.</summary>
         static void RecoverJane(Phone phone)
