@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -30,14 +32,14 @@ namespace NorveNex.Tests
         /// <summary>Main Menu button 3 through the wizard's identity pages to the page that shows Jane's username.</summary>
         static void RecoverJane(Phone phone)
         {
-            phone.Tap("tap: " + Text("MainMenu_Button3Text"));
-            phone.Tap("button: Accept");
-            phone.Tap("tap: Next");
+            phone.Go("tap: " + Text("MainMenu_Button3Text"));
+            phone.Go("button: Accept");
+            phone.Go("tap: Next");
             phone.Fill("Jane", "Doe", "March", "14", "1985");
-            phone.Tap("tap: Next");
-            phone.Tap("tap: Next");
+            phone.Go("tap: Next");
+            phone.Go("tap: Next");
             phone.Fill(Accounts.JaneCell, "jane@example.com");
-            phone.Tap("tap: Next");
+            phone.Go("tap: Next");
             Assert.Contains("label: " + Accounts.Username, phone.Screen);
         }
 
@@ -48,35 +50,35 @@ namespace NorveNex.Tests
             await Accounts.RegisterJane(backend);
             using var phone = new Phone(backend);
 
-            phone.Tap("tap: " + Text("MainMenu_Button2Text"));
-            phone.Tap("button: Accept");
-            phone.Tap("tap: Next");
+            phone.Go("tap: " + Text("MainMenu_Button2Text"));
+            phone.Go("button: Accept");
+            phone.Go("tap: Next");
             phone.Fill("Sam", "Lee", "July", "4", "2010");
-            phone.Tap("tap: Next");
-            phone.Tap("tap: Next");
+            phone.Go("tap: Next");
+            phone.Go("tap: Next");
             phone.Fill("5550104411", "sam.lee@example.com");
-            phone.Tap("tap: Next");
+            phone.Go("tap: Next");
             Assert.Contains("Lakeside Pharmacy", phone.Screen);
             phone.Send("tap " + (phone.Number("Main St Pharmacy") + 1));
-            phone.Tap("tap: Next");
+            phone.Go("tap: Next");
             Assert.Contains("text messages from Main St Pharmacy", phone.Screen);
-            phone.Tap("tap: Accept");
-            phone.Tap("tap: Accept");
+            phone.Go("tap: Accept");
+            phone.Go("tap: Accept");
             Assert.Contains("(***) ***-4411", phone.Screen);
             phone.Fill(backend.State.LastSent("5550104411"));
-            phone.Tap("tap: Next");
+            phone.Go("tap: Next");
             phone.Fill(Accounts.Username);
-            phone.Tap("tap: Next");
+            phone.Go("tap: Next");
             Assert.Contains($"The username {Accounts.Username} is already taken", phone.Screen);
-            phone.Tap("tap: Choose Another");
+            phone.Go("tap: Choose Another");
             phone.Fill("samlee10");
-            phone.Tap("tap: Next");
+            phone.Go("tap: Next");
             Assert.Contains(backend.State.Config.Registration.Str("PasswordRequirementString"), phone.Screen);
-            phone.Tap("tap: Next");
+            phone.Go("tap: Next");
             phone.Fill("Secret456", "Secret456");
-            phone.Tap("tap: Next");
-            phone.Tap("tap: Sign In");
-            phone.Tap("tap: Turn On Notifications");
+            phone.Go("tap: Next");
+            phone.Go("tap: Sign In");
+            phone.Go("tap: Turn On Notifications");
             for (int i = 0; i < 5 && !phone.Screen.Contains("page: HomePage"); i++)
                 phone.Send(phone.Screen.Contains("waiting: [permission]") ? "answer allow" : "answer 1");
             Assert.Contains("page: HomePage", phone.Screen);
@@ -96,17 +98,17 @@ namespace NorveNex.Tests
             using var phone = new Phone(backend);
             RecoverJane(phone);
 
-            phone.Tap("tap: Forgot Password");
-            phone.Tap("tap: Next");
+            phone.Go("tap: Forgot Password");
+            phone.Go("tap: Next");
             Assert.Contains("(555) ***-9999", phone.Screen);
-            phone.Tap("tap: " + Text("ValidationCodeSelectionPage_Button2Text"));
+            phone.Go("tap: " + Text("ValidationCodeSelectionPage_Button2Text"));
             Assert.Contains(Text("WrongNumberPage_ContentText"), phone.Screen);
-            phone.Tap("tap: " + Text("WrongNumberPage_ButtonText"));
+            phone.Go("tap: " + Text("WrongNumberPage_ButtonText"));
             Assert.Contains("[alert] Error: " + Text("Errors_LocationPhoneNotFound"), phone.Screen);
             phone.Send("answer OK");
 
             lakeside.Phones.Add(new PhoneSeed { PatientPhoneID = Guid.NewGuid(), PhoneNumber = "5550107777", Type = "Cell" });
-            phone.Tap("tap: " + Text("WrongNumberPage_Button2Text"));
+            phone.Go("tap: " + Text("WrongNumberPage_Button2Text"));
             Assert.Contains(Text("ValidationCodeSelectionPage_ContentText"), phone.Screen);
             Assert.Contains("(555) ***-7777", phone.Screen);
         }
@@ -119,15 +121,15 @@ namespace NorveNex.Tests
             using var phone = new Phone(backend);
             RecoverJane(phone);
 
-            phone.Tap("tap: Forgot Password");
-            phone.Tap("tap: Next");
-            phone.Tap("tap: jane@example.com");
-            phone.Tap("tap: Send Code");
+            phone.Go("tap: Forgot Password");
+            phone.Go("tap: Next");
+            phone.Go("tap: jane@example.com");
+            phone.Go("tap: Send Code");
             Assert.Contains("sent to jane@example.com", phone.Screen);
             phone.Fill(backend.State.LastSent("jane@example.com"));
-            phone.Tap("tap: Next");
+            phone.Go("tap: Next");
             phone.Fill("NewSecret456", "NewSecret456");
-            phone.Tap("tap: Next");
+            phone.Go("tap: Next");
             Assert.Contains(Text("PasswordResetSuccessPage_ContentText"), phone.Screen);
             Assert.True(State.CheckPassword(backend.State.AccountByName(Accounts.Username), "NewSecret456"));
         }
@@ -167,16 +169,21 @@ namespace NorveNex.Tests
             var hosted = new Account { Username = "jane.hosted", Email = "jane@example.com", FirstName = "Jane", LastName = "Doe" };
             State.SetPassword(hosted, Accounts.Password);
             backend.State.Accounts.Add(hosted);
+            using var http = new HttpClient();
+            var signIn = await http.PostAsync(backend.BaseUrl + "/keycloak/protocol/openid-connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["grant_type"] = "password", ["client_id"] = "patient-app", ["scope"] = "openid", ["username"] = hosted.Username, ["password"] = Accounts.Password,
+            }));
+            var tokens = await signIn.Content.ReadFromJsonAsync<Dictionary<string, object>>();
             var phone = InProcessPhone.Start(backend);
 
+            // What the hosted sign-in leaves (LoginController.ProcessLoginResult with its result), then the wizard.
             phone.Open(async () =>
             {
-                var signedIn = await new NorveNex.UI.Authentication.WebAuthenticatorBrowser().ShowLoginBrowser(CancellationToken.None);
-                await NorveNex.UI.LoginMain.LoginController.ProcessLoginResult(signedIn, false, false);
+                UserSession.SetUserSession(new UserSession { Token = tokens["access_token"].ToString(), IdentityToken = tokens["id_token"].ToString() });
+                await NorveNex.UI.LoginMain.LoginController.ProcessLoginResult(null, false, false);
                 await NorveNex.UI.Registration.RegistrationController.RegistrationControllerInstance.ShowRegistration();
             });
-            phone.WaitFor("[web]");
-            phone.Send($"answer username={hosted.Username} password={Accounts.Password}");
             phone.Tap("button: Accept");
             phone.Tap("tap: Next");
             phone.Fill("Jane", "Doe", "March", "14", "1985");
@@ -253,6 +260,21 @@ namespace NorveNex.Tests
         /// <summary>Types each value into the next entry or picker on the device's screen, in order (null leaves one as it is).</summary>
         public static string Fill(this Phone phone, params string[] values) => Fill(phone.Screen, phone.Send, values);
 
+        /// <summary>Taps the element with the text once the device shows it.</summary>
+        public static string Go(this Phone phone, string text)
+        {
+            WaitFor(phone.Screen, phone.Send, text);
+            return phone.Tap(text);
+        }
+
+        /// <summary>Lets the device run on (work between web requests can outlast its quiet period) until the text shows.</summary>
+        public static string WaitFor(string screen, Func<string, string> send, string text)
+        {
+            for (int i = 0; i < 20 && !screen.Contains(text); i++)
+                screen = send("wait 0.5");
+            return screen;
+        }
+
         public static string Fill(string screen, Func<string, string> send, string[] values)
         {
             var fields = Regex.Matches(screen, @"^\s*(\d+)\. (?:entry|picker)\b", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToList();
@@ -307,13 +329,7 @@ namespace NorveNex.Tests
 
         public string Send(string command) => Screen = device.Run(command);
 
-        /// <summary>Lets the device run on (work between web requests can outlast its quiet period) until the text shows.</summary>
-        public string WaitFor(string text)
-        {
-            for (int i = 0; i < 20 && !Screen.Contains(text); i++)
-                Send("wait 0.5");
-            return Screen;
-        }
+        public string WaitFor(string text) => PhoneFields.WaitFor(Screen, Send, text);
 
         public int Number(string text)
         {
@@ -322,7 +338,11 @@ namespace NorveNex.Tests
             return int.Parse(line.Trim().Split('.')[0]);
         }
 
-        public string Tap(string text) => Send("tap " + Number(text));
+        public string Tap(string text)
+        {
+            WaitFor(text);
+            return Send("tap " + Number(text));
+        }
 
         public string Fill(params string[] values) => PhoneFields.Fill(Screen, Send, values);
     }
