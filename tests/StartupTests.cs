@@ -211,13 +211,26 @@ namespace NorveNex.Tests
         public async Task TheLegacyTokenOnTheDeviceSignsInOnTheFirstMainMenu()
         {
             await using var backend = await Backend.Start();
+            // Maria's account was upgraded (from another device) through the registration routes
+            using (var http = new HttpClient { BaseAddress = new Uri(backend.BaseUrl + "/services/") })
+            {
+                var person = new { PersonID = "b7d2e4a1-6c3f-4e8b-a951-2f0c8d7e3b64", DataExchangeIdentifier = "9531985d-5d9d-49f8-9818-e811892f902b" };
+                (await http.PostAsJsonAsync("Account/ValidationCode/Send/v2", person)).EnsureSuccessStatusCode();
+                var code = backend.State.LastSent("5550109944");
+                (await http.PostAsJsonAsync("Account/RegistrationCode/validate", new { person.PersonID, person.DataExchangeIdentifier, RegistrationCode = code })).EnsureSuccessStatusCode();
+                (await http.PostAsJsonAsync("users", new
+                {
+                    person.PersonID, person.DataExchangeIdentifier, RegistrationCode = code, Username = "mgarcia", Password = "Garden2024",
+                    SMSPhone = "5550109944", TermsOfUseID = 3, SmsTermsID = 4, IsNorveNexLegacyAccount = true, LegacyUsername = "mgarcia",
+                })).EnsureSuccessStatusCode();
+            }
             var dataDir = Directory.CreateTempSubdirectory("norvenex-").FullName;
-            File.WriteAllText(Path.Combine(dataDir, "LegacySecurityToken.json"), "{\"SecurityToken\": \"legacy-7f3a9c2e5b1d4e8a\"}");
+            var token = Path.Combine(dataDir, "LegacySecurityToken.json");
+            File.WriteAllText(token, "{\"SecurityToken\": \"legacy-7f3a9c2e5b1d4e8a\"}");
             using var phone = new Phone(backend, dataDir);
 
-            // not upgraded yet: the same answer as the old password's sign-in (J05)
-            Assert.Contains(Text("SecurityUpgradeNoticeExplanationPage_ContentText"), phone.Screen);
-            Assert.True(File.Exists(Path.Combine(dataDir, "LegacySecurityToken.json")));
+            Assert.Contains("page: NotificationPermissions", phone.Screen);
+            Assert.False(File.Exists(token));
         }
 
         [Fact]
@@ -291,6 +304,7 @@ namespace NorveNex.Tests
                     catch (InvalidOperationException)
                     {
                     }
+                    Thread.Sleep(1);
                 }
                 Thread.Sleep(50);
                 state.Config.TokenLifetimeMinutes = 720;
@@ -315,6 +329,15 @@ namespace NorveNex.Tests
             Assert.Contains("[alert] " + Text("ForceLogoutTitle") + ": " + Text("ForceLogoutMessage"), phone.Screen);
             phone.Send("answer 1", "answer 1");
             Assert.Contains("page: MainMenu", phone.Screen);
+
+            // signed in again, the new session's tokens are used
+            backend.State.Config.TokenLifetimeMinutes = 720;
+            backend.State.Config.RefreshTokenLifetimeDays = 30;
+            phone.Tap("tap: " + Text("MainMenu_ButtonText"));
+            phone.Type("entry \"Username\"", Accounts.Username);
+            phone.Type("entry \"Password\"", Accounts.Password);
+            phone.Tap("tap: Login");
+            Assert.Contains("page: NotificationPermissions", phone.Screen);
         }
     }
 }
