@@ -63,7 +63,7 @@ namespace NorveNex.Tests
         }
 
         /// <summary>The device program as its own build left it (with its own dependencies).</summary>
-        static string DevicePath()
+        internal static string DevicePath()
         {
             var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             var root = output;
@@ -82,17 +82,18 @@ namespace NorveNex.Tests
             return Screen = ReadUntilBlank();
         }
 
-        public string Send(params string[] commands)
-        {
-            foreach (var command in commands)
-                Send(command);
-            return Screen;
-        }
+        public string Send(params string[] commands) => commands.Select(c => Send(c)).ToList().Last();
 
         /// <summary>The number the device gave the first element whose line contains the text.</summary>
         public int Number(string text)
         {
-            var line = Screen.Split('\n').FirstOrDefault(l => l.Contains(text) && System.Text.RegularExpressions.Regex.IsMatch(l, @"^\s+\d+\."));
+            string Find() => Screen.Split('\n').FirstOrDefault(l => l.Contains(text) && System.Text.RegularExpressions.Regex.IsMatch(l, @"^\s+\d+\."));
+            var line = Find();
+            for (int i = 0; line == null && i < 5; i++)
+            {
+                Send("wait 1"); // a slow machine may still be on its way to the page
+                line = Find();
+            }
             Assert.True(line != null, $"no element with '{text}' on:\n{Screen}");
             return int.Parse(line.Trim().Split('.')[0]);
         }

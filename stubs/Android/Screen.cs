@@ -119,6 +119,14 @@ namespace NorveNex.Phone
             throw new FormatException($"\"{text}\" is not one of the picker's items");
         }
 
+        /// <summary>A finger's tap on a button: pressed, released, clicked.</summary>
+        static void Press(IButtonController button)
+        {
+            button.SendPressed();
+            button.SendReleased();
+            button.SendClicked();
+        }
+
         static TapGestureRecognizer TapOf(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
 
         /// <summary>The label's text as shown: spans joined, markup (TextType Html) stripped.</summary>
@@ -165,7 +173,7 @@ namespace NorveNex.Phone
 
         void Walk(Element element)
         {
-            if (element == null || element is VisualElement visual && !visual.IsVisible)
+            if (element == null || element is VisualElement visual && (!visual.IsVisible || visual.HeightRequest == 0)) // a view asked to be 0 high shows nothing
                 return;
             var tap = element is View view ? TapOf(view) : null;
             switch (element)
@@ -177,10 +185,10 @@ namespace NorveNex.Phone
                         Add("link: " + span.Text, () => span.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(label));
                     return;
                 case Button button:
-                    Add("button: " + button.Text + Disabled(button.IsEnabled), () => button.SendClicked(), null, button.IsEnabled);
+                    Add("button: " + button.Text + Disabled(button.IsEnabled), () => Press(button), null, button.IsEnabled);
                     return;
                 case ImageButton imageButton:
-                    Add("image button: " + imageButton.Source + Disabled(imageButton.IsEnabled), () => imageButton.SendClicked(), null, imageButton.IsEnabled);
+                    Add("image button: " + imageButton.Source + Disabled(imageButton.IsEnabled), () => Press(imageButton), null, imageButton.IsEnabled);
                     return;
                 case Entry entry:
                     Add($"entry{Quote(entry.Placeholder)}: " + (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text) + Disabled(entry.IsEnabled),
@@ -213,8 +221,11 @@ namespace NorveNex.Phone
                         Add("busy");
                     return;
                 case Image image:
-                    if (tap != null)
-                        Add("image: " + image.Source, () => tap.SendTapped(image));
+                    if (tap != null || !inItem && image.Source != null)
+                        Add("image: " + image.Source, tap == null ? (Action)null : () => tap.SendTapped(image));
+                    return;
+                case Xamarin.Forms.Maps.Map map:
+                    Add("map" + (map.VisibleRegion == null ? "" : FormattableString.Invariant($": {map.VisibleRegion.Center.Latitude:0.0####}, {map.VisibleRegion.Center.Longitude:0.0####}")));
                     return;
                 case WebView web:
                     Add("web: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? StripHtml(html.Html) : ""));
@@ -251,6 +262,8 @@ namespace NorveNex.Phone
                 {
                     var group = items.GetGroup(g);
                     Add("group: " + Gather(group.HeaderContent));
+                    if (group.HeaderContent is ViewCell header)
+                        WalkInside(header.View);
                     for (int i = 0; i < group.Count; i++)
                     {
                         int groupIndex = g, index = i;

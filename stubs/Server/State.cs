@@ -30,6 +30,7 @@ public class Config
     public JsonObject LatestVersionInfo { get; set; }
     public JsonObject Registration { get; set; }
     public JsonObject SmsTerms { get; set; }
+    public JsonArray SecurityQuestions { get; set; }
     public JsonArray PickupTimeOptions { get; set; }
 }
 
@@ -53,6 +54,9 @@ public class Pharmacy
     public string StateName { get; set; }
     public string ZIP { get; set; }
     public string ZIPPlus4 { get; set; }
+    /// <summary>Where the pharmacy is, for the phone's maps service (/maps/geocode).</summary>
+    public double? Latitude { get; set; }
+    public double? Longitude { get; set; }
     public string Phone { get; set; }
     public string PhoneExtension { get; set; }
     public string SmsPhone { get; set; }
