@@ -58,7 +58,6 @@ namespace NorveNex.Models
             MedicationDetail.RemoveMedicationImages();
             Messaging.Attachment.DeleteAttachmentsFromDisk();
             UserSession.WipeUserSession();
-            NorveNex.ServiceRequests.TokenManager.Reset();
             DependencyService.Get<ILocalNotificationService>().RemoveLocalNotifications();
             AppCenter.SetUserId(DeviceID.GetDeviceID());
             RealmManager.RemoveAll(false);

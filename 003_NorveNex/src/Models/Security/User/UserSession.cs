@@ -59,6 +59,9 @@ namespace NorveNex.Models.Security.User
             // A renewed session keeps the NorveNex token until a new one is fetched.
             if (renewed && session != null && session.NorveNexToken == null)
                 session.NorveNexToken = GetSessionNorveNexToken();
+            // A new session's token replaces the one TokenManager keeps in memory (and ends a forced sign-out's lock)
+            if (!renewed)
+                NorveNex.ServiceRequests.TokenManager.Reset();
             currentSession = session;
             RealmManager.Write(() =>
             {
