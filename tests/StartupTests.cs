@@ -62,12 +62,12 @@ namespace NorveNex.Tests
         {
             var phone = SignIn(backend, "mgarcia", "Garden2015");
             Assert.Contains(Text("SecurityUpgradeNoticeExplanationPage_ContentText"), phone.Screen);
-            phone.Send("tap 2");
+            phone.Tap("tap: Continue");
             phone.Tap("button: Accept");
-            phone.Send("tap 2");
+            phone.Tap("tap: Next");
             Assert.Contains("entry: 5550109944", phone.Screen);
             Assert.Contains("entry: maria.garcia@example.com", phone.Screen);
-            phone.Send("tap 10");
+            phone.Tap("tap: Next");
             phone.Tap("tap: Next");
             phone.Tap("tap: Accept");
             phone.Tap("tap: Accept");
@@ -253,7 +253,7 @@ namespace NorveNex.Tests
             // the old password meets the rules and the contact details were confirmed: the account is made after the code
             phone.Type("entry: ", backend.State.LastSent("5550109944"));
             Assert.Contains(Text("AccounCreatedMessagePage_ContentText").Replace("#USERNAME#", "mgarcia"), phone.Screen);
-            phone.Send("tap 2");
+            phone.Tap("tap: ");
             Assert.Contains("page: NotificationPermissions", phone.Screen);
             Assert.Equal("maria.garcia@example.com", backend.State.AccountByName("mgarcia").Email);
             Assert.True(backend.State.Seed.LegacyAccounts.Single().Upgraded);
