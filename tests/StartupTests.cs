@@ -143,25 +143,29 @@ namespace NorveNex.Tests
                 Assert.False(backend.State.Devices[device].Obj("Status").Bool("IsLoggingOut"));
                 int settings = Count(Log(phone), "Service call GET " + backend.BaseUrl + "/services/Mobile/Settings");
 
-                // J02: back within 60 s, only the refresh runs
+                // J02: back within 60 s, no lock: only the refresh runs
                 phone.Send("sleep", "resume");
                 Assert.Contains("page: HomePage", phone.Screen);
-                Assert.DoesNotContain("BioAuthPage", phone.Screen);
                 Assert.True(Count(Log(phone), "Service call GET " + backend.BaseUrl + "/services/Mobile/Settings") > settings);
 
-                phone.Tap("toolbar: Menu");
-                phone.Tap("button: Security Options");
-                phone.Tap("tap: Use Fingerprint");
+                // a message the server refuses stays on the phone as failed
+                phone.Tap("button: Messages");
+                phone.Tap("sl_skipbutton");
+                backend.State.Seed.Patients.Single(p => p.FirstName == "Jane").Linked.Clear();
+                phone.Type("editor", "Is my refill ready?");
+                phone.Tap("ic_send_arrow");
+                Assert.Contains("[alert] " + Text("Errors_SendingMessageTitle"), phone.Screen);
                 phone.Send("answer 1");
+                Assert.Contains("Is my refill ready?", phone.Screen);
             }
 
-            // with a lock set, a start (no time of the last sleep) asks for it before Home
-            using (var phone = new Phone(backend, dataDir))
+            // the next start drops it, before any call (this server does not know the phone's session)
+            await using var other = await Backend.Start();
+            using (var phone = new Phone(other, dataDir))
             {
-                Assert.Contains("page: BioAuthPage", phone.Screen);
-                Assert.Contains("[fingerprint]", phone.Screen);
-                phone.Send("answer yes");
-                Assert.Contains("page: HomePage", phone.Screen);
+                phone.Tap("button: Messages");
+                Assert.Contains("page: MessagingScreen", phone.Screen);
+                Assert.DoesNotContain("Is my refill ready?", phone.Screen);
             }
         }
 
