@@ -256,7 +256,7 @@ namespace NorveNex.Phone
             paused = false;
         }
 
-        /// <summary>An intent for the activity: a link or a tapped notification brings the app to the front with it (a new activity if it had finished).</summary>
+        /// <summary>An intent for the activity: a link or a tapped notification brings the app to the front with it (a new activity if it had finished; else paused, given the intent, resumed).</summary>
         void Deliver(Intent intent)
         {
             if (Activity.IsFinishing)
@@ -264,6 +264,9 @@ namespace NorveNex.Phone
                 Launch(intent);
                 return;
             }
+            if (!paused)
+                Do(() => Activity.PerformPause()); // as on Android, an activity is paused before it gets a new intent
+            paused = true;
             Do(() => Activity.PerformNewIntent(intent));
             Resume();
         }
