@@ -130,7 +130,7 @@ namespace NorveNex.Models.DeepLinking {
                                 var patients = await location.GetPatientsAsync();
                                 Patient patient = null;
                                 if (!string.IsNullOrEmpty(personID))
-                                    patient = patients.Where(p => p.PioneerPersonID.ToLower() == personID.ToLower()).FirstOrDefault();
+                                    patient = patients.Where(p => p.GetPioneerPersonID(location.DataExchangeIdentifier).ToLower() == personID.ToLower()).FirstOrDefault();
                                 else if (!string.IsNullOrEmpty(firstName) && !string.IsNullOrEmpty(lastName))
                                     patient = patients.Where(p => p.FirstName.ToLower() == firstName.ToLower() && p.LastName.ToLower() == lastName.ToLower()).FirstOrDefault();
                                 if (patient != null)
@@ -200,7 +200,7 @@ namespace NorveNex.Models.DeepLinking {
                 var patient = specificPatient ?? patients[0];
                 switch (type) {
                     case DeepLinkActionType.Messaging:
-                        await Application.Current.MainPage.Navigation.PushAsync(new MessagingScreen(patient.PioneerPersonID, patient.DataExchangeIdentifier));
+                        await Application.Current.MainPage.Navigation.PushAsync(new MessagingScreen(patient.GetPioneerPersonID(location.DataExchangeIdentifier), location.DataExchangeIdentifier));
                         return;
                     case DeepLinkActionType.Profile:
                         await Application.Current.MainPage.Navigation.PushAsync(new ProfileMenuPage(patient));
@@ -220,7 +220,7 @@ namespace NorveNex.Models.DeepLinking {
                         messagingSelectionPage.ShowMessagePreview = true;
                         messagingSelectionPage.ShowInstructions = true;
                         await MessagingPatientSelectionPage.ChoosePatient(messagingSelectionPage, Application.Current.MainPage.Navigation, async (Patient patient) => {
-                            await Application.Current.MainPage.Navigation.PushAsync(new MessagingScreen(patient.PioneerPersonID, patient.DataExchangeIdentifier));
+                            await Application.Current.MainPage.Navigation.PushAsync(new MessagingScreen(patient.GetPioneerPersonID(location.DataExchangeIdentifier), location.DataExchangeIdentifier));
                         });
                         return;
                     case DeepLinkActionType.Profile:

@@ -528,7 +528,8 @@ namespace NorveNex.Models.Patients
         {
             try
             {
-                return RealmManager.Realm.All<Patient>().ToList().First(p => p.PioneerPersonID == pioneerRecordID && p.DataExchangeIdentifier == DataExchangeIdentifier);
+                return RealmManager.Realm.All<Patient>().ToList().First(p => p.PioneerPersonID == pioneerRecordID && p.DataExchangeIdentifier == DataExchangeIdentifier
+                    || p.Locations.Any(l => l.PioneerPersonIDString == pioneerRecordID && l.DataExchangeIdentifierString == DataExchangeIdentifier));
             }
             catch (Exception e)
             {
