@@ -46,7 +46,7 @@ namespace NorveNex.Models.ServiceRequests.PushNotifications
 			List<Location> allLocations = await LocationManager.GetAllLocationsAsync();
 			foreach (Location loc in allLocations ?? new List<Location>())
 			{
-				Guid.TryParse(Patient.GetPrimaryPatientByDataExchangeIdentifierID(loc.DataExchangeIdentifier)?.PioneerPersonID, out Guid id);
+				Guid.TryParse(loc.PioneerPersonID, out Guid id); // the account's patient record at this pharmacy, as UnenrollNotificationsFor sends it
 				PrimaryPatientPersonId.Add(id);
 			}
 
@@ -136,7 +136,7 @@ namespace NorveNex.Models.ServiceRequests.PushNotifications
             // else proceed and unenroll everything since the pharmacy has been removed entirely (all locations)
             foreach (var loc in RealmManager.All<Location>().ToList())
             {
-                if (loc.PioneerPersonID == location.PioneerPersonID)
+                if (loc.PioneerPersonID == location.PioneerPersonID && loc.QuariDorLocationID != location.QuariDorLocationID)
                 {
                     return new UnenrollNotificationResponse();
                 }
