@@ -40,6 +40,7 @@ namespace NorveNex.Tests
         readonly Process process;
         public string DataDir { get; }
         public List<string> Output { get; } = new List<string>();
+        readonly List<string> errors = new List<string>();
 
         public Phone(Backend backend, string dataDir = null, string link = null)
         {
@@ -57,7 +58,7 @@ namespace NorveNex.Tests
             start.Environment["NORVENEX_DATA_DIR"] = DataDir;
             start.Environment["XDG_DATA_HOME"] = DataDir;
             process = Process.Start(start);
-            process.ErrorDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { lock (errors) errors.Add(e.Data); };
             process.BeginErrorReadLine();
             Screen = ReadUntilBlank();
         }
@@ -111,7 +112,7 @@ namespace NorveNex.Tests
                 while ((line = process.StandardOutput.ReadLine()) != null && line.Length > 0)
                     lines.Add(line);
             });
-            Assert.True(read.Wait(TimeSpan.FromSeconds(90)), "the device did not answer:\n" + string.Join("\n", lines));
+            Assert.True(read.Wait(TimeSpan.FromSeconds(90)), "the device did not answer:\n" + string.Join("\n", lines) + "\nits errors:\n" + string.Join("\n", errors));
             Output.AddRange(lines);
             return string.Join("\n", lines);
         }

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
-using static NorveNex.Tests.StartTests;
+using static NorveNex.Tests.StartupTests;
 
 namespace NorveNex.Tests
 {

@@ -237,7 +237,7 @@ namespace NorveNex.Tests
             Assert.False(File.Exists(token));
         }
 
-        [Fact(Skip = "Fails in the full run (passes alone in its branch): the wait screen after too many codes is timing-sensitive on a loaded machine; to be steadied")]
+        [Fact]
         public async Task LegacyAccountIsUpgradedOnResult136AfterTheWaitForTooManyWrongCodes()
         {
             await using var backend = await Backend.Start();
