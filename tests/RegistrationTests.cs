@@ -162,7 +162,7 @@ namespace NorveNex.Tests
             Assert.NotNull(backend.State.LastSent("jane@example.com", "reset-link"));
         }
 
-        [Fact(Skip = "Passes alone; in the full run the in-process app keeps state from earlier in-process tests (its OIDC client and session): to be isolated")]
+        [Fact]
         public async Task AfterAHostedSignInTheWizardLinksThePatientRecordToTheAccount()
         {
             await using var backend = await Backend.Start();
