@@ -40,6 +40,7 @@ namespace NorveNex.Phone
         readonly WebTraffic web = new WebTraffic();
         TimerWatch timers;
         Screen screen;
+        string alarmsSet = "none";
         bool paused;
 
         public PhoneDevice(Assembly appAssembly)
@@ -304,7 +305,7 @@ namespace NorveNex.Phone
             Do(() => ((FirebaseMessagingService)Activator.CreateInstance(pushServiceType)).OnMessageReceived(message));
         }
 
-        /// <summary>Hands on what the app asked of the system since the last look: notifications, permission prompts, started activities, due alarms.</summary>
+        /// <summary>Hands on what the app asked of the system since the last look: notifications, permission prompts, started activities, due alarms; shows the alarms set when they change.</summary>
         bool Poll()
         {
             bool any = false;
@@ -372,6 +373,13 @@ namespace NorveNex.Phone
             {
                 Print($"[alarm] {DateTimeOffset.FromUnixTimeMilliseconds(alarm.TriggerAtMillis).ToLocalTime():yyyy-MM-dd HH:mm}");
                 Deliver(alarm.Operation);
+                any = true;
+            }
+            var set = alarms.Scheduled;
+            var summary = set.Count == 0 ? "none" : $"{set.Count}, next {DateTimeOffset.FromUnixTimeMilliseconds(set.Min(a => a.TriggerAtMillis)).ToLocalTime():yyyy-MM-dd HH:mm}";
+            if (summary != alarmsSet)
+            {
+                Print("[alarms set] " + (alarmsSet = summary));
                 any = true;
             }
             return any;
