@@ -69,7 +69,7 @@ namespace NorveNex.Phone
         /// <summary>The longest wait for the app to settle after a command.</summary>
         public TimeSpan Settle { get; set; } = TimeSpan.FromSeconds(20);
 
-        /// <summary>The phone's clock: this machine's, moved on by `clock`. Alarms are due by it.</summary>
+        /// <summary>The phone's clock: this machine's, moved on by `clock`. Alarms are due by it; the app's own code reads DateTime.Now, which `clock` cannot move.</summary>
         public DateTimeOffset Now => DateTimeOffset.Now + ClockOffset;
 
         public TimeSpan ClockOffset { get; private set; }
@@ -208,7 +208,7 @@ namespace NorveNex.Phone
                     break;
                 case "clock":
                     ClockOffset += TimeSpan.FromMinutes(double.Parse(rest.TrimStart('+'), System.Globalization.CultureInfo.InvariantCulture));
-                    Print($"[clock] {Now:yyyy-MM-dd HH:mm}");
+                    Print($"[clock] {Now:yyyy-MM-dd HH:mm} (the alarms' clock; the app reads this machine's, {DateTimeOffset.Now:HH:mm})");
                     break;
                 case "push":
                     Push(rest);

@@ -204,7 +204,7 @@ namespace NorveNex.Phone
                     Add("switch: " + (toggle.IsToggled ? "on" : "off") + Disabled(toggle.IsEnabled), () => Set(toggle, Switch.IsToggledProperty, !toggle.IsToggled), null, toggle.IsEnabled);
                     return;
                 case CheckBox check:
-                    Add("checkbox: " + (check.IsChecked ? "on" : "off") + Disabled(check.IsEnabled), () => Set(check, CheckBox.IsCheckedProperty, !check.IsChecked), null, check.IsEnabled);
+                    Add("checkbox: " + (check.IsChecked ? "on" : "off") + Disabled(check.IsEnabled), check.InputTransparent ? (Action)null : () => Set(check, CheckBox.IsCheckedProperty, !check.IsChecked), null, check.IsEnabled); // an input-transparent box leaves the tap to the view around it
                     return;
                 case Picker picker:
                     Add($"picker{Quote(picker.Title)}: {(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "(none)")} [{string.Join(", ", picker.Items)}]",
