@@ -40,6 +40,7 @@ namespace NorveNex.Phone
         readonly WebTraffic web = new WebTraffic();
         TimerWatch timers;
         Screen screen;
+        string alarmsSet = "none";
         bool paused;
 
         public PhoneDevice(Assembly appAssembly)
@@ -68,7 +69,7 @@ namespace NorveNex.Phone
         /// <summary>The longest wait for the app to settle after a command.</summary>
         public TimeSpan Settle { get; set; } = TimeSpan.FromSeconds(20);
 
-        /// <summary>The phone's clock: this machine's, moved on by `clock`. Alarms are due by it.</summary>
+        /// <summary>The phone's clock: this machine's, moved on by `clock`. Alarms are due by it; the app's own code reads DateTime.Now, which `clock` cannot move.</summary>
         public DateTimeOffset Now => DateTimeOffset.Now + ClockOffset;
 
         public TimeSpan ClockOffset { get; private set; }
@@ -207,7 +208,7 @@ namespace NorveNex.Phone
                     break;
                 case "clock":
                     ClockOffset += TimeSpan.FromMinutes(double.Parse(rest.TrimStart('+'), System.Globalization.CultureInfo.InvariantCulture));
-                    Print($"[clock] {Now:yyyy-MM-dd HH:mm}");
+                    Print($"[clock] {Now:yyyy-MM-dd HH:mm} (the alarms' clock; the app reads this machine's, {DateTimeOffset.Now:HH:mm})");
                     break;
                 case "push":
                     Push(rest);
@@ -304,7 +305,7 @@ namespace NorveNex.Phone
             Do(() => ((FirebaseMessagingService)Activator.CreateInstance(pushServiceType)).OnMessageReceived(message));
         }
 
-        /// <summary>Hands on what the app asked of the system since the last look: notifications, permission prompts, started activities, due alarms.</summary>
+        /// <summary>Hands on what the app asked of the system since the last look: notifications, permission prompts, started activities, due alarms; shows the alarms set when they change.</summary>
         bool Poll()
         {
             bool any = false;
@@ -372,6 +373,13 @@ namespace NorveNex.Phone
             {
                 Print($"[alarm] {DateTimeOffset.FromUnixTimeMilliseconds(alarm.TriggerAtMillis).ToLocalTime():yyyy-MM-dd HH:mm}");
                 Deliver(alarm.Operation);
+                any = true;
+            }
+            var set = alarms.Scheduled;
+            var summary = set.Count == 0 ? "none" : $"{set.Count}, next {DateTimeOffset.FromUnixTimeMilliseconds(set.Min(a => a.TriggerAtMillis)).ToLocalTime():yyyy-MM-dd HH:mm}";
+            if (summary != alarmsSet)
+            {
+                Print("[alarms set] " + (alarmsSet = summary));
                 any = true;
             }
             return any;
