@@ -78,8 +78,16 @@ namespace NorveNex.Tests
 
         public string Send(string command)
         {
-            process.StandardInput.WriteLine(command);
-            process.StandardInput.Flush();
+            try
+            {
+                process.StandardInput.WriteLine(command);
+                process.StandardInput.Flush();
+            }
+            catch (IOException)
+            {
+                process.WaitForExit();
+                Assert.Fail("the device has ended:\n" + string.Join("\n", Output.TakeLast(20)) + "\nits errors:\n" + string.Join("\n", errors));
+            }
             return Screen = ReadUntilBlank();
         }
 

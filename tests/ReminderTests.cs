@@ -100,17 +100,28 @@ namespace NorveNex.Tests
         public async Task ChangingAReminderTimeMovesItsAlarmsAndDeletingItNeedsItCheckedAndCancelsThem()
         {
             await using var backend = await Backend.Start();
-            using var phone = await NewReminder(backend);
-            phone.Tap("tap: " + Text("ReminderFrequency_Daily_LabelText"));
-            SaveTimes(phone, "8:00 AM");
-            Assert.Equal("[alarms set] 50, next " + NextDaily(8, 0), Alarms(phone));
+            string dataDir;
+            using (var first = await NewReminder(backend))
+            {
+                first.Tap("tap: " + Text("ReminderFrequency_Daily_LabelText"));
+                SaveTimes(first, "8:00 AM");
+                Assert.Equal("[alarms set] 50, next " + NextDaily(8, 0), Alarms(first));
+                dataDir = first.DataDir;
+            }
 
+            // after a restart (the profile downloaded again) the reminder keeps its medication
+            using var phone = new Phone(backend, dataDir);
+            phone.Tap("button: " + Text("HomePageReminder_ButtonText"));
             phone.Tap("item: 1 medication | Daily | 8:00 AM");
             phone.Tap("item: Atorvastatin");
             phone.Tap("tap: Continue");
             phone.Tap("tap: " + Text("ReminderFrequency_Daily_LabelText"));
             Assert.Contains("entry: 8: 00 AM", phone.Screen);
             var list = SaveTimes(phone, "9:30 AM");
+            // the restarted phone asks again for the notification permission
+            list = phone.Tap("tap: Turn On Notifications");
+            for (int i = 0; i < 3 && !list.Contains("page: ReminderListPage"); i++)
+                list = phone.Send(list.Contains("waiting: [permission]") ? "answer allow" : "answer 1");
             Assert.Contains("item: 2 medications | Daily | 9:30 AM", list);
             Assert.DoesNotContain("8:00 AM", list);
             Assert.Equal("[alarms set] 50, next " + NextDaily(9, 30), Alarms(phone));

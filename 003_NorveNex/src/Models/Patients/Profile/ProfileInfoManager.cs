@@ -74,7 +74,9 @@ namespace NorveNex.Models.Patients.Profile
             if (response == null || response.IsError || response.JSONArray == null)
                 return;
 
-            RealmManager.Remove(stored.ToList(), true);
+            // Items under a stored key update that object, so what links to it (a reminder's medication) stays linked.
+            RealmManager.AddOrUpdate(response.JSONArray, true);
+            RealmManager.Remove(stored.Except(response.JSONArray).ToList(), true);
             stored.Clear();
             foreach (var item in response.JSONArray)
                 stored.Add(item);

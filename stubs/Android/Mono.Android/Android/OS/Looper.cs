@@ -100,7 +100,7 @@ namespace Android.OS
                     if (left <= TimeSpan.Zero)
                         return false;
                     var wait = queue.Count == 0 && !busy ? quiet - sinceLastWork.Elapsed : left;
-                    Monitor.Wait(queue, wait < left ? wait : left);
+                    Monitor.Wait(queue, wait <= TimeSpan.Zero ? TimeSpan.Zero : wait < left ? wait : left);
                 }
             }
         }
