@@ -70,14 +70,8 @@ namespace NorveNex.Tests
         {
             await using var backend = await Backend.Start();
             string dataDir;
-            using (var first = await Accounts.SignInJane(backend))
-            {
+            using (var first = await LockTests.SignInWithFingerprintLock(backend))
                 dataDir = first.DataDir;
-                first.Tap("toolbar: Menu");
-                first.Tap("button: " + Text("HomePage_SecurityOptions_MenuButton"));
-                first.Tap("tap: " + Text("SecurityOptions_UseFingerprint"));
-                first.Send("answer OK");
-            }
 
             using var phone = new Phone(backend, dataDir, "norvenex://profile");
             Shows(phone, "page: BioAuthPage");

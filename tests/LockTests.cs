@@ -40,7 +40,7 @@ namespace NorveNex.Tests
             Assert.Contains("page: HomePage", phone.Screen);
         }
 
-        static async Task<Phone> SignInWithFingerprintLock(Backend backend)
+        internal static async Task<Phone> SignInWithFingerprintLock(Backend backend)
         {
             var phone = await Accounts.SignInJane(backend);
             OpenSecurityOptions(phone);
