@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using NorveNex.Server;
 using Xunit;
@@ -63,6 +64,30 @@ namespace NorveNex.Tests
             Assert.Contains("map: 44.9778, -93.265", phone.Screen);
             Assert.Contains("[open] mailto:care@lakeside.pharmacy.example?subject=Question%20from%20NorveNex%20Patient", phone.Tap("item: care@"));
             Assert.Contains("[open] https://lakeside.pharmacy.example", phone.Tap("item: https://lakeside"));
+
+            // Jane and Sam at Main St Pharmacy too: its page and Home open Main St's conversation, under Jane's record there.
+            var jane = Person(backend, "Jane");
+            jane.Linked.Add(MainStDei);
+            var sam = Person(backend, "Sam");
+            sam.GroupOwnerID = Guid.Parse(Accounts.JanePatientID);
+            sam.Linked.AddRange(new[] { Guid.Parse(Accounts.LakesideDei), MainStDei });
+            phone.Dispose();
+            using var again = new Phone(backend, phone.DataDir);
+            again.Tap("button: Messages");
+            Assert.Contains("label: Main St Pharmacy", again.Tap("tap: Jane Doe (Main St Pharmacy)"));
+            again.Type("editor", "Is my order in?");
+            again.Tap("ic_send_arrow");
+            var sent = backend.State.Messages.Single(m => m.Json["Body"]?.GetValue<string>() == "Is my order in?");
+            Assert.Equal((MainStDei, jane.RecordAt(MainStDei).PioneerPersonID.ToString()), (sent.Dei, sent.AboutPersonID));
+            MessagingRoutes.PharmacistReply(backend.State, new JsonObject { ["PatientID"] = Accounts.JanePatientID, ["LocationDEI"] = MainStDei.ToString(), ["Body"] = "Ready at 3." }, out _);
+            Assert.Contains("label: Ready at 3.", again.Send("sleep", "resume"));
+            again.Send("back");
+            Assert.DoesNotContain("Ready at 3.", again.Tap("tap: Jane Doe (Lakeside Pharmacy)"));
+            again.Send("back", "back");
+            again.Tap("button: Pharmacies");
+            again.Tap("tap: Main St Pharmacy");
+            again.Tap("tap: Message Main St Pharmacy");
+            Assert.Contains("label: Ready at 3.", again.Tap("tap: Jane Doe"));
         }
 
         [Fact]
@@ -84,19 +109,43 @@ namespace NorveNex.Tests
             Assert.Equal(Guid.Parse(Accounts.JanePatientID), sam.GroupOwnerID);
             phone.Send("answer Ok");
 
-            phone.Tap("tap: Remove Family Member");
-            Assert.Contains("link: Sam Lee", phone.Screen);
-            phone.Tap("tap: Remove Selected Family Members");
-            Assert.Contains("[alert] " + Text("Warning") + ": " + Text("RemoveMemberOrPharmacy_NoPatientSelected"), phone.Screen);
-            phone.Send("answer OK");
-            phone.Send("tap " + (phone.Number("link: Jane Doe") - 1));
-            Assert.Contains("[alert] Error: " + Text("RemoveMemberOrPharmacy_PrimaryPatient"), phone.Screen);
-            phone.Send("answer OK");
-            phone.Send("tap " + (phone.Number("link: Sam Lee") - 1));
-            phone.Tap("tap: Remove Selected Family Members");
-            Assert.Contains("[alert] Success: " + Text("RemoveMemberOrPharmacy_Patient_Deleted_Successfully"), phone.Send("answer Yes"));
-            Assert.DoesNotContain("link: Sam Lee", phone.Send("answer OK"));
+            // Jane and Sam are at Main St Pharmacy too: Sam is removed from Lakeside only, then from Main St.
+            Person(backend, "Jane").Linked.Add(MainStDei);
+            sam.Linked.Add(MainStDei);
+            phone.Dispose();
+            using var again = new Phone(backend, phone.DataDir);
+            again.Tap("button: Settings");
+            again.Tap("tap: Manage Patients");
+            again.Tap("tap: Lakeside Pharmacy");
+            again.Tap("tap: Remove Family Member");
+            Assert.Contains("link: Sam Lee", again.Screen);
+            again.Tap("tap: Remove Selected Family Members");
+            Assert.Contains("[alert] " + Text("Warning") + ": " + Text("RemoveMemberOrPharmacy_NoPatientSelected"), again.Screen);
+            again.Send("answer OK");
+            again.Send("tap " + (again.Number("link: Jane Doe") - 1));
+            Assert.Contains("[alert] Error: " + Text("RemoveMemberOrPharmacy_PrimaryPatient"), again.Screen);
+            again.Send("answer OK");
+            again.Send("tap " + (again.Number("link: Sam Lee") - 1));
+            again.Tap("tap: Remove Selected Family Members");
+            Assert.Contains("[alert] Success: " + Text("RemoveMemberOrPharmacy_Patient_Deleted_Successfully"), again.Send("answer Yes"));
+            Assert.DoesNotContain("link: Sam Lee", again.Send("answer OK"));
+            Assert.Equal((Guid.Parse(Accounts.JanePatientID), MainStDei), (sam.GroupOwnerID.Value, sam.Linked.Single()));
+            again.Send("back", "back", "back", "back");
+            Assert.Contains("tap: Sam Lee (Main St Pharmacy)", again.Tap("button: Messages"));
+            Assert.DoesNotContain("Sam Lee (Lakeside", again.Screen);
+            if (again.Tap("tap: Sam Lee (Main St Pharmacy)").Contains("page: OnboardingController"))
+                again.Tap("image button: File: sl_skipbutton");
+            Assert.Contains("label: Sam Lee", again.Screen);
+            again.Send("back", "back");
+            again.Tap("button: Settings");
+            again.Tap("tap: Manage Patients");
+            again.Tap("tap: Main St Pharmacy");
+            again.Tap("tap: Remove Family Member");
+            again.Send("tap " + (again.Number("link: Sam Lee") - 1));
+            again.Tap("tap: Remove Selected Family Members");
+            Assert.DoesNotContain("link: Sam Lee", again.Send("answer Yes", "answer OK"));
             Assert.Null(sam.GroupOwnerID);
+            Assert.Empty(sam.Linked);
         }
 
         [Fact]

@@ -34,13 +34,20 @@ namespace Realms
             return item;
         }
 
+        // Real Realm drops a removed object from every list that holds it; so does each read here.
+        List<T> Live()
+        {
+            items.RemoveAll(i => i is RealmObjectBase obj && obj.Removed);
+            return items;
+        }
+
         public T this[int index]
         {
-            get { lock (items) return items[index]; }
+            get { lock (items) return Live()[index]; }
             set => Change(l => l[index] = Adopt(value));
         }
 
-        public int Count { get { lock (items) return items.Count; } }
+        public int Count { get { lock (items) return Live().Count; } }
         public bool IsReadOnly => false;
 
         public void Add(T item) => Change(l => l.Add(Adopt(item)));
@@ -56,12 +63,12 @@ namespace Realms
         public void RemoveAt(int index) => Change(l => l.RemoveAt(index));
         public void Clear() => Change(l => l.Clear());
 
-        public bool Contains(T item) { lock (items) return items.Contains(item); }
-        public int IndexOf(T item) { lock (items) return items.IndexOf(item); }
-        public void CopyTo(T[] array, int arrayIndex) { lock (items) items.CopyTo(array, arrayIndex); }
+        public bool Contains(T item) { lock (items) return Live().Contains(item); }
+        public int IndexOf(T item) { lock (items) return Live().IndexOf(item); }
+        public void CopyTo(T[] array, int arrayIndex) { lock (items) Live().CopyTo(array, arrayIndex); }
 
         // Walks a copy, so the list may change (objects removed, say) while it is walked.
-        public IEnumerator<T> GetEnumerator() { lock (items) return ((IEnumerable<T>)items.ToArray()).GetEnumerator(); }
+        public IEnumerator<T> GetEnumerator() { lock (items) return ((IEnumerable<T>)Live().ToArray()).GetEnumerator(); }
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 

@@ -1459,13 +1459,14 @@ namespace NorveNex.UI
         {
             //Get the name of the current user
             var patient = NorveNex.Models.Patients.Patient.GetPrimaryPatientByDataExchangeIdentifierID(Location.DataExchangeIdentifier);
-            string name = GetPatientName(new Guid(patient.PioneerPersonID), new Guid(Location.DataExchangeIdentifier));
+            var pioneerPersonID = patient.GetPioneerPersonID(Location.DataExchangeIdentifier);
+            string name = GetPatientName(new Guid(pioneerPersonID), new Guid(Location.DataExchangeIdentifier));
 
             User currentUser = new User
             {
                 DisplayName = name,
                 DataExchangeIdentifierID = new Guid(Location.DataExchangeIdentifier),
-                PioneerRecordID = patient.PioneerPersonID
+                PioneerRecordID = pioneerPersonID
             };
             return currentUser;
         }

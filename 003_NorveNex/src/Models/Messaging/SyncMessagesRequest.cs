@@ -179,7 +179,7 @@ namespace NorveNex.Models.Messaging
             var patient = Patient.GetPatient(pioneerPersonId, dataExchangeIdentifier);
             if (patient != null)
             {
-                var messages = patient.Messages;
+                var messages = patient.GetMessages(pioneerPersonId, dataExchangeIdentifier);
                 var messageIDs = new List<string>();
                 foreach (var message in messages)
                 {
@@ -247,12 +247,12 @@ namespace NorveNex.Models.Messaging
                     if (primaryPatient != null)
                     {
                         var all = RealmManager.All<Patient>();
-                        var patients = all.ToList().Where(p => p.DataExchangeIdentifier == locationDEI).ToList();
+                        var patients = LocationManager.GetLocationWithDataExchangeIdentifier(locationDEI).Persons;
                         var dataExchangeIdentifier = locationDEI;
                         var pioneerPersondIds = new List<string>();
                         foreach (var patient in patients)
                                 {
-                                    pioneerPersondIds.Add(patient.PioneerPersonID);
+                                    pioneerPersondIds.Add(patient.GetPioneerPersonID(locationDEI));
                                 }
 
 
@@ -395,7 +395,7 @@ namespace NorveNex.Models.Messaging
                 return false;
             }
 
-            if (primaryPatient.PioneerPersonID != messageSyncInfo.PioneerPersonID)
+            if (primaryPatient.GetPioneerPersonID(dataExchangeIdentifier) != messageSyncInfo.PioneerPersonID)
             {
                 return false;
             }

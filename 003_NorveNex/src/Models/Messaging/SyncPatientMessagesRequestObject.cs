@@ -33,8 +33,8 @@ namespace NorveNex.Models.Messaging
             return new SyncPatientMessagesRequestObject
             {
                 DataExchangeIdentifierID = dataExchangeIdentifierID,
-                PioneerPersonID = primaryPatient?.PioneerPersonID,
-                AboutUserPioneerPersonID = loggedInUserPatient?.PioneerPersonID,
+                PioneerPersonID = primaryPatient?.GetPioneerPersonID(dataExchangeIdentifierID),
+                AboutUserPioneerPersonID = loggedInUserPatient?.GetPioneerPersonID(dataExchangeIdentifierID),
                 GetXMostRecentMessagesForDateRange = getXMostRecentMessagesForDateRange,
                 IsFirstDownloadOfMessages = isFirstDownloadOfMessages,
                 MessageIDList = messageIDList,

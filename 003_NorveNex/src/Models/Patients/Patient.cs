@@ -168,12 +168,12 @@ namespace NorveNex.Models.Patients
                 if (response.IsError)
                     return response.ErrorMessage;
 
-                // Another pharmacy's record: the patient stays at its own pharmacy, without this link and its messages.
-                if (!string.Equals(recordID, PioneerPersonID, StringComparison.OrdinalIgnoreCase))
-                {
-                    RealmManager.Remove(GetMessages(recordID, location.DataExchangeIdentifier).Concat<RealmObject>(Locations.Where(l => l.DataExchangeIdentifier == location.DataExchangeIdentifierGuid)).ToList());
-                    return null;
-                }
+                // The patient stays at its other pharmacies, without this link and its messages; when this was its
+                // own pharmacy, the one left becomes its own.
+                RealmManager.Remove(GetMessages(recordID, location.DataExchangeIdentifier).Concat<RealmObject>(Locations.Where(l => l.DataExchangeIdentifier == location.DataExchangeIdentifierGuid)).ToList());
+                if (string.Equals(recordID, PioneerPersonID, StringComparison.OrdinalIgnoreCase))
+                    RealmManager.Write(() => { PioneerPersonID = Locations.First().PioneerPersonIDString; DataExchangeIdentifier = Locations.First().DataExchangeIdentifierString; });
+                return null;
             }
             else
             {
@@ -581,7 +581,8 @@ namespace NorveNex.Models.Patients
         {
             try
             {
-                var patients = RealmManager.Realm.All<Patient>().ToList().FindAll(p => p.DataExchangeIdentifier == dataExchangeIdentifierID);
+                var patients = RealmManager.Realm.All<Patient>().ToList().FindAll(p => p.DataExchangeIdentifier == dataExchangeIdentifierID
+                    || p.Locations.Any(l => string.Equals(l.DataExchangeIdentifierString, dataExchangeIdentifierID, StringComparison.OrdinalIgnoreCase)));
                 foreach (var patient in patients)
                 {
                     if (patient.IsPrimaryAccountForLocation)

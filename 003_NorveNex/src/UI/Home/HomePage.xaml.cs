@@ -243,9 +243,9 @@ namespace NorveNex.UI.Home
                 ShowPrimaryPatient = true,
                 ShowMessagePreview = true,
                 ShowInstructions = true
-            }, Navigation, async patient =>
+            }, Navigation, async (patient, pharmacy) =>
             {
-                await Navigation.PushAsync(new MessagingScreen(patient.PioneerPersonID, patient.DataExchangeIdentifier));
+                await Navigation.PushAsync(new MessagingScreen(patient.GetPioneerPersonID(pharmacy.DataExchangeIdentifier), pharmacy.DataExchangeIdentifier));
             });
         }
 

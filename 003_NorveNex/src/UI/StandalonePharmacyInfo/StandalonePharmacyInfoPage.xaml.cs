@@ -87,7 +87,7 @@ namespace NorveNex.UI.StandalonePharmacyInfo
                 ShowAddMemberButton = false
             }, Navigation, async (Patient) =>
             {
-                await Navigation.PushAsync(new MessagingScreen(Patient.PioneerPersonID, Patient.DataExchangeIdentifier));
+                await Navigation.PushAsync(new MessagingScreen(Patient.GetPioneerPersonID(location.DataExchangeIdentifier), location.DataExchangeIdentifier));
             });
         }
 

@@ -124,9 +124,13 @@ namespace NorveNex.UI.ReusableControls.PatientSelection
         /// Hands the chosen patient to completion: directly when there is only one, else through this page,
         /// pushed on navigation.
         /// </summary>
-        public static async Task ChoosePatient(MessagingPatientSelectionPage page, INavigation navigation, Action<Patient> completion)
+        public static Task ChoosePatient(MessagingPatientSelectionPage page, INavigation navigation, Action<Patient> completion)
+            => ChoosePatient(page, navigation, (patient, pharmacy) => completion(patient));
+
+        /// <summary>As ChoosePatient above, handing on the pharmacy chosen with the patient.</summary>
+        public static async Task ChoosePatient(MessagingPatientSelectionPage page, INavigation navigation, Action<Patient, Location> completion)
         {
-            page.SelectionAction = (patient, pharmacy) => completion(patient);
+            page.SelectionAction = completion;
             var choices = page.GetChoices();
 
             if (!page.ShowAllLocations && page.location == null)
@@ -134,7 +138,7 @@ namespace NorveNex.UI.ReusableControls.PatientSelection
             else if (choices.Count == 0)
                 await App.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.PatientDataNotFound, AppResources.Okay);
             else if (choices.Count == 1)
-                completion(choices[0].Patient);
+                completion(choices[0].Patient, choices[0].Location);
             else
                 await navigation.PushAsync(page);
         }
