@@ -64,11 +64,14 @@ namespace NorveNex.Tests
                                          "AddPatient", "AddPharmacy", "SecurityOptions", "Settings", "LegalInfo", "Logout" })
                 Assert.Contains("button: " + Text($"HomePage_{item}_MenuButton"), phone.Screen);
 
-            // A service notice takes the card when the app comes back.
+            // A service notice takes the card when the app comes back, and a new reply counts once the sync ends.
             backend.State.Config.ServiceStatus["Status"] = 4;
             backend.State.Config.ServiceStatus["StatusMessage"] = "Refills are delayed today.";
+            (await http.PostAsJsonAsync(backend.BaseUrl + "/messaging/Messaging/Test/PharmacistReply",
+                new { PatientID = Accounts.JanePatientID, LocationDEI = Accounts.LakesideDei, Body = "It is in bag 12." })).EnsureSuccessStatusCode();
             phone.Send("sleep", "resume");
             Assert.Contains("label: Refills are delayed today.", phone.Screen);
+            Assert.Contains("button: 2 " + Text("HomePageMessaging_Plural_ButtonText"), phone.Send("wait 1"));
             Assert.DoesNotContain("image: File: " + Text("HomePage_ImageSource"), phone.Screen);
         }
 

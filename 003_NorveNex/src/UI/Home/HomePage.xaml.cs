@@ -4,7 +4,8 @@
  * features below it, and a menu (toolbar) that reaches every feature, grouped as the patient's
  * information, actions and the app. The Messages button shows the unread count and the Pharmacy
  * button whether the one pharmacy is open; both, and the dashboard, refresh each time the page
- * appears and when the app resumes while it is shown.
+ * appears and when the app resumes while it is shown, and the Messages button again when the sync that
+ * follows adds or deletes messages.
  */
 using System;
 using System.Collections.Generic;
@@ -49,12 +50,15 @@ namespace NorveNex.UI.Home
             MenuPanel.IsVisible = false;
             Refresh();
             MessagingCenter.Subscribe<App>(this, NorveNex.Models.MessagingCenterConstants.ON_RESUME, sender => Refresh());
+            MessagingCenter.Subscribe<NorveNex.Models.ServiceRequests.MessageCenterSenderClass, string>(this, NorveNex.Models.MessagingCenterConstants.MESSAGES_ADDED_OR_DELETED,
+                (sender, patientID) => Device.BeginInvokeOnMainThread(UpdateMessagesButton));
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
             MessagingCenter.Unsubscribe<App>(this, NorveNex.Models.MessagingCenterConstants.ON_RESUME);
+            MessagingCenter.Unsubscribe<NorveNex.Models.ServiceRequests.MessageCenterSenderClass, string>(this, NorveNex.Models.MessagingCenterConstants.MESSAGES_ADDED_OR_DELETED);
         }
 
         void Refresh()
