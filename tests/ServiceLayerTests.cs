@@ -79,6 +79,7 @@ namespace NorveNex.Tests
             Assert.True(unreachable.IsError);
             Assert.Equal(new[] { (int)ErrorCodeEnum.PRXECommunicationProblem }, unreachable.ErrorCodes);
             Assert.Equal(ErrorCodes.ErrorCodeToText((int)ErrorCodeEnum.PRXECommunicationProblem), unreachable.ErrorMessage);
+            Assert.Equal(unreachable.ErrorMessage, unreachable.ErrorTextAdditional);
         }
     }
 }

@@ -108,6 +108,10 @@ namespace NorveNex.Tests
             using var phone = await OnSettings(backend);
             phone.Tap("tap: Change Email");
 
+            phone.Send("enter " + phone.Number("entry \"Re-enter your new email\""));
+            Assert.Contains("[alert] Missing Information: You must enter your password, enter a new email address and confirm your new email address before continuing.", phone.Screen);
+            phone.Send("answer OK");
+
             phone.Type("entry \"Enter your password\"", Accounts.Password);
             phone.Type("entry \"Enter your new email\"", "new@example.com");
             phone.Type("entry \"Re-enter your new email\"", "other@example.com");

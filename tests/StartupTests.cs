@@ -69,6 +69,7 @@ namespace NorveNex.Tests
             Assert.Contains("entry: maria.garcia@example.com", phone.Screen);
             phone.Tap("tap: Next");
             phone.Tap("tap: Next");
+            Assert.Contains("text messages from Main St Pharmacy about", phone.Screen);
             phone.Tap("tap: Accept");
             phone.Tap("tap: Accept");
             Assert.Contains("Enter the code we sent to (***) ***-9944.", phone.Screen);

@@ -31,9 +31,18 @@ namespace NorveNex.Phone
                 Console.Error.WriteLine($"No app to start ({e.Message}): build 004_NorveNexDroid, or name an assembly with a launcher activity.");
                 return 2;
             }
-            // The app's temporary folder is its own, as on a phone: under its data folder, not shared with other phones.
+            // The app's files are its own, as on a phone: all under its data folder, not shared with other phones. Its temporary
+            // folder, local data folder (the database), home and working folder are there; with no Documents folder in that home,
+            // what the app keeps in "documents" (its log, the pharmacies' images) goes to the working folder.
             if (Environment.GetEnvironmentVariable("NORVENEX_DATA_DIR") is string data && data.Length > 0)
+            {
+                data = Path.GetFullPath(data);
+                Environment.SetEnvironmentVariable("NORVENEX_DATA_DIR", data);
                 Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(data, "tmp")).FullName);
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+                Environment.SetEnvironmentVariable("HOME", data);
+                Directory.SetCurrentDirectory(data);
+            }
             var phone = new PhoneDevice(app) { Echo = Console.WriteLine };
             phone.Start(link);
             Console.WriteLine();

@@ -151,7 +151,10 @@ namespace NorveNex.Models.ServiceRequests
 
             result = result ?? new T();
             if (!result.IsError)
+            {
                 result.ErrorCodes = new[] { (int)code };
+                result.ErrorTextAdditional = ErrorCodes.ErrorCodeToText((int)code);
+            }
             result.Headers = response?.Headers;
             result.StatusCode = response?.StatusCode;
             return result;

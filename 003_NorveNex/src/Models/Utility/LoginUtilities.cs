@@ -981,6 +981,7 @@ namespace NorveNex.Models.Utility
             LoginUtilities.LocationID = Guid.Parse(location.QuariDorLocationID);
             LoginUtilities.LocationDEI = Guid.Parse(location.DataExchangeIdentifier);
             LoginUtilities.PioneerPersonID = Guid.Parse(location.PioneerPersonID);
+            LoginUtilities.LocationName = location.LocationName;
         }
 
         private static void ShowAnyFiredReminders()

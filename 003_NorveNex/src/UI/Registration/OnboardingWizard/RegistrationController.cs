@@ -356,6 +356,7 @@ namespace NorveNex.UI.Registration.OnboardingWizard
                         break;
                     case RegistrationLookupResponseType.LegacyAccountExists:
                         AuditOnboardingEventRequest.AuditOnboardingEvent(OnboardingEvent.AccountFound);
+                        LocationName = result?.LocationChoiceDetails?.FirstOrDefault()?.LocationName;
                         if (IsLegacyAccountUpgrade)
                         {
                             LegacyAccountFound = true;
