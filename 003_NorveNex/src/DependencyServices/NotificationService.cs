@@ -33,7 +33,7 @@ namespace NorveNex.DependencyServices {
 
             if (HasActiveThread)
                 return;
-            DoActionEveryXMinutes(action, 1);
+            DoActionEveryXMinutes(action, minutes);
             HasActiveThread = true;
         }
 
