@@ -16,6 +16,7 @@ public static class EncryptionManager
 {
     private static string ENCRYPTION_KEY_ALIAS = "EncryptionKey";
     private static byte[] _encryptionKey = null;
+    private static readonly object _keyLock = new object();
 
     /// <summary>
     /// On first use this loads the stored key, or generates 32 random bytes (an AES-256 key) and
@@ -24,6 +25,8 @@ public static class EncryptionManager
     /// </summary>
     public static byte[] GetEncryptionKey()
     {
+        lock (_keyLock)
+        {
         if (_encryptionKey == null)
         {
             string encryptionKey = SecureStorage.GetAsync(ENCRYPTION_KEY_ALIAS).GetAwaiter().GetResult();
@@ -37,13 +40,14 @@ public static class EncryptionManager
                 {
                     var buff = new byte[32];
                     rng.GetBytes(buff);
-                    _encryptionKey = buff;
                     var stringKey = Convert.ToBase64String(buff);
-                    SecureStorage.SetAsync(ENCRYPTION_KEY_ALIAS, stringKey);
+                    SecureStorage.SetAsync(ENCRYPTION_KEY_ALIAS, stringKey).GetAwaiter().GetResult();
+                    _encryptionKey = buff;
                 }
             }
         }
         return _encryptionKey;
+        }
     }
 
     public static byte[] Encrypt(byte[] information)
