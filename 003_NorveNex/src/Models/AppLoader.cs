@@ -105,6 +105,8 @@ namespace NorveNex.Models
                         catch (Exception e)
 						{
                             this.Logger.Error(e, "Failed to AddOrUpdate Patient in Realm, Details: {@Details}", new { ErrorMessage = patientResponse?.ErrorMessage ?? "Error Message was null", ErrorTextAdditional = patientResponse?.ErrorTextAdditional ?? "Error Text Additional was null", NorveNexPatientID = patientResponse?.NorveNexPatientID, GlobalUserID = patientResponse?.GlobalUserID });
+                            if (patientResponse != null)
+                                patients.RemoveAll(p => p.NorveNexPatientIDGuid == patientResponse.NorveNexPatientID);
 						}
 					}
 
@@ -151,9 +153,10 @@ namespace NorveNex.Models
 				Realm realm = RealmManager.Realm;
 				bool primaryLocationSet = false;
 
-				realm.Write(async () => 
+				List<Task> imageTasks = new List<Task>();
+
+				realm.Write(() => 
 				{
-					List<Task> imageTasks = new List<Task>();
 					List<Location> existingLocations = realm.All<Location>().ToList();
 					List<Location> newLocations = new List<Location>();
 
@@ -244,8 +247,9 @@ namespace NorveNex.Models
                         }
                     }
 
-					await Task.WhenAll(imageTasks);
 				});
+
+				await Task.WhenAll(imageTasks);
 			}
 			catch (Exception e)
 			{
