@@ -95,6 +95,7 @@ namespace NorveNex.Models.DeepLinking {
                         type = DeepLinkActionType.Messaging;
                         break;
                     case "validate":
+                    case "validate/":
                         type = DeepLinkActionType.Validate;
                         await ValidateAction(registrationCode);
                         break;
@@ -126,7 +127,8 @@ namespace NorveNex.Models.DeepLinking {
                     // Store the function that will be called when RunDeepLinkAction is called.
                     DeepLinkAction = async delegate {
                         if (!string.IsNullOrEmpty(dataExchangeIdentifier)) {
-                            await RegistrationStep(dataExchangeIdentifier, async delegate (Location location) {
+                            Task registrationWork = null;
+                            Func<Location, Task> registrationAction = async delegate (Location location) {
                                 var patients = await location.GetPatientsAsync();
                                 Patient patient = null;
                                 if (!string.IsNullOrEmpty(personID))
@@ -139,7 +141,12 @@ namespace NorveNex.Models.DeepLinking {
 									await DeepLinkActivity(type, location, returnURL, returnAppName, patients.ToList());
 								else // no matches for patient, data issue, rely on master catch system
 									await Application.Current.MainPage.DisplayAlert("Error", "There was an error getting patient data for the deep link action.", "Ok");
-							});
+							};
+                            await RegistrationStep(dataExchangeIdentifier, delegate (Location location) {
+                                registrationWork = registrationAction(location);
+                            });
+                            if (registrationWork != null)
+                                await registrationWork;
                         } else {
                             // Get primary location
                             Location primaryLoc = LocationManager.GetPrimaryLocation();
