@@ -61,8 +61,10 @@ namespace NorveNex.Models.DeepLinking
                 case "messaging/":
                     return DeepLinkActionType.Messaging;
                 case "validate":
+                case "validate/":
                     return DeepLinkActionType.Validate;
                 case "login":
+                case "login/":
                     return DeepLinkActionType.Login;
                 default:
                     return DeepLinkActionType.Unknown;
@@ -199,7 +201,7 @@ namespace NorveNex.Models.DeepLinking
             var patient = Patient.GetPatient(patientAction?.PersonId, patientAction?.DataExchangeIdentifier);
             if (!string.IsNullOrEmpty(patientAction?.PersonId) && patient != null)
             {
-                return (LinkNavigationTarget.SinglePatient, new List<Patient>() { patient }, LocationManager.GetLocationWithDataExchangeIdentifier(patientAction?.DataExchangeIdentifier));
+                return (LinkNavigationTarget.SinglePatient, new List<Patient>() { patient }, LocationManager.GetLocationWithDataExchangeIdentifier(patient.DataExchangeIdentifier));
             }
 
             var targetPatients = allPatients.Where(p => p?.FirstName?.ToLower() == patientAction?.FirstName?.ToLower() && p?.LastName?.ToLower() == patientAction?.LastName?.ToLower())?.ToList();
