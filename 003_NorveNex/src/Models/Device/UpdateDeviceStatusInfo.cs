@@ -106,7 +106,7 @@ namespace NorveNex.Models.Device
                 var latestVersionInfo = RealmManager.All<LatestVersionInfo>().FirstOrDefault();
                 var additionalDetail = new 
                 { 
-                    LoginDateTime = DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm tt"), 
+                    LoginDateTime = DateTime.Now.ToString("MM/dd/yyyy HH:mm tt"), 
                     SchemaVersion = AppVersionUtilities.GetSchemaVersionNumber().ToString(),  
                     DeviceType = DeviceInfo.Platform.ToString(), 
                     OSVersion = DeviceInfo.VersionString, 
@@ -150,6 +150,7 @@ namespace NorveNex.Models.Device
                 };
 
                 // 3. Delete the old objects and save the new one
+                if (response?.Successful == true)
                 RealmManager.Write(() =>
                 {
                     RealmManager.RemoveAll<DeviceStatusUpdate>(false);
