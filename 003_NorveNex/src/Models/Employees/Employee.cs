@@ -13,7 +13,7 @@ namespace NorveNex.Models.Employees
         [Ignored]
         public Guid? DataExchangeIdentifier
         {
-            get => _dataExchangeIdentifier ?? (_dataExchangeIdentifier = Guid.Parse(DataExchangeIdentifierString)).Value;
+            get => _dataExchangeIdentifier ?? (DataExchangeIdentifierString == null ? (Guid?)null : (_dataExchangeIdentifier = Guid.Parse(DataExchangeIdentifierString)));
             set
             {
                 DataExchangeIdentifierString = value?.ToString();
