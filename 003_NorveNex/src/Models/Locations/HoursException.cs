@@ -55,13 +55,13 @@ namespace NorveNex.Models.Locations
 
         public bool IsOpenNow()
         {
-            if (!BeginTime.HasValue && !EndTime.HasValue)
+            if (!BeginTime.HasValue)
                 return false;
             if (!EndTime.HasValue)
                 return true;
-            var now = DateTime.UtcNow;
+            var now = DateTime.Now;
             //construct the start time out of today's date and the start time of hoursexception
-            var todayHoursStarting = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, BeginTime.Value.Hour, BeginTime.Value.Minute, BeginTime.Value.Second);
+            var todayHoursStarting = new DateTime(now.Year, now.Month, now.Day, BeginTime.Value.ToLocalTime().Hour, BeginTime.Value.ToLocalTime().Minute, BeginTime.Value.ToLocalTime().Second);
             //construct the end time out of today's date and the end time of hoursexception
             var todayHoursEndTime = todayHoursStarting.Add(EndTime.Value.Subtract(BeginTime.Value)); 
             return now >= todayHoursStarting && now <= todayHoursEndTime;
