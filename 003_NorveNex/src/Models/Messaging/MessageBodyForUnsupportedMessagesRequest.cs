@@ -47,6 +47,8 @@ namespace NorveNex.Models.Messaging
                 foreach (var unsupportedMessage in unsupportedResponse.UnsupportedMessages)
                 {
                     var message = RealmManager.Find<Message>(unsupportedMessage.MessageID);
+                    if (message == null)
+                        continue;
                     message.Body = unsupportedMessage.MessageBody;
                 }
             });
