@@ -200,14 +200,14 @@ namespace NorveNex.Models.Messaging
                                             {
                                                 if (returnJustPatientsWithNewMessages)
                                                 {
-                                                    if (fetchResponse.MessagesToAddUpdate.Count > 0)
+                                                    if (fetchResponse.MessagesToAddUpdate?.Count > 0)
                                                     {
                                                         patientsWithChangedMessages.Add((pioneerPersonId, dataExchangeIdentifier));
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    if (fetchResponse.MessagesToAddUpdate.Count > 0 || syncResponse.MessagesToDelete?.Count > 0)
+                                                    if (fetchResponse.MessagesToAddUpdate?.Count > 0 || syncResponse.MessagesToDelete?.Count > 0)
                                                     {
                                                         patientsWithChangedMessages.Add((pioneerPersonId, dataExchangeIdentifier));
                                                     }
@@ -235,7 +235,7 @@ namespace NorveNex.Models.Messaging
                     if (singleListOfMessagesAddedOrUpdated == null || singleListOfMessagesAddedOrUpdated.Count == 0)
                         continue;
 
-                    MarkMessagesAsDelivered(singleListOfMessagesAddedOrUpdated);
+                    await MarkMessagesAsDelivered(singleListOfMessagesAddedOrUpdated);
 
                     var unsupportedMessages = new List<Message>();
                     var messagesWithAttachments = new List<Message>();
@@ -288,9 +288,11 @@ namespace NorveNex.Models.Messaging
                 {
                     foreach (string locationDEI in allLocationDEIs)
                     {
+                        if (string.IsNullOrWhiteSpace(locationDEI))
+                            continue;
 
                         // Employees gathered from every group are split by location, and one
-                        // request is sent per location even when its list is empty.
+                        // request is sent per non-blank location even when its list is empty.
                         employeesBasedOnLocation = employeesToUpdate.Where(e => e.DataExchangeIdentifier == new Guid(locationDEI)).ToList();
                         var listOfEmployeesToUpdate = new List<EmployeeInfo>();
                         foreach (var em in employeesBasedOnLocation)
