@@ -297,14 +297,14 @@ namespace NorveNex.Models.Messaging
                                 {
                                     if (returnJustPatientsWithNewMessages)
                                     {
-                                        if (fetchResponse.MessagesToAddUpdate.Count > 0)
+                                        if (fetchResponse.MessagesToAddUpdate?.Count > 0)
                                         {
                                             patientsWithChangedMessages.Add((pioneerPersondId, dataExchangeIdentifier));
                                         }
                                     }
                                     else
                                     {
-                                        if (fetchResponse.MessagesToAddUpdate.Count > 0 ||
+                                        if (fetchResponse.MessagesToAddUpdate?.Count > 0 ||
                                             syncResponse.MessagesToDelete?.Count > 0)
                                         {
                                             patientsWithChangedMessages.Add((pioneerPersondId, dataExchangeIdentifier));
@@ -324,7 +324,7 @@ namespace NorveNex.Models.Messaging
                     continue;
                 }
 
-                UpdatePatientMessagesDeliveredRequest.UpdatePatientMessagesDelivered(singleListOfMessagesAddedOrUpdated);
+                await UpdatePatientMessagesDeliveredRequest.UpdatePatientMessagesDelivered(singleListOfMessagesAddedOrUpdated);
                 var unsupportedMessages = new List<Message>();
                 var messagesWithAttachments = new List<Message>();
                 RealmManager.Write(() =>
@@ -367,6 +367,8 @@ namespace NorveNex.Models.Messaging
             {
                 foreach (var locationDEI in dataExchangeIdentifiers)
                 {
+                    if (string.IsNullOrWhiteSpace(locationDEI))
+                        continue;
                     var employeesWithSameDEI = employeesToUpdate.Where(e => e.DataExchangeIdentifier == new Guid(locationDEI)).ToList();
                     var employeeInfo = new List<EmployeeInfo>();
                     foreach (var employee in employeesWithSameDEI)
