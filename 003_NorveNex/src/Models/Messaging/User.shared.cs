@@ -113,6 +113,10 @@ namespace NorveNex.Models.Messaging
                 {
                     _pioneerRecordID = new Guid(value);
                 }
+                else
+                {
+                    _pioneerRecordID = null;
+                }
 
                 if (DataExchangeIdentifierIDString != null)
                 {
