@@ -210,7 +210,7 @@ namespace NorveNex.Models.Patients
 
         private void DeleteReminders()
         {
-            var reminders = RealmManager.Realm.All<Reminder>().ToList().Where(r => r.Patient.PioneerPersonID == PioneerPersonID.ToLower());
+            var reminders = RealmManager.Realm.All<Reminder>().ToList().Where(r => string.Equals(r.Patient.PioneerPersonID, PioneerPersonID, StringComparison.OrdinalIgnoreCase));
             var identifiers = new List<string>();
             foreach (var reminder in reminders)
             {
