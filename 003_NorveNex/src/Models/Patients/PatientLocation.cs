@@ -29,7 +29,7 @@ namespace NorveNex.Models.Patients
         {
             // The parsed value is cached, so a later change to the string property alone is not
             // reflected here.
-            get => _pioneerPersonID ??= Guid.Parse(PioneerPersonIDString);
+            get => _pioneerPersonID ??= (PioneerPersonIDString == null ? (Guid?)null : Guid.Parse(PioneerPersonIDString));
             set
             {
                 // Setting null stores null and leaves that side of the key empty, for example
@@ -46,7 +46,7 @@ namespace NorveNex.Models.Patients
         [Ignored]
         public Guid? DataExchangeIdentifier
         {
-            get => _dataExchangeIdentifier ??= Guid.Parse(DataExchangeIdentifierString);
+            get => _dataExchangeIdentifier ??= (DataExchangeIdentifierString == null ? (Guid?)null : Guid.Parse(DataExchangeIdentifierString));
             set
             {
                 DataExchangeIdentifierString = value?.ToString();
