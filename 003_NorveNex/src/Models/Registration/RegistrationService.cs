@@ -129,7 +129,7 @@ namespace NorveNex.Models.Registration
         /// </summary>
         public static async Task<ResultListWithData<RegUserResult>> ValidateUsername(UsernameValidationRequest request, CancellationToken token)
         {
-            return await ServiceRequestHandler.MakeServiceCall<ResultListWithData<RegUserResult>>(request, request);
+            return await ServiceRequestHandler.MakeServiceCall<ResultListWithData<RegUserResult>>(request, request, null, null, token);
         }
 
         public static async Task<AdvancedResponse<ServiceResult>> UpdatePassword(UpdatePasswordRequest request, CancellationToken token)
