@@ -175,10 +175,12 @@ namespace NorveNex.Models.Registration
             this.GlobalUserID = copyFrom.GlobalUserID;
             this.NewGlobalID = copyFrom.NewGlobalID;
             this.Password = copyFrom.Password;
-            // Assigns the list reference, so both instances share the same list and see each
-            // other's changes; ConfirmPassword is the one property not carried over, so it stays
-            // null on the copy.
-            this.SecurityQuestions = copyFrom.SecurityQuestions;
+            // Copies the list into a new one, so adding or removing entries on one instance does
+            // not change the other; ConfirmPassword is the one property not carried over, so it
+            // stays null on the copy.
+            this.SecurityQuestions = copyFrom.SecurityQuestions == null
+                ? null
+                : new List<SecurityQuestionAnswerReqGID>(copyFrom.SecurityQuestions);
         }
     }
 }
