@@ -45,6 +45,7 @@ namespace NorveNex.Models.Reminders
                 TokenSource.Cancel();
 
             TokenSource = new CancellationTokenSource();
+            var token = TokenSource.Token;
 
             await Task.Run(() =>
             {
@@ -64,10 +65,9 @@ namespace NorveNex.Models.Reminders
 
                 //Determine the total number of notifications that woud be scheduled by default
                 var initialCount = ReminderManager.InitialNotificationCount(snoozeGroup, reminderGroups);
-                // The tested total is initialCount, which already holds the future snoozes, plus
-                // every listed snooze: 40 group notifications and 5 future snoozes give 45 + 5 =
-                // 50, which is not above a cap of 50.
-                if (ReminderManager.NoticationCountExceedsLimit(initialCount + snoozeGroup.Count) || (reminderGroups.Count <= 0 && snoozeGroup.Count <= 0))
+                // The tested total is initialCount, which already holds the future snoozes: 45
+                // group notifications and 5 future snoozes give 50, which is not above a cap of 50.
+                if (ReminderManager.NoticationCountExceedsLimit(initialCount) || (reminderGroups.Count <= 0 && snoozeGroup.Count <= 0))
                     return;
 
                 // Holds the first occurrences of daily, weekly and monthly notifications for
@@ -79,6 +79,9 @@ namespace NorveNex.Models.Reminders
                 //snoozeNotifications:
                 foreach (var snooze in snoozeGroup)
                 {
+                    if (token.IsCancellationRequested)
+                        return;
+
                     // Past snoozes are removed from Realm instead of scheduled, and they do not
                     // advance count.
                     if (snooze.FireDate.LocalDateTime <= DateTime.Now)
@@ -93,6 +96,9 @@ namespace NorveNex.Models.Reminders
 
                 foreach (var reminderGroup in reminderGroups)
                 {
+                    if (token.IsCancellationRequested)
+                        return;
+
                     switch (reminderGroup.ReminderPrototype.Type)
                     {
                         case ReminderType.Daily:
@@ -114,12 +120,15 @@ namespace NorveNex.Models.Reminders
                             foreach (var time in reminderGroup.ReminderPrototype.TimeOfDay)
                             {
                                 // The day of month is clamped to the current month's length, so
-                                // day 31 in April gives April 30. If that is past, AddMonths(1)
-                                // keeps the clamped day: April 30 becomes May 30.
+                                // day 31 in April gives April 30. If that is past, the next month
+                                // is used with the day clamped to its own length: May 31.
                                 var fireDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, Math.Min(reminderGroup.ReminderPrototype.DayOfMonth, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month))) + new TimeSpan(time.LocalDateTime.Hour, time.LocalDateTime.Minute, time.LocalDateTime.Second);
                                 if (fireDate <= new DateTimeOffset(DateTime.Now))
-                                    fireDate = fireDate.AddMonths(1);
-                                notificationList.Add(new NotificationItem { ReminderIDs = reminderGroup.ReminderIDs, ReminderType = reminderGroup.ReminderPrototype.Type, FireDate = fireDate });
+                                {
+                                    var nextMonth = DateTime.Now.AddMonths(1);
+                                    fireDate = new DateTime(nextMonth.Year, nextMonth.Month, Math.Min(reminderGroup.ReminderPrototype.DayOfMonth, DateTime.DaysInMonth(nextMonth.Year, nextMonth.Month))) + fireDate.TimeOfDay;
+                                }
+                                notificationList.Add(new NotificationItem { ReminderIDs = reminderGroup.ReminderIDs, ReminderType = reminderGroup.ReminderPrototype.Type, FireDate = fireDate, DayOfMonth = reminderGroup.ReminderPrototype.DayOfMonth });
                                 DependencyService.Get<ILocalNotificationService>().ScheduleLocalNotification(count, ReminderTitle, ReminderBody, reminderGroup.ReminderIDs, fireDate, RealmManager.Realm);
                                 count++;
                             }
@@ -133,6 +142,7 @@ namespace NorveNex.Models.Reminders
                             // is still in the future.
                             if (actualFireDate.DateTime == new DateTime() || actualFireDate.LocalDateTime > DateTimeOffset.Now)
                             {
+                                var latestFireDate = new DateTime();
                                 foreach (var time in reminderGroup.ReminderPrototype.TimeOfDay)
                                 {
                                     // Built from OneTimeDate's date plus the time of day; a past
@@ -141,12 +151,16 @@ namespace NorveNex.Models.Reminders
                                     var fireDate = new DateTime(reminderGroup.ReminderPrototype.OneTimeDate.Year, reminderGroup.ReminderPrototype.OneTimeDate.Month, reminderGroup.ReminderPrototype.OneTimeDate.Day) + new TimeSpan(time.LocalDateTime.Hour, time.LocalDateTime.Minute, time.LocalDateTime.Second);
                                     if (fireDate <= new DateTimeOffset(DateTime.Now))
                                         fireDate = fireDate.AddDays(1.0);
-                                    // Every reminder in the group stores this date for later runs;
-                                    // with several times of day each pass overwrites it, so the
-                                    // date from the last time is what remains.
-                                    foreach (var reminderID in reminderGroup.ReminderIDs)
+                                    // Every reminder in the group stores the latest of these dates
+                                    // for later runs, so the stored date stays in the future while
+                                    // any of the group's notifications is pending.
+                                    if (fireDate > latestFireDate)
                                     {
-                                        SetFiredOnceDate(reminderID, fireDate, RealmManager.Realm);
+                                        latestFireDate = fireDate;
+                                        foreach (var reminderID in reminderGroup.ReminderIDs)
+                                        {
+                                            SetFiredOnceDate(reminderID, fireDate, RealmManager.Realm);
+                                        }
                                     }
 
                                     DependencyService.Get<ILocalNotificationService>().ScheduleLocalNotification(count, ReminderTitle, ReminderBody, reminderGroup.ReminderIDs, fireDate, RealmManager.Realm);
@@ -191,7 +205,7 @@ namespace NorveNex.Models.Reminders
                 // Leftover slots under the cap, e.g. 12 initial notifications on a cap of 50 leave
                 // 38 extra repeats.
                 var remainingNotificationCount = MaximumNotifications - initialCount;
-                if (remainingNotificationCount > 0 && notificationList.Count > 0)
+                if (remainingNotificationCount > 0 && notificationList.Count > 0 && !token.IsCancellationRequested)
                     ScheduleRemaining(remainingNotificationCount, notificationList);
             }, TokenSource.Token);
         }
@@ -205,6 +219,7 @@ namespace NorveNex.Models.Reminders
         /// </summary>
         private static async Task ScheduleRemaining(int remainingNotificationCount, List<NotificationItem> notificationList)
         {
+            var token = TokenSource.Token;
             await Task.Run(() =>
             {
 
@@ -212,6 +227,8 @@ namespace NorveNex.Models.Reminders
                 {
                     foreach (var item in notificationList)
                     {
+                        if (token.IsCancellationRequested)
+                            return;
                         switch (item.ReminderType)
                         {
                             case ReminderType.Daily:
@@ -222,7 +239,8 @@ namespace NorveNex.Models.Reminders
 
                                 break;
                             case ReminderType.Monthly:
-                                item.FireDate = item.FireDate.AddMonths(1);
+                                var nextMonth = item.FireDate.AddMonths(1);
+                                item.FireDate = new DateTime(nextMonth.Year, nextMonth.Month, Math.Min(item.DayOfMonth, DateTime.DaysInMonth(nextMonth.Year, nextMonth.Month))) + nextMonth.TimeOfDay;
                                 DependencyService.Get<ILocalNotificationService>().ScheduleLocalNotification(MaximumNotifications - remainingNotificationCount, ReminderTitle, ReminderBody, item.ReminderIDs, item.FireDate, RealmManager.Realm);
                                 if (--remainingNotificationCount == 0)
                                     return;
@@ -394,6 +412,8 @@ namespace NorveNex.Models.Reminders
         public DateTime FireDate { get; set; }
 
         public ReminderType ReminderType { get; set; }
+
+        public int DayOfMonth { get; set; }
 
     }
 
