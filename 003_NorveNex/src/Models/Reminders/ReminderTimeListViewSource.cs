@@ -18,9 +18,11 @@ namespace NorveNex.Models.Reminders
             {
                 StringBuilder a = new StringBuilder();
                 a.Append(AlertNumber);
-                // The suffix comes from the last digit only: 22 gives "22nd Alert: ", 3 gives "3rd
-                // Alert: " and 5 gives "5th Alert: ".
-                if ((AlertNumber % 10) == 1)
+                // The suffix comes from the last digit, except that 11 to 13 take "th": 22 gives
+                // "22nd Alert: ", 3 gives "3rd Alert: " and 5 gives "5th Alert: ".
+                if ((AlertNumber % 100) >= 11 && (AlertNumber % 100) <= 13)
+                    a.Append("th");
+                else if ((AlertNumber % 10) == 1)
                     a.Append("st");
                 else if ((AlertNumber % 10) == 2)
                     a.Append("nd");
