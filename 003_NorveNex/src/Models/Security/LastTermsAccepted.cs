@@ -96,7 +96,7 @@ namespace NorveNex.Models.Security
 		{
 			var lastTermsAccepted = RealmManager.All<LastTermsAccepted>().ToList().FirstOrDefault();
 
-			var termsAccepted = new LastTermsAccepted();
+			var termsAccepted = new LastTermsAccepted { PrimaryPersonID = primaryPersonID };
 
 			if (lastTermsAccepted != null)
 			{
