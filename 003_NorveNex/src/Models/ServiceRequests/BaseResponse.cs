@@ -68,7 +68,7 @@ namespace NorveNex.Models.ServiceRequests
             get
             {
                 if (IsError && HasMessagesToShow())
-                    return Codes.First().Message;
+                    return Codes.First(c => !string.IsNullOrEmpty(c.Message)).Message;
                 else
                     return base.ErrorMessage;
             }
