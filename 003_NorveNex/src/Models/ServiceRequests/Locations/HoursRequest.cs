@@ -69,7 +69,7 @@ namespace NorveNex.Models.ServiceRequests.Locations
 			// if hours are present, but last updated more than 15 minutes ago, attempt to update
 			if (location == null || (DateTimeOffset.Now - location.LastUpdated) > TimeSpan.FromMinutes(15))
 			{
-				location = await GetHours(dei);
+				location = await GetHours(dei) ?? location;
 			}
 
 			return location;
