@@ -52,7 +52,7 @@ namespace NorveNex.Models.Utility
             var png = new byte[] {137, 80, 78, 71}; // PNG
             var tiffLE = new byte[] {73, 73, 42}; // TIFF LE
             var tiffBE = new byte[] {77, 77, 0, 42}; // TIFF BI
-            var jpeg = new byte[] {255, 216, 255, 224}; // jpeg
+            var jpeg = new byte[] {255, 216, 255}; // jpeg
             var jpeg2 = new byte[] {255, 216, 255, 225}; // jpeg
 
             var bytes = new byte[4];
@@ -78,8 +78,8 @@ namespace NorveNex.Models.Utility
             if (tiffBE.SequenceEqual(bytes.Take(tiffBE.Length)))
                 return ImageFormat.tiff;
 
-            // Both JPEG signatures must match in full, so data whose fourth byte fits neither is
-            // reported as unknown.
+            // The first JPEG signature covers only the start-of-image marker and the next marker's
+            // prefix, so a JPEG matches whatever its fourth byte is.
             if (jpeg.SequenceEqual(bytes.Take(jpeg.Length)))
                 return ImageFormat.jpeg;
 
