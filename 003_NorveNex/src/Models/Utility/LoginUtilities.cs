@@ -71,7 +71,7 @@ namespace NorveNex.Models.Utility
                     legacyAccountPage.ButtonClicked += SecurityUpgradeNotice_ButtonClickedAsync;
                     await App.Current.MainPage.Navigation.PushAsync(legacyAccountPage);
 
-                    Log.Information("Started Legacy User Migration. Details: {@Details}", new { date = DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm tt") });
+                    Log.Information("Started Legacy User Migration. Details: {@Details}", new { date = DateTime.Now.ToString("MM/dd/yyyy HH:mm tt") });
                     return true;
                 }
                 else
@@ -420,7 +420,11 @@ namespace NorveNex.Models.Utility
         {
             await DependencyService.Get<ILoadingScreen>().PerformCancellableTask(AppResources.LoadingMessage_RegistrationSettings, async (token) =>
             {
-                AdvancedResponse<MobileVersionSettingResult> result = await SettingsService.MobileVersionSettingsGet(await MobileSettingsServiceRequest.Create(LocationDEI, phoneNumber), CancellationToken.None);
+                AdvancedResponse<MobileVersionSettingResult> result = await SettingsService.MobileVersionSettingsGet(await MobileSettingsServiceRequest.Create(LocationDEI, phoneNumber), token);
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
                 await DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
                 if (result.IsSuccessful)
                 {
@@ -554,6 +558,7 @@ namespace NorveNex.Models.Utility
         public static async Task AcceptSMSTerms(string phoneNumber, string phoneNumberID, Action<bool, string> smsAcceptedTermsAction, ContactPreference? contactPreference = null, string email = null)
         {
             bool waitTimeReturned = false;
+            bool accepted = false;
             await DependencyService.Get<ILoadingScreen>().PerformCancellableTask(AppResources.Accepting_SMSTerms, async (token) =>
             {
                 AdvancedResponse<ServiceResult?> response = await NorveNex.ServiceRequests.Legal.AcceptSMSTermsRequest.AcceptSMSTerms(LoginUtilities.PioneerPersonID.Value.ToString(), LoginUtilities.LocationDEI.Value.ToString(), phoneNumberID, LoginUtilities.SmsTerms?.SmsTermsID);
@@ -564,9 +569,10 @@ namespace NorveNex.Models.Utility
                 {
                     await LoginUtilities.AcceptSMSTerms(phoneNumber, phoneNumberID, smsAcceptedTermsAction, contactPreference, email);
                 });
+                accepted = !response.IsError && !token.IsCancellationRequested;
             });
 
-            if (waitTimeReturned)
+            if (waitTimeReturned || !accepted)
             {
                 return;
             }
@@ -630,13 +636,12 @@ namespace NorveNex.Models.Utility
         {
             if (string.IsNullOrEmpty(phoneNumberID))
             {
-                Log.Information("Phone Number ID is null before sending validation code. Details: {@Details}", new { date = DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm tt"), });
+                Log.Information("Phone Number ID is null before sending validation code. Details: {@Details}", new { date = DateTime.Now.ToString("MM/dd/yyyy HH:mm tt"), });
             }
             bool waitTimeReturned = false;
             await DependencyService.Get<ILoadingScreen>().PerformCancellableTask(AppResources.LoadingMessage_SendingRegistrationCode, async (token) =>
             {
                 AdvancedResponse<ServiceResult> result = await RegistrationService.RequestRegistrationCode(new SendValidationCodeRequest(LoginUtilities.LocationDEI.Value, LoginUtilities.PioneerPersonID.Value, LoginUtilities.SmsTerms, contactPreference, email, phoneNumberID, globalUserID, username), token);
-                AuditOnboardingEventRequest.AuditOnboardingEvent(OnboardingEvent.RegistrationCodeSent);
                 await DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
 
                 Func<Task> RetryLogic = async () =>
@@ -653,6 +658,7 @@ namespace NorveNex.Models.Utility
 
                 if (!result.IsError)
                 {
+                    AuditOnboardingEventRequest.AuditOnboardingEvent(OnboardingEvent.RegistrationCodeSent);
                     LoginUtilities.RegistrationCodeHasBeenSent = true;
                 }
             });
