@@ -14,10 +14,10 @@ namespace NorveNex.Models.Utility
             switch (Xamarin.Forms.Device.RuntimePlatform)
             {
                 case "Android":
-                    Launcher.OpenAsync(new System.Uri($"geo:0,0?q=" + Address + "+" + City + " " + State));
+                    Launcher.OpenAsync(new System.Uri($"geo:0,0?q=" + (Address + "+" + City + " " + State).Replace("#", "%23").Replace("&", "%26")));
                     break;
                 default:
-                    Launcher.OpenAsync(new System.Uri($"http://maps.apple.com/?q=" + Address + "+" + City + " " + State));
+                    Launcher.OpenAsync(new System.Uri($"http://maps.apple.com/?q=" + (Address + "+" + City + " " + State).Replace("#", "%23").Replace("&", "%26")));
                     break;
             }
         }
