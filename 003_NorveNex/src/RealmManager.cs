@@ -56,7 +56,7 @@ namespace NorveNex
 
                         var signatureString = Convert.ToBase64String(newSignature);
 
-                        SecureStorage.SetAsync(REALM_SIGNATURE_ALIAS, signatureString);
+                        SecureStorage.SetAsync(REALM_SIGNATURE_ALIAS, signatureString).GetAwaiter().GetResult();
                     }
                 }
             }
@@ -149,7 +149,7 @@ namespace NorveNex
             {
                 Realm.DeleteRealm(realmConfig);
                 Realm.DeleteRealm(encryptedRealmConfig);
-                var parameters = new { Date = DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm tt"), SchemaVersion = encryptedRealmConfig.SchemaVersion.ToString() };
+                var parameters = new { Date = DateTime.Now.ToString("MM/dd/yyyy HH:mm tt"), SchemaVersion = encryptedRealmConfig.SchemaVersion.ToString() };
                 Log.Information("Deleted Realm because an error occured. Details: {@Details}", parameters);
                 return Realm.GetInstance(encryptedRealmConfig);
             }
@@ -199,9 +199,10 @@ namespace NorveNex
 
             if (oldSchemaVersion < 2)
             {
-                for (int i = 0; i < messages.Count(); i++)
+                var messagesToMigrate = messages.ToList();
+                for (int i = 0; i < messagesToMigrate.Count; i++)
                 {
-                    var message = messages.ElementAt(i);
+                    var message = messagesToMigrate[i];
 
                     var newMessage = new NorveNex.Models.Messaging.Message()
                     {
@@ -370,11 +371,12 @@ namespace NorveNex
                     {
                         if (NorveNex.Models.AccountManager.UserIsLoggedIn)
                         {
-                            if(lastTermsAccepted != null && lastTermsAccepted?.LastSMSTermsAcceptedID == 1)
+                            var currentTermsAccepted = All<LastTermsAccepted>().FirstOrDefault();
+                            if(currentTermsAccepted != null && currentTermsAccepted?.LastSMSTermsAcceptedID == 1)
                             {
                                 Device.BeginInvokeOnMainThread(async () => {
                                    //Wipe all data when logging out
-                                    var username = accountUser.ToList<AccountUser>().FirstOrDefault().UserName;
+                                    var username = All<AccountUser>().FirstOrDefault()?.UserName;
                                     NorveNex.Models.AccountManager.PerformLogoutDataOps();
 
                                     // after logout, go back to login page
@@ -382,7 +384,7 @@ namespace NorveNex
                                     await App.Current.MainPage.DisplayAlert(AppResources.Pixel3a_Msg_Title, AppResources.Pixel3a_Msg_Body, AppResources.Okay);
                                 });
                            
-                                var parameters = new { Date = DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm tt") };
+                                var parameters = new { Date = DateTime.Now.ToString("MM/dd/yyyy HH:mm tt") };
                                 Log.Information("Pixel 3a: User was Logged out for SMS Terms re-acceptance. Details: {@Details}", parameters);
                             }
                         }
@@ -408,10 +410,7 @@ namespace NorveNex
                             {
                                 if (patient.Messages.Count > 0)
                                 {
-                                    foreach (var message in patient.Messages)
-                                    {
-                                        Remove(message);
-                                    }
+                                    Remove(patient.Messages.ToList());
 
                                     Write(() =>
                                     {
@@ -448,7 +447,7 @@ namespace NorveNex
                         var parameters = new
                         {
                             Message = ex.Message ?? "message was null",
-                            Date = DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm tt"),
+                            Date = DateTime.Now.ToString("MM/dd/yyyy HH:mm tt"),
                             SchemaVersion = AppVersionUtilities.GetSchemaVersionNumber().ToString() ?? "none",
                             DeviceVersion = DeviceInfo.VersionString ?? "none",
                             StackTrace = ex.StackTrace ?? "none"
