@@ -172,6 +172,7 @@ namespace NorveNex.ServiceRequests
                 else if(!string.IsNullOrWhiteSpace(refreshTokenResult.AccessToken))
                 {
                     UpdateToken(refreshTokenResult.AccessToken);
+                    RefreshToken.Save(refreshTokenResult.RefreshToken);
                     
                     /* If we are being called from the Login page, we already call Token User there so we don't need to do that again. */
                     if (fromLogin == false)
@@ -284,6 +285,8 @@ namespace NorveNex.ServiceRequests
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                RefreshToken.Clear();
+                UserSession.WipeUserSession();
             }
             finally
             {
