@@ -117,7 +117,7 @@ namespace NorveNex.UI
         {
             await NorveNex.Models.Settings.SettingsRequest.Settings();
             NorveNex.Models.Device.UpdateDeviceStatusInfoRequest.UpdateDeviceStatusInfo();
-            System.Threading.Tasks.Task.Run(async () =>
+            await System.Threading.Tasks.Task.Run(async () =>
             {
                 await NorveNex.Models.Patients.Profile.ProfileInfoManager.DownloadProfileInfo();
                 NorveNex.Models.ServiceRequests.PushNotifications.EnrollNotificationRequest.EnrollNotifications();
