@@ -106,7 +106,7 @@ namespace NorveNex.UI.Authentication
         
         public string ToRawIdentityUrl(string redirectUrl, WebAuthenticatorResult result)
         {
-            var parameters = result.Properties.Select(pair => pair.Key + "=" + pair.Value).ToList();
+            var parameters = result.Properties.Select(pair => Uri.EscapeDataString(pair.Key) + "=" + Uri.EscapeDataString(pair.Value ?? string.Empty)).ToList();
             var values = string.Join("&", parameters);
             
             var urlString = redirectUrl + "?" + values;
