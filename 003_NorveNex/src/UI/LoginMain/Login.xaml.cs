@@ -18,7 +18,7 @@ namespace NorveNex.UI.LoginMain
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Login : EVVORIOThemedContentPage
     {
-        bool show_build_date;
+        bool show_build_date = true;
 
         public Login(string username = null)
         {
