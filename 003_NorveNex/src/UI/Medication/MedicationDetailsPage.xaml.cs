@@ -115,8 +115,11 @@ namespace NorveNex.UI.Medication
             //End Get Image
             catch (Exception e)
             {
-                MedicationImageFrame.IsVisible = true;
-                MedicationImage.Source = ImageSource.FromFile("ic_img_unavailable.png");
+                if (!ImageWasLoaded)
+                {
+                    MedicationImageFrame.IsVisible = true;
+                    MedicationImage.Source = ImageSource.FromFile("ic_img_unavailable.png");
+                }
 
                 Console.WriteLine("WebService/CopyTo/SaveEncryptError" + e);
                 Serilog.Log.Debug("WebService/CopyTo/SaveEncryptError: {Message}", e.Message);
@@ -220,7 +223,7 @@ namespace NorveNex.UI.Medication
                 foreach (Patient p in RealmManager.All<Patient>().ToList())
                 {
                     List<MedicationInformation> patientMeds = await p.GetMedicationsAsync();
-                    if (patientMeds.Any(m => m.RxID.ToLower() == this.Medication.RxID.ToLower()))
+                    if (this.Medication.RxID != null && patientMeds.Any(m => m.RxID?.ToLower() == this.Medication.RxID.ToLower()))
                     {
                         currentPatient = p;
                         break;
