@@ -30,6 +30,7 @@ namespace NorveNex.UI.Messaging
         public string Text { get; set; }
 
         private ImageSource _attachmentImageSource;
+        private bool _downloadStarted;
         /// <summary>
         /// Shown until the decrypted image replaces it.
         /// </summary>
@@ -60,7 +61,11 @@ namespace NorveNex.UI.Messaging
                     catch (Exception) // attachment doesnt exist
                     {
                         // The download is not awaited, so this read still returns null.
-                        DownloadAttachments();
+                        if (!_downloadStarted)
+                        {
+                            _downloadStarted = true;
+                            DownloadAttachments();
+                        }
                     }
                 }
 
@@ -95,7 +100,9 @@ namespace NorveNex.UI.Messaging
             OnPropertyChanged(nameof(AttachmentImageSource));
             // Reading the getter again retries the decrypt now that the file should exist, and
             // setting the placeholder raises its own change notification.
-            AttachmentPlaceholder = AttachmentImageSource;    
+            var reloaded = AttachmentImageSource;
+            if (reloaded != null)
+                AttachmentPlaceholder = reloaded;
         }
     }
 }
