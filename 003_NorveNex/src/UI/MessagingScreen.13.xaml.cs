@@ -221,7 +221,7 @@ namespace NorveNex.UI
 
         #region UI Controls / Data Management / Methods
         #region Image Hyperlinks
-        private static readonly Regex _hyperlinkRegex = new Regex(@"((http|https|www|WWW)[\w\-]+\.[\w\-:&#\.=\?/~]+[^\s\)\(])+");
+        private static readonly Regex _hyperlinkRegex = new Regex(@"(((http|https)://|(www|WWW)\.)[\w\-]+\.[\w\-:&#\.=\?/~]+[^\s\)\(])+");
 
         public static string AddHTMLToWebHyperlinks(string text)
         {
@@ -229,16 +229,20 @@ namespace NorveNex.UI
 
             if (hyperlinkUris != null)
             {
-                foreach (string hyperlinkUri in hyperlinkUris)
+                text = _hyperlinkRegex.Replace(text, match =>
                 {
+                    string hyperlinkUri = match.Value;
+                    if (!hyperlinkUris.Contains(hyperlinkUri))
+                        return hyperlinkUri;
+
                     string finalUri = hyperlinkUri;
                     if (!finalUri.StartsWith("http://") && !finalUri.StartsWith("https://"))
                     {
                         finalUri = "https://" + finalUri;
                     }
 
-                    text = text.Replace(hyperlinkUri, $"<a href='{finalUri}'>{hyperlinkUri}</a>");
-                }
+                    return $"<a href='{finalUri}'>{hyperlinkUri}</a>";
+                });
             }
 
             return text;
