@@ -57,7 +57,6 @@ namespace NorveNex.UI
 		{
 			InitializeComponent();
 
-			Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 			chat.Message = populatedText;
 			focusChatOnNextAppearing = startWithChatFocused;
 
@@ -119,6 +118,7 @@ namespace NorveNex.UI
 			}
 
 			this.SubscribeToDoActions<Models.ServiceRequests.MessageCenterSenderClass>();
+			Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 
 			this.ShowTutorials();
 
@@ -165,6 +165,7 @@ namespace NorveNex.UI
 			this.RemoveOlderMessages();
 			this.Timer?.Stop();
 			MessagingCenter.Unsubscribe<Models.ServiceRequests.MessageCenterSenderClass, string>(this, "MessagesAddedOrDeleted");
+			Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
 
 			if (Device.RuntimePlatform == "Android")
 			{
@@ -208,7 +209,7 @@ namespace NorveNex.UI
 		{
 			Patient patient = Patient.GetPatient(pioneerPersonId.ToString(), dataExchangeIdentifier.ToString());
 			var name = patient.FirstName + " " + patient.LastName;
-			if (!string.IsNullOrEmpty(name))
+			if (!string.IsNullOrWhiteSpace(name))
 			{
 				return name;
 			}
@@ -250,21 +251,26 @@ namespace NorveNex.UI
 			Task.Run(async () =>
 			{
 				Location location = LocationManager.GetLocationWithDataExchangeIdentifier(dei);
+				var name = location.Name;
+				var address = location.Address;
 
-				if (!string.IsNullOrEmpty(location.Name))
+				Device.BeginInvokeOnMainThread(() =>
 				{
-					this.PharmacyName.Text = location.Name;
-				}
+					if (!string.IsNullOrEmpty(name))
+					{
+						this.PharmacyName.Text = name;
+					}
 
-				if (!string.IsNullOrEmpty(location.Address))
-				{
-					this.PharmacyAddress.Text = location.Address;
-				}
+					if (!string.IsNullOrEmpty(address))
+					{
+						this.PharmacyAddress.Text = address;
+					}
 
-				if (!string.IsNullOrEmpty(location.Name))
-				{
-					this.PharmacyName.Text = location.Name;
-				}
+					if (!string.IsNullOrEmpty(name))
+					{
+						this.PharmacyName.Text = name;
+					}
+				});
 
 				if (!(location.QuariDorLocationID is null))
 				{
@@ -274,13 +280,12 @@ namespace NorveNex.UI
 
 						if (!(status.TemporarilyClosed ?? true))
 						{
-							if (!string.IsNullOrEmpty(status.Header))
-							{
-								this.OpenStatus.Text = status.Header;
-							}
-
 							Device.BeginInvokeOnMainThread(() =>
 							{
+								if (!string.IsNullOrEmpty(status.Header))
+								{
+									this.OpenStatus.Text = status.Header;
+								}
 								this.PharmacyStatusBackground.IsVisible = true;
 								this.PharmacyStatus.IsVisible = true;
 								switch (status.CurrentState)
