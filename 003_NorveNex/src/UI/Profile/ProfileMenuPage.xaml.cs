@@ -18,13 +18,7 @@ namespace NorveNex.UI.Profile
         public static INavigation NavigationElement;
         public static Patient PassedPatient;
 
-        private List<EVVORIORoundedButton> profileMenuButtonList = new List<EVVORIORoundedButton>() {
-            new EVVORIORoundedButton(AppResources.Profile_Page_Medications, async () => await ProfileMenuPage.NavigationElement.PushAsync(new ProfileMedicationListPage(PassedPatient))),
-            new EVVORIORoundedButton(AppResources.Profile_Page_Allergies, async () => await ProfileMenuPage.NavigationElement.PushAsync(new AllergiesPage(PassedPatient))),
-            new EVVORIORoundedButton(AppResources.Profile_Page_Vaccines, async () => await ProfileMenuPage.NavigationElement.PushAsync(new VaccinePage(PassedPatient))),
-            new EVVORIORoundedButton(AppResources.Profile_Page_Healthcare_Team, async () => await ProfileMenuPage.NavigationElement.PushAsync(new HealthcareTeamMemberPage(PassedPatient))),
-            new EVVORIORoundedButton(AppResources.Profile_Page_Insurance, async () => await ProfileMenuPage.NavigationElement.PushAsync(new InsurancePage(PassedPatient)))
-        };
+        private List<EVVORIORoundedButton> profileMenuButtonList;
 
         public ProfileMenuPage(Patient Patient)
         {
@@ -32,6 +26,14 @@ namespace NorveNex.UI.Profile
 
             NavigationElement = Navigation;
             PassedPatient = Patient;
+
+            profileMenuButtonList = new List<EVVORIORoundedButton>() {
+                new EVVORIORoundedButton(AppResources.Profile_Page_Medications, async () => await Navigation.PushAsync(new ProfileMedicationListPage(Patient))),
+                new EVVORIORoundedButton(AppResources.Profile_Page_Allergies, async () => await Navigation.PushAsync(new AllergiesPage(Patient))),
+                new EVVORIORoundedButton(AppResources.Profile_Page_Vaccines, async () => await Navigation.PushAsync(new VaccinePage(Patient))),
+                new EVVORIORoundedButton(AppResources.Profile_Page_Healthcare_Team, async () => await Navigation.PushAsync(new HealthcareTeamMemberPage(Patient))),
+                new EVVORIORoundedButton(AppResources.Profile_Page_Insurance, async () => await Navigation.PushAsync(new InsurancePage(Patient)))
+            };
 
             PopulateUI(Patient);
 
@@ -50,7 +52,7 @@ namespace NorveNex.UI.Profile
             {
                 updateLabel.Text = "Last updated: Today " + ((DateTimeOffset)lastUpdateTime).LocalDateTime.ToString("h:mm tt");
             }
-            else
+            else if (lastUpdateTime != null)
             {
                 updateLabel.Text = "Last updated: " + ((DateTimeOffset)lastUpdateTime).LocalDateTime.ToString("MM/dd/yyyy h:mm tt");
             }
