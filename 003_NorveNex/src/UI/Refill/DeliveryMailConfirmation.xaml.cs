@@ -111,9 +111,9 @@ namespace NorveNex.UI.Refill
                        ? patient.DeliveryAddress
                        : patient.MailingAddress;
 
-                if (!addressIndex.Contains((address.AddressID, patient.NorveNexPatientID)))
+                if (!addressIndex.Contains((address?.AddressID, patient.NorveNexPatientID)))
                 {
-                    addressIndex.Add((address.AddressID, patient.NorveNexPatientID));
+                    addressIndex.Add((address?.AddressID, patient.NorveNexPatientID));
                     var addressandpatientstacklayout = new StackLayout()
                     {
                         Margin = new Thickness(0, 20, 0, 0)
@@ -131,12 +131,12 @@ namespace NorveNex.UI.Refill
 
                     var addressLabel = new Forms9Patch.Label()
                     {
-                        Text = address.IsAddressNullOrEmpty()
+                        Text = (address?.IsAddressNullOrEmpty() ?? true)
                          ? AppResources.No_Address
                          : $"{address?.StreetAddress1}\n{address?.City}, {address?.State} {address?.ZipCode}",
                         FontSize = 22,
                         FontAttributes = FontAttributes.Bold,
-                        TextColor = address.IsAddressNullOrEmpty() ? Color.Red : ColorConstants.ButtonPrimaryColor1,
+                        TextColor = (address?.IsAddressNullOrEmpty() ?? true) ? Color.Red : ColorConstants.ButtonPrimaryColor1,
                         HorizontalTextAlignment = TextAlignment.Center,
                         HorizontalOptions = LayoutOptions.CenterAndExpand,
                         Lines = 0,
@@ -200,7 +200,7 @@ namespace NorveNex.UI.Refill
 
                 var selectedPatientName = await Application.Current.MainPage.DisplayActionSheet(AppResources.Update_Multi_Patient_Selection, AppResources.Cancel, null, patientNames.ToArray());
 
-                if (selectedPatientName == AppResources.Cancel)
+                if (selectedPatientName == null || selectedPatientName == AppResources.Cancel)
                 {
                     return;
                 }
