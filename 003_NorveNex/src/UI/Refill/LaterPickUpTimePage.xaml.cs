@@ -118,7 +118,7 @@ namespace NorveNex.UI.Refill
                 ContentPageUtilities.GetCurrentContentPage()
                                .DisplayAlert(AppResources.Error, AppResources.LaterPickUpTime_Null_ErrorMessage, AppResources.Okay);
             }
-            else if (DateTime.Today.Date == selectedLaterPickUpTime || selectedLaterPickUpTime.Date == LaterPickUpTimeDatePicker.MinimumDate.Date)
+            else if (DateTime.Today.Date == selectedLaterPickUpTime.Date)
             {
                 ContentPageUtilities.GetCurrentContentPage()
                                .DisplayAlert(AppResources.Error, AppResources.LaterPickUpTime_Today_ErrorMessage, AppResources.Okay);
