@@ -82,7 +82,16 @@ namespace NorveNex.UI.Refill
         {
             if (DateTime.Now - LastRanPatientRefillOn > TimeSpan.FromMinutes(RefreshInterval))
             {
-                await PrescriptionRefillListCall(UserLocation, UserPatientList);
+                try
+                {
+                    await PrescriptionRefillListCall(UserLocation, UserPatientList);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex, "REFILL : Get Medications Call Failed");
+                    await DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
+                    await DisplayAlert(AppResources.Error, ex.Message, AppResources.Dismiss);
+                }
             }
         }
 
