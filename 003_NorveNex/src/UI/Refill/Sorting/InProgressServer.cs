@@ -12,8 +12,8 @@ namespace NorveNex.UI.Refill.Sorting
             return refills
                             .OrderBy(r => r.DataExchangeIdentifier)
                             .ThenBy(r => r.PharmacyName)
-                            .ThenBy(r => r.GetPatient().LastName)
-                            .ThenBy(r => r.GetPatient().FirstName)
+                            .ThenBy(r => r.GetPatient()?.LastName)
+                            .ThenBy(r => r.GetPatient()?.FirstName)
                             .ThenBy(r => r.RefillRequestSortOrder)
                             .ToList();
         }
