@@ -327,6 +327,8 @@ namespace NorveNex.UI.Registration.OnboardingWizard
                     return;
                 }
                 RegistrationLookupResponse result = response.Result;
+                if (result == null)
+                    return;
 
                 GlobalUserID = result.GlobalUserID;
 
@@ -723,7 +725,7 @@ namespace NorveNex.UI.Registration.OnboardingWizard
                     if (!didFindTheUsernameErrorMessage)
                     {
                         // Username is invalid, but it may have been an invalid format if we got here
-                        if (response?.Codes?.First()?.Message is string errMsg && !string.IsNullOrEmpty(errMsg))
+                        if (response?.Codes?.FirstOrDefault()?.Message is string errMsg && !string.IsNullOrEmpty(errMsg))
                             ShowErrorAlert(response.Codes.First()?.Message);
                         else
                             ShowErrorAlert(response?.ErrorMessage);
