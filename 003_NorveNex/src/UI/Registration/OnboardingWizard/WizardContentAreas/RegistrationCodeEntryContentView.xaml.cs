@@ -226,6 +226,11 @@ namespace NorveNex.UI.Registration.OnboardingWizard.WizardContentAreas
                 this.entryField.TextChanged -= this.Entry_TextChanged;
                 this.entryField.Text = value;
                 this.entryField.TextChanged += this.Entry_TextChanged;
+
+                if (value.Length == ValidationCodeLength && value != oldValue)
+                {
+                    ValidateCode(value);
+                }
             }
             else if (value.Length == ValidationCodeLength)
             {
