@@ -196,7 +196,7 @@ namespace NorveNex.UI.Registration.OnboardingWizard.WizardContentAreas
                     {
                         HeightRequest = 30,
                         WidthRequest = 30,
-                        Source = cellPhoneNumbers.IndexOf(entry) == 0
+                        Source = ReferenceEquals(entry, FirstValidNumber(cellPhoneNumbers))
                         ? "ic_checked_checkbox.png"
                         : "ic_unselected_checkbox.png",
                     };
