@@ -72,7 +72,8 @@ namespace NorveNex.UI.Registration
 			await loadingScreen.PerformCancellableTask(AppResources.LoadingMessage_RegistrationSettings, async token =>
             {
 				await Initialize(token);
-				await ShowTOUPromptPage();
+				if (Settings != null)
+					await ShowTOUPromptPage();
 			}, null);
 		}
 
@@ -327,7 +328,7 @@ namespace NorveNex.UI.Registration
 		private async void ValidateCode_ButtonClicked(RegistrationCodeEntryContentView contentView)
 		{
 			var entryField = contentView?.ValidationCodeEntry?.Entry;
-			if (entryField != null && entryField.Text?.Length == Settings?.ValidationCodeLength)
+			if (entryField != null && entryField.Text?.Length == (Settings?.ValidationCodeLength ?? 8))
 			{
 				var registrationCode = entryField.Text;
 				await DependencyService.Get<ILoadingScreen>().PerformCancellableTask(AppResources.LoadingMessage_CheckingValidationCode, async token =>
@@ -377,7 +378,7 @@ namespace NorveNex.UI.Registration
 		{
 			if (string.IsNullOrEmpty(phoneNumberID))
 			{
-				Serilog.Log.Information("Phone Number ID is null before sending validation code. Details: {@Details}", new { Date = DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm tt") });
+				Serilog.Log.Information("Phone Number ID is null before sending validation code. Details: {@Details}", new { Date = DateTime.Now.ToString("MM/dd/yyyy HH:mm tt") });
 			}
 
 		    bool waitTimeReturned = false;
@@ -524,6 +525,8 @@ namespace NorveNex.UI.Registration
 					return;
 
 				RegistrationLookupResponse response = lookupResult.Result;
+				if (response == null)
+					return;
 				switch (response.ResponseType)
 				{
 					case RegistrationLookupResponseType.UserFound:
