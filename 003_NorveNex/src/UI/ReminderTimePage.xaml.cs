@@ -148,8 +148,8 @@ namespace NorveNex.UI
                 NewReminders[0].Type.Equals(ReminderType.OneTime) &&
                 DateTime.TryParse(FirstReminderTimeCollection[0].AlertTime, out _))
             {
-                timePassed = DateTime.Parse(NewReminders[0].OneTimeDate.Date.ToString("M/dd/yyyy") + " " 
-                    + FirstReminderTimeCollection[0].AlertTime) 
+                timePassed = NewReminders[0].OneTimeDate.Date
+                    .Add(DateTime.Parse(FirstReminderTimeCollection[0].AlertTime).TimeOfDay)
                     < DateTime.Now;
             }
 
@@ -160,10 +160,10 @@ namespace NorveNex.UI
                     setAddtlTimes = false;
 
                     if (NewReminders[0].Type.Equals(ReminderType.OneTime) &&
-                        DateTime.TryParse(FirstReminderTimeCollection[0].AlertTime, out _))
+                        DateTime.TryParse(element.AlertTime, out _))
                     {
-                        if (DateTime.Parse(NewReminders[0].OneTimeDate.Date.ToString("M/dd/yyyy") + " "
-                            + FirstReminderTimeCollection[0].AlertTime)
+                        if (NewReminders[0].OneTimeDate.Date
+                            .Add(DateTime.Parse(element.AlertTime).TimeOfDay)
                             < DateTime.Now)
                         {
                             timePassed = true;
@@ -184,10 +184,7 @@ namespace NorveNex.UI
 
                     foreach(var reminder in NewReminders)
                     {
-                        if (!reminder.Type.Equals(ReminderType.OneTime))
-                        {
-                            reminder.TimeOfDay.Clear();
-                        }
+                        reminder.TimeOfDay.Clear();
 
                         foreach(ReminderTimeListViewSource element in firstTimeListView.ItemsSource)
                         {
@@ -514,8 +511,8 @@ namespace NorveNex.UI
                     if (e.NewTextValue != null && e.NewTextValue != "" &&
                         DateTime.TryParse(e.NewTextValue, out _))
                     {
-                        if (DateTime.Parse(NewReminders[0].OneTimeDate.Date.ToString("M/dd/yyyy") + " "
-                            + e.NewTextValue) < now)
+                        if (NewReminders[0].OneTimeDate.Date
+                            .Add(DateTime.Parse(e.NewTextValue).TimeOfDay) < now)
                         {
                             DisplayAlert(AppResources.Error, AppResources.TimeSelectionReminder_TimePassedSingular_ErrorText, AppResources.Okay);
                         }
