@@ -91,6 +91,7 @@ namespace NorveNex.UI.Reminders
             {
                 label.Text = AppResources.NoReminder_LabelText;
                 label.FontSize = 18;
+                label.IsVisible = true;
                 deleteButton.IsEnabled = false;
 
             }
