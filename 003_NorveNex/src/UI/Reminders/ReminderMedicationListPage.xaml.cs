@@ -63,7 +63,7 @@ namespace NorveNex.UI.Reminders
                 pager.TotalPages = totalpages;
             }
             
-            if(pager != null)
+            if(pager != null && !pagerBar.Children.Contains(pager))
                 pagerBar.Children.Add(pager);
 
             List<MedicationListViewSource> reminderMedicationsList = new List<MedicationListViewSource>();
