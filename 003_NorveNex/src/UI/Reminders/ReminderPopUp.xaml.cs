@@ -208,7 +208,8 @@ namespace NorveNex.UI.Reminders
             }
             catch (Exception exe)
             {
-                listViewItem.ImagePath = ImageSource.FromFile("ic_img_unavailable.png");
+                if (!ImageWasLoaded)
+                    listViewItem.ImagePath = ImageSource.FromFile("ic_img_unavailable.png");
                 Console.WriteLine("WebService/CopyTo/SaveEncryptError" + exe?.ToString());
                 Log.Debug("WebService/CopyTo/SaveEncryptError, ReminderPopup: {Message}", exe.Message);
             }
