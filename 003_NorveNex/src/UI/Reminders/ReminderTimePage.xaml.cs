@@ -97,11 +97,9 @@ namespace NorveNex.UI.Reminders
             var emptyAlertTime = string.IsNullOrEmpty( selectedTime );
 
             if ( !emptyAlertTime && reminderListEmpty
-                && DateTime.TryParse( selectedTime, out _ ) )
+                && DateTime.TryParse( selectedTime, out var firstTime ) )
             {
-                firstReminderedSet = DateTime
-                                         .Parse( _newReminders[ 0 ].OneTimeDate.Date.ToString( "M/dd/yyyy" ) + " " +
-                                                 selectedTime ) < DateTime.Now;
+                firstReminderedSet = _newReminders[ 0 ].OneTimeDate.Date.Add( firstTime.TimeOfDay ) < DateTime.Now;
             }
 
             foreach ( var listItem in _secondReminderTimeCollection )
@@ -113,13 +111,12 @@ namespace NorveNex.UI.Reminders
 
                 setTimeEmpty = false;
 
-                if ( !reminderListEmpty || !DateTime.TryParse( _firstReminderTimeCollection[ 0 ].AlertTime, out var firstReminderTime ) )
+                if ( !reminderListEmpty || !DateTime.TryParse( listItem.AlertTime, out var itemTime ) )
                 {
                     continue;
                 }
 
-                if ( DateTime.Parse( _newReminders[ 0 ].OneTimeDate.Date.ToString( "M/dd/yyyy" ) + " " +
-                                     selectedTime ) < DateTime.Now )
+                if ( _newReminders[ 0 ].OneTimeDate.Date.Add( itemTime.TimeOfDay ) < DateTime.Now )
                 {
                     firstReminderedSet = true;
                 }
@@ -149,10 +146,7 @@ namespace NorveNex.UI.Reminders
 
             foreach ( var reminder in _newReminders )
             {
-                if ( reminder.Type != ReminderType.OneTime )
-                {
-                    reminder.TimeOfDay.Clear();
-                }
+                reminder.TimeOfDay.Clear();
 
                 foreach ( var listItem in _firstReminderTimeCollection )
                 {
@@ -424,7 +418,7 @@ namespace NorveNex.UI.Reminders
 
                 var now = DateTime.Now;
                 selectedTime = _newReminders[ 0 ].OneTimeDate.Date;
-                if ( DateTime.Parse( selectedTime.ToString( "M/dd/yyyy" ) + " " + e.NewTextValue ) < now )
+                if ( selectedTime.Add( DateTime.Parse( e.NewTextValue ).TimeOfDay ) < now )
                 {
                     DisplayAlert( AppResources.Error, AppResources.TimeSelectionReminder_TimePassedSingular_ErrorText, AppResources.Okay );
                 }
