@@ -13,6 +13,7 @@ namespace NorveNex.UI.Reminders
         private List<string> selectedRemindersList = new List<string>();
         private GroupedReminderMedication recentReminderGroup = new GroupedReminderMedication();
         private GroupedReminderMedication missedReminderGroup = new GroupedReminderMedication();
+        private bool isPushingChildPage = false;
 
 
         public ReminderTookSelection(GroupedReminderMedication current, GroupedReminderMedication missed)
@@ -41,6 +42,12 @@ namespace NorveNex.UI.Reminders
         {
             base.OnDisappearing();
 
+            if (isPushingChildPage)
+            {
+                isPushingChildPage = false;
+                return;
+            }
+
             foreach (var reminder in recentReminderGroup)
             {
                 reminder.IsChecked = false;
@@ -59,6 +66,7 @@ namespace NorveNex.UI.Reminders
         {
             listOfReminders.IsEnabled = false;
             ReminderMedication thisReminderMedication = (ReminderMedication)e.Item;
+            isPushingChildPage = true;
             await Navigation.PushAsync(new MedicationDetailsPage(thisReminderMedication.MedicationInfo, true));
             ((ListView)sender).SelectedItem = null;
             listOfReminders.IsEnabled = true;
@@ -107,6 +115,7 @@ namespace NorveNex.UI.Reminders
 
         private async void ChangeTimesActivatedAsync(System.Object sender, System.EventArgs e)
         {
+            isPushingChildPage = true;
             await Navigation.PushAsync(new ReminderEditSelection(recentReminderGroup, missedReminderGroup));
         }
     }
