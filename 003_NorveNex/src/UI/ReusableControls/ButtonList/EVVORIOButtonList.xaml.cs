@@ -79,7 +79,7 @@ namespace NorveNex.UI.ReusableControls.ButtonList
 		{
 			// Each step darkens the colour by 5%. For example, a channel of 200 at position 2
 			// gives a percent of 0.9, then 180, which is hex B4.
-			float percent = (100 - SHADE_STEP_DOWN_INTERVAL * position) / 100;
+			float percent = Math.Max(0f, (100 - SHADE_STEP_DOWN_INTERVAL * position) / 100);
 
 			int originalR = ((int)(ColorConstants.ButtonPrimaryColor1.R * 255));
 			int originalG = ((int)(ColorConstants.ButtonPrimaryColor1.G * 255));
