@@ -10,17 +10,17 @@ namespace NorveNex.UI.ReusableControls.ButtonList
     public class EVVORIOColoredSwitch : Switch
     {
         /// <summary>
-        /// Registered with Color.Default as its default and BindingMode.TwoWay, so a binding with
+        /// Registered with Color.White as its default and BindingMode.TwoWay, so a binding with
         /// no mode given also writes changes back to its source.
         /// </summary>
-        public static readonly BindableProperty SwitchTrackOffColorProperty = BindableProperty.Create(nameof(SwitchTrackOffColor), typeof(Color), typeof(EVVORIOColoredSwitch), Color.Default, BindingMode.TwoWay);
+        public static readonly BindableProperty SwitchTrackOffColorProperty = BindableProperty.Create(nameof(SwitchTrackOffColor), typeof(Color), typeof(EVVORIOColoredSwitch), Color.White, BindingMode.TwoWay);
         public Color SwitchTrackOffColor
         {
             get { return (Color)GetValue(SwitchTrackOffColorProperty); }
             set { SetValue(SwitchTrackOffColorProperty, value); }
         }
 
-        public static readonly BindableProperty SwitchTrackOnColorProperty = BindableProperty.Create(nameof(SwitchTrackOnColor), typeof(Color), typeof(EVVORIOColoredSwitch), Color.Default, BindingMode.TwoWay);
+        public static readonly BindableProperty SwitchTrackOnColorProperty = BindableProperty.Create(nameof(SwitchTrackOnColor), typeof(Color), typeof(EVVORIOColoredSwitch), Color.White, BindingMode.TwoWay);
 
         public Color SwitchTrackOnColor
         {
@@ -28,14 +28,14 @@ namespace NorveNex.UI.ReusableControls.ButtonList
             set { SetValue(SwitchTrackOnColorProperty, value); }
         }
 
-        public static readonly BindableProperty SwitchThumbOffColorProperty = BindableProperty.Create(nameof(SwitchThumbOffColor), typeof(Color), typeof(EVVORIOColoredSwitch), Color.Default, BindingMode.TwoWay);
+        public static readonly BindableProperty SwitchThumbOffColorProperty = BindableProperty.Create(nameof(SwitchThumbOffColor), typeof(Color), typeof(EVVORIOColoredSwitch), Color.White, BindingMode.TwoWay);
         public Color SwitchThumbOffColor
         {
             get { return (Color)GetValue(SwitchThumbOffColorProperty); }
             set { SetValue(SwitchThumbOffColorProperty, value); }
         }
 
-        public static readonly BindableProperty SwitchThumbOnColorProperty = BindableProperty.Create(nameof(SwitchThumbOnColor), typeof(Color), typeof(EVVORIOColoredSwitch), Color.Default, BindingMode.TwoWay);
+        public static readonly BindableProperty SwitchThumbOnColorProperty = BindableProperty.Create(nameof(SwitchThumbOnColor), typeof(Color), typeof(EVVORIOColoredSwitch), Color.White, BindingMode.TwoWay);
 
         public Color SwitchThumbOnColor
         {
@@ -44,15 +44,11 @@ namespace NorveNex.UI.ReusableControls.ButtonList
         }
 
         /// <summary>
-        /// All four colours are set to white here, so they leave Color.Default as soon as the
-        /// switch is created, and any colour set later in XAML or by a binding replaces white.
+        /// All four colours default to white through their registrations, so they are white as
+        /// soon as the switch is created, and any colour set in XAML, a style or a binding replaces white.
         /// </summary>
         public EVVORIOColoredSwitch()
         {
-            this.SwitchThumbOnColor = Color.White;
-            this.SwitchThumbOffColor = Color.White;
-            this.SwitchTrackOnColor = Color.White;
-            this.SwitchTrackOffColor = Color.White;
         }
     }
 }
