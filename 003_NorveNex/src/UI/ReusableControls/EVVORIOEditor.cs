@@ -27,6 +27,7 @@ namespace NorveNex.UI.ReusableControls
                 {
                     var editor = (EVVORIOEditor)sender;
                     var s = EVVORIOEntry.StripIncompatableQuotes(editor.Text);
+                    if (s == null) { charsAvaliable = true; return; }
                     if (restrictToASCII)
                         s = EVVORIOEntry.ToASCII(s);
                     // Example with limit 5: pasting "abcdefg" trims to "abcde" and alerts; the
