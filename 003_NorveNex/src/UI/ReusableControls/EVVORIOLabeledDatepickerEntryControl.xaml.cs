@@ -94,7 +94,7 @@ namespace NorveNex.UI.ReusableControls
         {
             var instance = (EVVORIOLabeledDatepickerEntryControl)bindable;
             //Label is found by x:Name in Xaml
-            instance.Label.Text = newValue.ToString();
+            instance.Label.Text = newValue?.ToString();
         }
 
         public string PlaceholderText
@@ -107,7 +107,7 @@ namespace NorveNex.UI.ReusableControls
         {
             var instance = (EVVORIOLabeledDatepickerEntryControl)bindable;
             //Entry is found by x:Name in Xaml
-            instance.Entry.Placeholder = newValue.ToString();
+            instance.Entry.Placeholder = newValue?.ToString();
         }
 
         public string EntryText
@@ -120,7 +120,7 @@ namespace NorveNex.UI.ReusableControls
         {
             var instance = (EVVORIOLabeledDatepickerEntryControl)bindable;
             //Entry is found by x:Name in Xaml
-            instance.Entry.Text = newValue.ToString();
+            instance.Entry.Text = newValue?.ToString();
         }
 
         public string Keyboard
@@ -182,7 +182,8 @@ namespace NorveNex.UI.ReusableControls
                     await Task.Delay(100);
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        Entry.FontAttributes = FontAttributes.Bold;
+                        if (Entry.IsFocused)
+                            Entry.FontAttributes = FontAttributes.Bold;
                     });
                 });
             }
