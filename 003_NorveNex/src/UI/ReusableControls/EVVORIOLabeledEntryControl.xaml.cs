@@ -95,7 +95,7 @@ namespace NorveNex.UI.ReusableControls
         }
         public static void LabelTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((EVVORIOLabeledEntryControl)bindable).Label.Text = newValue.ToString();
+            ((EVVORIOLabeledEntryControl)bindable).Label.Text = newValue?.ToString();
         }
         /// <summary>
         /// Defaults to int.MaxValue, which leaves length effectively unlimited until a value is
@@ -162,7 +162,7 @@ namespace NorveNex.UI.ReusableControls
         }
         public static void PlaceholderTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((EVVORIOLabeledEntryControl)bindable).Entry.Placeholder = newValue.ToString();
+            ((EVVORIOLabeledEntryControl)bindable).Entry.Placeholder = newValue?.ToString();
         }
         /// <summary>
         /// Has no property-changed callback; the value is only read when focus is gained and sent
@@ -247,7 +247,8 @@ namespace NorveNex.UI.ReusableControls
                     await Task.Delay(100);
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        Entry.FontAttributes = FontAttributes.Bold;
+                        if (Entry.IsFocused)
+                            Entry.FontAttributes = FontAttributes.Bold;
                     });
                 });
             }
