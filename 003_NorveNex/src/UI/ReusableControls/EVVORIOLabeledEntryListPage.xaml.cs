@@ -82,6 +82,8 @@ namespace NorveNex.UI.ReusableControls
         public void SubscribeToDoAction<T>() where T : class
         {
             MessagingCenter.Subscribe<T, int>(this, "UpdatePos", (sender, pos) => {
+                if (Array.IndexOf((Array)LabeledEntries, sender) < 0)
+                    return;
                 var Pos = pos;
                 var DatePicker = new EVVORIOLabeledDatepickerEntryControl();
                 if (sender.GetType() == DatePicker.GetType() && Pos != LabeledEntries.Length - 1)
