@@ -27,7 +27,7 @@ namespace NorveNex.UI.ReusableControls
         public static void LabelTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (EVVORIOLabeledPickerControl)bindable;
-            ((Xamarin.Forms.Label)control.Label).Text = newValue.ToString();
+            ((Xamarin.Forms.Label)control.Label).Text = newValue?.ToString();
         }
 
         public string PlaceholderText
@@ -38,8 +38,8 @@ namespace NorveNex.UI.ReusableControls
 
         public static void PlaceholderTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var control = (EVVORIOLabeledEntryControl)bindable;
-            ((InputView)control.Entry).Placeholder = newValue.ToString();
+            var control = (EVVORIOLabeledPickerControl)bindable;
+            control.Picker.Title = newValue?.ToString();
         }
 
         public static void EntryTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
