@@ -1,3 +1,4 @@
+using System;
 using NorveNex.UI.UIStandards;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -16,7 +17,17 @@ namespace NorveNex.UI.ReusableControls
             
             _layoutHeight = MessagingLayout.Height;
             
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+            // The static event holds this view only weakly, so a closed page can be collected.
+            var view = new WeakReference<EVVORIOMessagingConnectionWarning>(this);
+            EventHandler<ConnectivityChangedEventArgs> handler = null;
+            handler = (sender, e) =>
+            {
+                if (view.TryGetTarget(out var warning))
+                    warning.Connectivity_ConnectivityChanged(sender, e);
+                else
+                    Connectivity.ConnectivityChanged -= handler;
+            };
+            Connectivity.ConnectivityChanged += handler;
 
             SetMessageVisibility(Connectivity.NetworkAccess);
         }
