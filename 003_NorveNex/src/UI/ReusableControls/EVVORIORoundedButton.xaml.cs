@@ -194,16 +194,27 @@ namespace NorveNex.UI.ReusableControls
         }
 
         /// <summary>
-        /// These three properties do their work in their CLR setters: ShowsArrows redraws the
+        /// These three properties do their work in their CLR setters and changed callbacks: ShowsArrows redraws the
         /// canvas and refits the label margins, while ArrowsColor and ReverseArrows only redraw.
         /// </summary>
-        public static readonly BindableProperty ShowsArrowsProperty = BindableProperty.Create("ShowsArrows", typeof(bool), typeof(EVVORIORoundedButton), true, BindingMode.OneWay);
+        public static readonly BindableProperty ShowsArrowsProperty = BindableProperty.Create("ShowsArrows", typeof(bool), typeof(EVVORIORoundedButton), true, BindingMode.OneWay, propertyChanged: ShowsArrowsPropertyChanged);
+        private static void ShowsArrowsPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            EVVORIORoundedButton thisControl = (EVVORIORoundedButton)bindable;
+            thisControl.arrows.InvalidateSurface();
+            thisControl.AdjustContentStackLayoutToArrows();
+        }
+        private static void ArrowsPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            EVVORIORoundedButton thisControl = (EVVORIORoundedButton)bindable;
+            thisControl.arrows.InvalidateSurface();
+        }
         public bool ShowsArrows { get => (bool)GetValue(ShowsArrowsProperty); set { SetValue(ShowsArrowsProperty, value); arrows.InvalidateSurface(); AdjustContentStackLayoutToArrows(); } }
 
-        public static readonly BindableProperty ArrowsColorProperty = BindableProperty.Create("ArrowsColor", typeof(Color), typeof(EVVORIORoundedButton), ColorConstants.ButtonDefaultArrows, BindingMode.OneWay);
+        public static readonly BindableProperty ArrowsColorProperty = BindableProperty.Create("ArrowsColor", typeof(Color), typeof(EVVORIORoundedButton), ColorConstants.ButtonDefaultArrows, BindingMode.OneWay, propertyChanged: ArrowsPropertyChanged);
         public Color ArrowsColor { get => (Color)GetValue(ArrowsColorProperty); set { SetValue(ArrowsColorProperty, value); arrows.InvalidateSurface(); } }
 
-        public static readonly BindableProperty ReverseArrowsProperty = BindableProperty.Create("ReverseArrows", typeof(bool), typeof(EVVORIORoundedButton), false, BindingMode.OneWay);
+        public static readonly BindableProperty ReverseArrowsProperty = BindableProperty.Create("ReverseArrows", typeof(bool), typeof(EVVORIORoundedButton), false, BindingMode.OneWay, propertyChanged: ArrowsPropertyChanged);
         public bool ReverseArrows { get => (bool)GetValue(ReverseArrowsProperty); set { SetValue(ReverseArrowsProperty, value); arrows.InvalidateSurface(); } }
 
         public event EventHandler Clicked;
