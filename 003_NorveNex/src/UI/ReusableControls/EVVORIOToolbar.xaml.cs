@@ -92,7 +92,7 @@ namespace NorveNex.UI.ReusableControls
 		}
 
 		public static readonly BindableProperty CompletionString = BindableProperty.Create(
-														propertyName: "CompletionButtonText ", 
+														propertyName: "CompletionButtonText", 
 														returnType: typeof(string), 
 														declaringType: typeof(EVVORIOToolbar), 
 														defaultValue: "", 
@@ -109,7 +109,7 @@ namespace NorveNex.UI.ReusableControls
 		public static void CompletionTextPropertyChanged(BindableObject bindable,
 														 object oldValue, object newValue)
 		{
-			((EVVORIOToolbar)bindable).CompletionButton.Text = newValue.ToString();
+			((EVVORIOToolbar)bindable).CompletionButton.Text = newValue?.ToString();
 		}
 
 		private void SubscribeToDoAction<T>() where T : class
