@@ -39,6 +39,8 @@ namespace NorveNex.UI.ReusableControls
 		private readonly Action<Location> Action;
 
 		private readonly List<Location> PharmacyList = new List<Location>();
+
+		private Task InitialLoad;
 		
 		private ExistingLocationSelectionPage(Action<Location> action,
 			string instructionText = null)
@@ -52,18 +54,33 @@ namespace NorveNex.UI.ReusableControls
 				InstructionBox.Text = instructionText;
 			}
 
-			LoadLocations();
+			InitialLoad = LoadLocations();
 		}
 
-		protected override void OnAppearing()
+		protected override async void OnAppearing()
 		{
 			base.OnAppearing();
 
-			RefreshLocations();
+			try
+			{
+				await RefreshLocations();
+			}
+			catch (Exception)
+			{
+				await DisplayAlert(AppResources.Error, AppResources.LocationDataNotFound, AppResources.Dismiss);
+			}
 		}
 
 		private async Task RefreshLocations()
 		{
+			// The first appearance waits for the load started by the constructor.
+			var initialLoad = InitialLoad;
+			if (initialLoad != null)
+			{
+				InitialLoad = null;
+				await initialLoad;
+			}
+
 			var locationsChanged = await LocationsHaveChanged();
 
 			if (locationsChanged)
@@ -75,7 +92,7 @@ namespace NorveNex.UI.ReusableControls
 		private async Task LoadLocations()
 		{
 			var locations = await LocationManager.GetAllLocationsAsync();
-			if (locations.Count == 0)
+			if (locations == null || locations.Count == 0)
 			{
 				await App.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.LocationDataNotFound, AppResources.Dismiss);
 				await Navigation.PopAsync();
@@ -97,12 +114,20 @@ namespace NorveNex.UI.ReusableControls
 			// This snapshot is what LocationsHaveChanged compares against on later appearances.
 			PharmacyList.Clear();
 
-			PharmacyList.AddRange(locations);
+			if (locations != null)
+			{
+				PharmacyList.AddRange(locations);
+			}
 		}
 		
 		private async Task<bool> LocationsHaveChanged()
 		{
 			var updatedList = await LocationManager.GetAllLocationsAsync();
+
+			if (updatedList == null)
+			{
+				return PharmacyList.Count != 0;
+			}
 
 			// Example: stored [A, B] and fresh [A, C] have equal counts, so the loop below finds C
 			// missing and reports a change; membership uses Location's own equality.
