@@ -45,7 +45,7 @@ namespace NorveNex.UI.ReusableControls.Onboarding
                 {
                     Slides[i].IsFirstSlide = true;
                 }
-                else if (i == Slides.Count - 1)
+                if (i == Slides.Count - 1)
                 {
                     Slides[i].IsEndingSlide = true;
                 }
