@@ -63,7 +63,7 @@ namespace NorveNex.UI.ReusableControls.Onboarding
         // IF the slide is skippable
         public bool Skippable
         {
-            set { AddSkipButton(); }
+            set { if (value) AddSkipButton(); }
         }
 
         // If the slide should display disable/enable functionality
@@ -184,7 +184,7 @@ namespace NorveNex.UI.ReusableControls.Onboarding
                 null,
                 Constraint.RelativeToParent(p => 25));
 
-            var btnWidth = skipBtn.Width;
+            var btn = skipBtn;
 
             var leftPadding = 10;
             layout.Children.Remove(skipBtn);
@@ -192,7 +192,7 @@ namespace NorveNex.UI.ReusableControls.Onboarding
                 skipBtn,
                 Constraint.RelativeToParent(
                 p => {
-                    return p.Width - btnWidth - leftPadding;
+                    return p.Width - btn.Measure(p.Width, 25).Request.Width - leftPadding;
                 }),
                 Constraint.RelativeToParent( p => {return p.Y + 10;}),
                 null,
