@@ -162,7 +162,13 @@ namespace NorveNex.UI.ReusableControls.PatientSelection
             {
                 var patient = patientsAtOtherLocations[i];
 
-                patientNames[i] = patient.FullName ?? patient.FirstName + patient.LastName;
+                var name = patient.FullName ?? patient.FirstName + patient.LastName;
+                var uniqueName = name;
+                var suffix = 2;
+                while (patientNames.Contains(uniqueName))
+                    uniqueName = $"{name} ({suffix++})";
+
+                patientNames[i] = uniqueName;
             }
 
             patientNames[patientsAtOtherLocations.Count] = AppResources.This_is_a_new_patient;
@@ -171,7 +177,7 @@ namespace NorveNex.UI.ReusableControls.PatientSelection
             {
                 var patient = await currentPage.DisplayActionSheet(AppResources.Who_are_you_trying_to_add, AppResources.Cancel, null, patientNames);
 
-                if (patient == AppResources.Cancel)
+                if (patient == null || patient == AppResources.Cancel)
                     return (null, false);
 
                 var patientIndex = 0;
