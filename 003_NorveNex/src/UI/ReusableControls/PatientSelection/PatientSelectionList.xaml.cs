@@ -12,7 +12,7 @@ namespace NorveNex.UI.ReusableControls.PatientSelection
 	public partial class PatientSelectionList : EVVORIOThemedContentPage
     {
 		private Action<List<Patient>> SelectionAction { get; set; }
-        private static Location Location { get; set; }
+        private Location Location { get; set; }
         private bool ShowEveryoneOption { get; set; }
 
 		public PatientSelectionList(string explanation, Location location, bool showEveryoneOption = false)
@@ -82,14 +82,14 @@ namespace NorveNex.UI.ReusableControls.PatientSelection
 		{
 			patientSelectionPage.SelectionAction = completion;
 
-			if (Location == null)		
+			if (patientSelectionPage.Location == null)		
 				await App.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.LocationDataNotFound, AppResources.Okay);
-			else if (Location.Persons.Count == 0)
+			else if (patientSelectionPage.Location.Persons.Count == 0)
 				await App.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.PatientDataNotFound, AppResources.Okay);
-			else if (Location.Persons.Count > 1)
+			else if (patientSelectionPage.Location.Persons.Count > 1)
 				await App.Current.MainPage.Navigation.PushAsync(patientSelectionPage);
 			else
-				completion(new List<Patient>(Location.Persons));
+				completion(new List<Patient>(patientSelectionPage.Location.Persons));
 		}
 
 	}
