@@ -74,9 +74,17 @@ namespace NorveNex.UI.Settings
             }
 
             deleteButton1.Clicked +=
-                (a, e) =>
+                async (a, e) =>
                 {
-                    ManageObject.Value.buttonAction();
+                    try
+                    {
+                        await ManageObject.Value.buttonAction();
+                    }
+                    catch (Exception ex)
+                    {
+                        await DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
+                        await App.Current.MainPage.DisplayAlert(AppResources.Error, ex.Message, AppResources.Okay);
+                    }
                 };
             deleteButton1.TitleText = ManageObject.Value.deleteButtonText;
         }
@@ -393,6 +401,7 @@ namespace NorveNex.UI.Settings
                                 await ContentPageUtilities.PopToPage(settingsPage);
                             }
 
+                            break;
                         }
                         else
                         {
