@@ -115,6 +115,9 @@ namespace NorveNex.UI.Utilities {
 
                 canvas.DrawPath(path2, linePaint);
 
+                path1.Dispose();
+                path2.Dispose();
+                linePaint.Dispose();
             }
         }
     }
