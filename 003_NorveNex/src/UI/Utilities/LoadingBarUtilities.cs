@@ -14,8 +14,11 @@ namespace NorveNex.UI.Utilities
         /// </summary>
         public static async Task ShowLoadingWhileDoing(Func<Task> func, string loadingText) {
             await DependencyService.Get<ILoadingScreen>().ShowLoadingScreen(message: loadingText);
-            await func();
-            await DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
+            try {
+                await func();
+            } finally {
+                await DependencyService.Get<ILoadingScreen>().HideLoadingScreen();
+            }
         }
     }
 }
