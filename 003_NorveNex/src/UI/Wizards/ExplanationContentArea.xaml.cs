@@ -157,11 +157,11 @@ namespace NorveNex.UI.Wizards
 
             if (innerText.Contains("font") && !IgnoreSamsungFormatting)
             {
-                if (innerText.IndexOf("font") == 1)
+                if (innerText.IndexOf("font") == 1 && innerText.IndexOf("<") == 0 && innerText.IndexOf(">") > 0)
                 {
                     innerText = innerText.Remove(innerText.IndexOf("<"), (innerText.IndexOf(">") - innerText.IndexOf("<") + 1));
                 }
-                if (innerText.Contains("font"))
+                if (innerText.LastIndexOf("<") >= 0 && innerText.Substring(innerText.LastIndexOf("<")).Contains("font"))
                 {
                     innerText = innerText.Remove(innerText.LastIndexOf("<"), innerText.Length - innerText.LastIndexOf("<"));
                 }
