@@ -58,7 +58,7 @@ namespace NorveNex.Droid.Dependencies
 
         public Task HideLoadingScreen()
         {
-            if (dialog?.Window?.DecorView?.IsAttachedToWindow == true || dialog?.Context?.GetActivity()?.IsDestroyed == false || 
+            if (dialog?.Window?.DecorView?.IsAttachedToWindow == true && dialog?.Context?.GetActivity()?.IsDestroyed == false && 
                 dialog?.Context?.GetActivity()?.IsFinishing == false)
                 dialog?.Dismiss();
 
