@@ -21,6 +21,15 @@ namespace NorveNex.Droid
         {
             base.OnElementChanged(e);
 
+            if (e.OldElement != null)
+            {
+                e.OldElement.SizeChanged -= NewElementOnSizeChanged;
+            }
+            if (e.NewElement == null)
+            {
+                return;
+            }
+
             e.NewElement.SizeChanged += NewElementOnSizeChanged;
 
             var evvorioButton = Element as NorveNex.UI.ReusableControls.EVVORIOButton;
@@ -84,17 +93,22 @@ namespace NorveNex.Droid
                     button.Padding = TextSizeService.CalculateThickness(maxSize, textSize);
 
                     // grow it if necessary
-                    do
+                    while (currentSize + .01M <= fontSize)
                     {
+                        paint.TextSize = (float)(currentSize + .01M);
+                        var grownSize = (decimal)paint.MeasureText(button.Text);
+                        if (grownSize > maxSize)
+                        {
+                            break;
+                        }
                         currentSize += .01M;
-                        paint.TextSize = (float)currentSize;
-                        textSize = (decimal)paint.MeasureText(button.Text);
-                    } while (textSize < maxSize && currentSize < fontSize);
+                        textSize = grownSize;
+                    }
 
                 }
 
                 button.FontSize = (double)currentSize;
-                button.Text = button.Text.Substring(0, button.Text.IndexOf("^")); // take away the hack character
+                button.Text = button.Text.Substring(0, button.Text.LastIndexOf("^")); // take away the hack character
 
             }
 
