@@ -27,7 +27,7 @@ namespace NorveNex.Droid
 			var layoutParams = new ViewGroup.LayoutParams((int)size.Width, (int)size.Height);
 			viewGroup.LayoutParameters = layoutParams;
 			view.Layout(size);
-		    viewGroup.Layout(0, 0, (int)view.WidthRequest, (int)view.HeightRequest);
+		    viewGroup.Layout(0, 0, (int)size.Width, (int)size.Height);
 		    return (ViewGroup)viewGroup;
 		}
 	}
