@@ -19,7 +19,15 @@ namespace NorveNex.Droid
         protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
         {
             base.OnElementChanged(e);
+            if (e.OldElement != null)
+            {
+                e.OldElement.SizeChanged -= NewElementOnSizeChanged;
+            }
             var prxlabel = Element as NorveNex.EVVORIOLabel;
+            if (prxlabel == null)
+            {
+                return;
+            }
             if (prxlabel.maxLines == null)
             {
                 Control.SetMaxLines(1);
@@ -68,15 +76,18 @@ namespace NorveNex.Droid
 
 
                 // grow it if necessary
-                do
+                while (currentSize + .01M <= fontSize)
                 {
+                    paint.TextSize = (float)(currentSize + .01M);
+                    if ((decimal)paint.MeasureText(label.Text) > maxSize)
+                    {
+                        break;
+                    }
                     currentSize += .01M;
-                    paint.TextSize = (float)currentSize;
-                    textSize = (decimal)paint.MeasureText(label.Text);
-                } while (textSize < maxSize && currentSize < fontSize);
+                }
 
                 label.FontSize = (double)currentSize;
-                label.Text = label.Text.Substring(0, label.Text.IndexOf("^")); // take away the hack character
+                label.Text = label.Text.Substring(0, label.Text.LastIndexOf("^")); // take away the hack character
 
             }
         }
