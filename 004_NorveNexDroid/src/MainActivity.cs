@@ -262,7 +262,8 @@ namespace NorveNex.Droid
             SetSupportActionBar(toolbar);
 
             Page lastPage = Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault();
-            FixToolBarItemsNotAppearingOnAndroid(lastPage);
+            if (lastPage != null)
+                FixToolBarItemsNotAppearingOnAndroid(lastPage);
         }
 
         private static void FixToolBarItemsNotAppearingOnAndroid(Page page)
