@@ -73,6 +73,7 @@ namespace NorveNex.Droid
         /// <param name="extras">Extras.</param>
         public override void OnLayout(PrintAttributes oldAttributes, PrintAttributes newAttributes, CancellationSignal cancellationSignal, PrintDocumentAdapter.LayoutResultCallback callback, Bundle extras)
         {
+            document?.Close();
             document = new PrintedPdfDocument(context, newAttributes);
             pageHeight = newAttributes.GetMediaSize().HeightMils / 1000 * 72;
             pageWidth = newAttributes.GetMediaSize().WidthMils / 1000 * 72;
@@ -117,14 +118,16 @@ namespace NorveNex.Droid
 
                 callback.OnWriteFinished(new[] { PageRange.AllPages });
             }
-            catch (System.IO.FileNotFoundException f)
+            catch (Java.IO.FileNotFoundException f)
             {
                 Log.Debug(f, "PrintAdapter.cs file not found.");
+                callback.OnWriteFailed(f.Message);
                 App.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.FileNotFound, AppResources.StandardButtons_Ok);
             }
             catch (System.Exception e)
             {
                 Log.Debug(e, "PrintAdapter.cs unexpected error.");
+                callback.OnWriteFailed(e.Message);
                 App.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.UnexpectedError, AppResources.StandardButtons_Ok);
             }
             finally

@@ -99,6 +99,8 @@ namespace Android.Print
             internal bool Written { get; private set; }
 
             public virtual void OnWriteFinished(PageRange[] pages) => Written = true;
+
+            public virtual void OnWriteFailed(string error) { }
         }
     }
 
@@ -174,5 +176,7 @@ namespace Android.Print.Pdf
         public PrintedPdfDocument(Context context, PrintAttributes attributes) => Attributes = attributes;
 
         public PrintAttributes Attributes { get; }
+
+        public void Close() { }
     }
 }

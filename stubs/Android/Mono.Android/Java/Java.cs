@@ -102,7 +102,12 @@ namespace Java.IO
 
     public class FileInputStream : InputStream
     {
-        public FileInputStream(string name) : base(System.IO.File.OpenRead(name)) { }
+        public FileInputStream(string name) : base(System.IO.File.Exists(name) ? System.IO.File.OpenRead(name) : throw new FileNotFoundException(name + " (No such file or directory)")) { }
+    }
+
+    public class FileNotFoundException : Exception
+    {
+        public FileNotFoundException(string message) : base(message) { }
     }
 
     public class FileOutputStream : OutputStream
