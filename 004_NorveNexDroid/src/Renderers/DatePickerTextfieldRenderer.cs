@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Views;
@@ -25,6 +26,8 @@ namespace NorveNex.Droid.Renderers
             {
                 Control.InputType = Android.Text.InputTypes.Null;
                 Control.ShowSoftInputOnFocus = false;
+                Control.FocusChange -= Control_FocusChange;
+                Control.Click -= Control_Click;
                 Control.FocusChange += Control_FocusChange;
                 Control.Click += Control_Click;
                 var gd = new GradientDrawable();
@@ -67,7 +70,7 @@ namespace NorveNex.Droid.Renderers
             {
                 var datePickerDialog = new Android.App.DatePickerDialog(Control.Context);
 
-                if (Control.Text != null && Control.Text != "" && DateTime.TryParse(Control.Text, out DateTime controlDate))
+                if (Control.Text != null && Control.Text != "" && (DateTime.TryParseExact(Control.Text, "M/d/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime controlDate) || DateTime.TryParse(Control.Text, out controlDate)))
                 {
                     datePickerDialog.DatePicker.DateTime = controlDate;
                 }
