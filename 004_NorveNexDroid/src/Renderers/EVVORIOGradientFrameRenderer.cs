@@ -31,7 +31,7 @@ namespace NorveNex.Droid.Renderers
                 Dither = true,
             };
             paint.SetShader(gradient);
-            canvas.ClipRect((float)Element.X, (float)Element.Y, canvas.Width, canvas.Height);
+            canvas.ClipRect(0f, 0f, Width, Height);
             canvas.DrawPaint(paint);
             base.DispatchDraw(canvas);
         }
