@@ -120,6 +120,8 @@ namespace Xamarin.Forms.Maps.Android
             if (e.NewElement != null && Control == null)
                 SetNativeControl(new MapView(Context));
             base.OnElementChanged(e);
+            if (e.NewElement != null)
+                Control.GetMapAsync(this);
         }
 
         void IOnMapReadyCallback.OnMapReady(GoogleMap googleMap) => OnMapReady(googleMap);

@@ -22,10 +22,6 @@ namespace NorveNex.Droid.Renderers
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Maps.Map> e)
         {
             base.OnElementChanged(e);
-            if (e.NewElement != null)
-            {
-                Control.GetMapAsync(this);
-            }
         }
 
         protected override void OnMapReady(GoogleMap map)
