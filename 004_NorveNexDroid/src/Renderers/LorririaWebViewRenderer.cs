@@ -32,7 +32,7 @@ namespace NorveNex.Droid.Renderers
             webView.Settings.SetSupportZoom(true);
             webView.ScrollbarFadingEnabled = true;
 
-            if (Element.Source is UrlWebViewSource urlWebViewSource)
+            if (Element?.Source is UrlWebViewSource urlWebViewSource)
             {
                 webView.LoadUrl(urlWebViewSource.Url);
             }
