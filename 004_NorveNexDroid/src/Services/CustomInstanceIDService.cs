@@ -12,9 +12,16 @@ namespace NorveNex.Droid.Services
     [Service(Exported = false), IntentFilter(new[] { "com.google.firebase.INSTANCE_ID_EVENT" })]
     public class CustomInstanceIDService : FirebaseMessagingService
     {
-        public override void OnNewToken(string newToken)
+        public override async void OnNewToken(string newToken)
         {
-            SetFirebaseToken();
+            try
+            {
+                await SetFirebaseToken();
+            }
+            catch (Exception)
+            {
+                NotificationServiceToken.SetCurrentToken(newToken);
+            }
         }
 
         public static async Task SetFirebaseToken()
