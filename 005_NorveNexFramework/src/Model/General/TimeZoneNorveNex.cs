@@ -52,7 +52,7 @@ namespace NorveNex.Framework.Model.General
                 return 0;
             }
 
-            if (!respectDst || !SystemTimeZone.IsDaylightSavingTime(checkTime))
+            if (!respectDst || SystemTimeZone?.IsDaylightSavingTime(checkTime) != true)
             {
                 return UtcOffset.Value;
             }
@@ -67,7 +67,7 @@ namespace NorveNex.Framework.Model.General
                 return utcTime;
             }
             DateTime converted = utcTime.AddHours(this.UtcOffset.Value);
-            if (respectDtc && this.SystemTimeZone.IsDaylightSavingTime(converted))
+            if (respectDtc && this.SystemTimeZone?.IsDaylightSavingTime(converted) == true)
             {
                 return converted.AddHours(1.0);
             }
@@ -77,7 +77,7 @@ namespace NorveNex.Framework.Model.General
         public String ToDisplayString(DateTime checkTime, Boolean respectDst)
         {
 
-            Boolean isDst = this.SystemTimeZone.IsDaylightSavingTime(checkTime) && respectDst;
+            Boolean isDst = respectDst && this.SystemTimeZone?.IsDaylightSavingTime(checkTime) == true;
 
             if (!this.Name.Contains("Standard"))
                 return $"{this.Name} {(isDst ? "Daylight" : "Standard")} Time";
