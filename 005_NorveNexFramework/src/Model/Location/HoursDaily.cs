@@ -47,7 +47,7 @@ namespace NorveNex.Framework.Model.Location
                 Day = theDay,
                 BeginTime = null,
                 EndTime = null,
-                ChangedOnUTC = DateTime.Now
+                ChangedOnUTC = DateTime.UtcNow
             };
         }
 
