@@ -9,7 +9,7 @@ namespace NorveNex.Framework.Model.Location
 
         public object Clone()
         {
-            return new HoursDisplay() { DaysApplicable = DaysApplicable.Clone() as string, HoursForDays = HoursForDays.Clone() as string };
+            return new HoursDisplay() { DaysApplicable = DaysApplicable?.Clone() as string, HoursForDays = HoursForDays?.Clone() as string };
         }
     }
 }
