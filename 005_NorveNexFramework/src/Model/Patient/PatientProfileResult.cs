@@ -24,7 +24,7 @@ namespace NorveNex.Framework.Model.Patient
         /// Makes the same pick as PrimaryPatient, but gives an empty string instead of null when
         /// there are no identities.
         /// </summary>
-        public string DisplayName => Identities.Any(p => p.IsPrimary) ? Identities.First(p => p.IsPrimary).DisplayName : Identities.Any() ? Identities.First().DisplayName : "";
-        public PatientGeneralResult PrimaryPatient => Identities.FirstOrDefault(p => p.IsPrimary) ?? Identities.FirstOrDefault();
+        public string DisplayName => Identities == null ? "" : Identities.Any(p => p.IsPrimary) ? Identities.First(p => p.IsPrimary).DisplayName : Identities.Any() ? Identities.First().DisplayName : "";
+        public PatientGeneralResult PrimaryPatient => Identities?.FirstOrDefault(p => p.IsPrimary) ?? Identities?.FirstOrDefault();
     }
 }
