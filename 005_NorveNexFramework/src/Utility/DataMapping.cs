@@ -34,16 +34,16 @@ namespace NorveNex.Framework.Utility
             if (dataRow.Table.Columns.Contains("AuthenticationLocationID"))
             {
                 if (dataRow.Table.Columns["AuthenticationLocationID"].DataType == System.Type.GetType("System.Guid"))
-                    locationID = dataRow.Field<Guid>("AuthenticationLocationID");
+                    locationID = dataRow.Field<Guid?>("AuthenticationLocationID");
             }
             else if (dataRow.Table.Columns.Contains("ExportAuthenticationLocationID"))
             {
                 if (dataRow.Table.Columns["ExportAuthenticationLocationID"].DataType == System.Type.GetType("System.Guid"))
-                    locationID = dataRow.Field<Guid>("ExportAuthenticationLocationID");
+                    locationID = dataRow.Field<Guid?>("ExportAuthenticationLocationID");
             }
             else if (dataRow.Table.Columns.Contains("QuariDorLocationID") && dataRow.Table.Columns["QuariDorLocationID"].DataType == System.Type.GetType("System.Guid"))
             {
-                locationID = dataRow.Field<Guid>("QuariDorLocationID");
+                locationID = dataRow.Field<Guid?>("QuariDorLocationID");
             }
             return locationID;
         }
