@@ -15,6 +15,7 @@ namespace NorveNex.UI.Reminders
         private List<string> selectedRemindersList = new List<string>();
         private GroupedReminderMedication recentReminderGroup = new GroupedReminderMedication();
         private GroupedReminderMedication missedReminderGroup = new GroupedReminderMedication();
+        private bool isPushingChildPage = false;
 
 
 
@@ -44,6 +45,12 @@ namespace NorveNex.UI.Reminders
         {
             base.OnDisappearing();
 
+            if (isPushingChildPage)
+            {
+                isPushingChildPage = false;
+                return;
+            }
+
             foreach (var reminder in recentReminderGroup)
             {
                 reminder.IsChecked = false;
@@ -61,6 +68,7 @@ namespace NorveNex.UI.Reminders
         {
             listOfReminders.IsEnabled = false;
             ReminderMedication thisReminderMedication = (ReminderMedication)e.Item;
+            isPushingChildPage = true;
             await Navigation.PushAsync(new MedicationDetailsPage(thisReminderMedication.MedicationInfo, true));
             ((ListView)sender).SelectedItem = null;
             listOfReminders.IsEnabled = true;
