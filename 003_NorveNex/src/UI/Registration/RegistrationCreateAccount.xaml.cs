@@ -388,7 +388,7 @@ namespace NorveNex.UI.Registration
 
                     await GetSecurityQuestionsAsync();
                 }
-                else if (checkExistingUserResponse.IsError && checkExistingUserResponse.Codes?.First().Result == Framework.ServiceResult.Framework_AccountNotFound)
+                else if (checkExistingUserResponse.IsError && checkExistingUserResponse.Codes?.FirstOrDefault()?.Result == Framework.ServiceResult.Framework_AccountNotFound)
                 {
                     registrationUser.Username = username;
                     registrationUser.Password = password;
