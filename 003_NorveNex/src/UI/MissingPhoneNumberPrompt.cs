@@ -68,6 +68,8 @@ namespace NorveNex.UI
                         return;
 
                     var resp = result.Result;
+                    if (resp == null)
+                        return;
 
                     if (resp.ResponseType == RegistrationLookupResponseType.AccountAlreadyExists)
                     {
