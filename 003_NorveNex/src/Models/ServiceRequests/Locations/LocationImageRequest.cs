@@ -27,7 +27,7 @@ namespace NorveNex.Models.ServiceRequests.Locations
             {
                 Log.Information("DEI was null when trying to get location image. Details: {@Details}", new
                 {
-                    CreatedDateTime = DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm tt")
+                    CreatedDateTime = DateTime.Now.ToString("MM/dd/yyyy HH:mm tt")
                 });
             }
 
