@@ -58,7 +58,7 @@ namespace NorveNex.Droid.Dependencies
                                                       " gmail account that could not see the prompt."
                                                      );
                         var details = new {
-                                             dateOccurred = DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm tt"), 
+                                             dateOccurred = DateTime.Now.ToString("MM/dd/yyyy HH:mm tt"), 
                                              schema = AppVersionUtilities.GetSchemaVersionNumber().ToString(),
                                              appVersion = DeviceInfo.VersionString ?? "none",  
                                              stackTrace = exception.StackTrace ?? "none",
@@ -77,7 +77,7 @@ namespace NorveNex.Droid.Dependencies
                 catch (Exception thrown)
                 {
                     var details = new {
-                                         dateOccurred = DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm tt"), 
+                                         dateOccurred = DateTime.Now.ToString("MM/dd/yyyy HH:mm tt"), 
                                          schema = AppVersionUtilities.GetSchemaVersionNumber().ToString(),
                                          appVersion = DeviceInfo.VersionString ?? "none",  
                                          stackTrace = thrown.StackTrace ?? "none",
