@@ -89,6 +89,10 @@ namespace NorveNex.Tests
             using var other = new Phone(backend, link: "norvenex://validate?validationcode=AB12CD34");
             Shows(other, "page: MainMenu");
             Shows(other, $"[alert] {Text("Validate_LostData_Title")}: {Text("Validate_LostData_Desc")}");
+
+            using var slashed = new Phone(backend, link: "https://app.pharmacy-app.example/validate/?validationcode=AB12CD34");
+            Shows(slashed, "page: MainMenu");
+            Shows(slashed, $"[alert] {Text("Validate_LostData_Title")}: {Text("Validate_LostData_Desc")}");
         }
 
         [Fact]

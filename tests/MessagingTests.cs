@@ -135,6 +135,22 @@ namespace NorveNex.Tests
             Shows(phone, "image: Xamarin.Forms.StreamImageSource");
             var sent = backend.State.Messages.Single();
             Assert.Equal(42, sent.Json["Attachments"][0]["AttachmentType"].GetValue<int>()); // Png
+
+            // An 8x8 grey JPEG that starts with its quantization table (FF D8 FF DB), with no JFIF or Exif header.
+            var jpeg = "/9j/2wBDAAEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQH/wAALCAAIAAgBAREA/8QAFAABAAAAAAAAAAAAAAAAAAAAAP/EABQQAQAAAAAAAAAAAAAAAAAAAAD/2gAIAQEAAD8AP//Z";
+            var photo = Path.Combine(phone.DataDir, "photo.jpg");
+            File.WriteAllBytes(photo, Convert.FromBase64String(jpeg));
+            phone.Tap("ic_camera");
+            phone.Send("answer " + Text("MessagingScreen_PhotoGalleryButton"));
+            phone.Send("answer ok " + photo);
+            Assert.DoesNotContain(Text("ImageMessageError_Corrupted"), phone.Screen);
+            Assert.Equal(2, Count(phone.Screen, "image: Xamarin.Forms.StreamImageSource"));
+            var jpegSent = backend.State.Messages.Last();
+            Assert.Equal(jpeg, backend.State.Attachments[Guid.Parse(jpegSent.Json["Attachments"][0]["AttachmentID"].GetValue<string>())]["AttachmentBytes"].GetValue<string>());
+            phone.Send("tap " + (phone.Number("ic_camera") - 2)); // the JPEG's bubble, above its time and the camera button
+            Shows(phone, "page: MessageAttachmentViewer");
+            Shows(phone, "image: Xamarin.Forms.StreamImageSource");
+            Assert.DoesNotContain(Text("FileNotSupported"), phone.Screen);
         }
 
         [Fact]
