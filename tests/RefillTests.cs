@@ -55,6 +55,25 @@ namespace NorveNex.Tests
             phone.Tap("tap: " + Text("Next"));
             Assert.Contains("[alert] Error: Lakeside Pharmacy" + Text("LaterPickUpTime_Closed_ErrorMessage"), phone.Screen);
             phone.Send("answer OK");
+
+            // the first day the picker offers (the server's next open day, or the day after when that is today) is not taken for today
+            var lakeside = backend.State.Pharmacy(Guid.Parse(Accounts.LakesideDei));
+            var nextOpen = Server.State.NextOpen(lakeside)?.Date ?? DateTime.Today;
+            var first = nextOpen == DateTime.Today ? nextOpen.AddDays(1) : nextOpen;
+            phone.Type("entry", first.ToString("yyyy-MM-dd"));
+            phone.Tap("tap: " + Text("Next"));
+            Assert.DoesNotContain(Text("LaterPickUpTime_Today_ErrorMessage"), phone.Screen);
+            if (Server.State.HoursOn(lakeside, first) == null)
+            {
+                Assert.Contains("[alert] Error: Lakeside Pharmacy" + Text("LaterPickUpTime_Closed_ErrorMessage"), phone.Screen);
+                phone.Send("answer OK");
+            }
+            else
+            {
+                Assert.Contains("page: LastNotePage", phone.Screen);
+                Assert.Contains("page: LaterPickUpTimePage", phone.Send("back"));
+            }
+
             var open = Day(closed: false);
             phone.Type("entry", open.ToString("yyyy-MM-dd"));
             phone.Tap("tap: " + Text("Next"));

@@ -94,6 +94,16 @@ namespace NorveNex.Tests
             Assert.Contains("[alert] Error: " + Text("TimeSelectionReminder_TimePassed_ErrorText"), screen);
             Assert.Contains("page: ReminderTimePage", screen);
             Assert.Single(phone.Output, l => l.StartsWith("[alarms set]"));  // nothing scheduled anew
+
+            // for today, a first time still ahead does not let a second time that has passed through
+            phone.Send("answer OK", "answer OK");  // the passed-time alerts above
+            Assert.DoesNotContain("waiting: ", phone.Send("back"));
+            phone.Type("entry: ", DateTime.Today.ToString("M/d/yyyy", CultureInfo.InvariantCulture));
+            phone.Tap("tap: Continue");
+            screen = SaveTimes(phone, "11:59 PM", "12:00 AM");  // the day's last minute, then its start
+            Assert.Contains("[alert] Error: " + Text("TimeSelectionReminder_TimePassed_ErrorText"), screen);
+            Assert.Contains("page: ReminderTimePage", screen);
+            Assert.Single(phone.Output, l => l.StartsWith("[alarms set]"));
         }
 
         [Fact]
