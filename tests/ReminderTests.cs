@@ -201,6 +201,29 @@ namespace NorveNex.Tests
         }
 
         [Fact]
+        public async Task SnoozeThatReachesTheNotificationLimitStillSetsTheAlarms()
+        {
+            await using var backend = await Backend.Start();
+            using var phone = await NewReminder(backend);
+            var start = DateTime.Now;
+            Weekly(phone, Week);
+            SaveTimes(phone, Enumerable.Range(1, 6).Select(h => At(start.AddHours(h))).ToArray());  // 42 notifications
+
+            Create(phone, "Atorvastatin");
+            Weekly(phone, Week);
+            var due = DateTime.Now.AddSeconds(6);
+            SaveTimes(phone, At(due));  // 7 more: 49
+            Assert.Equal($"[alarms set] 50, next {due:yyyy-MM-dd HH:mm}", Alarms(phone));
+
+            Assert.Contains("[alert] Medication Reminder", WaitFor(phone, due));
+            Assert.Contains("[10 Minutes]", phone.Send("answer Snooze"));
+            var snoozed = DateTime.Now.AddMinutes(10);
+            phone.Send("answer 10 Minutes");
+            // the snooze makes 50, which the limit still takes
+            Assert.Contains(Alarms(phone), new[] { snoozed, DateTime.Now.AddMinutes(10) }.Select(t => $"[alarms set] 50, next {t:yyyy-MM-dd HH:mm}"));
+        }
+
+        [Fact]
         public void WeeklyCountsDaysTimesTimesAndRemindersSharingDaysAndTimesCountOnce()
         {
             Reminder Weekly(params Weekday[] days)
