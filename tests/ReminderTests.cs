@@ -94,6 +94,16 @@ namespace NorveNex.Tests
             Assert.Contains("[alert] Error: " + Text("TimeSelectionReminder_TimePassed_ErrorText"), screen);
             Assert.Contains("page: ReminderTimePage", screen);
             Assert.Single(phone.Output, l => l.StartsWith("[alarms set]"));  // nothing scheduled anew
+
+            // for today, a first time still ahead does not let a second time that has passed through
+            phone.Send("answer OK", "answer OK");  // the passed-time alerts above
+            Assert.DoesNotContain("waiting: ", phone.Send("back"));
+            phone.Type("entry: ", DateTime.Today.ToString("M/d/yyyy", CultureInfo.InvariantCulture));
+            phone.Tap("tap: Continue");
+            screen = SaveTimes(phone, "11:59 PM", "12:00 AM");  // the day's last minute, then its start
+            Assert.Contains("[alert] Error: " + Text("TimeSelectionReminder_TimePassed_ErrorText"), screen);
+            Assert.Contains("page: ReminderTimePage", screen);
+            Assert.Single(phone.Output, l => l.StartsWith("[alarms set]"));
         }
 
         [Fact]
@@ -188,6 +198,29 @@ namespace NorveNex.Tests
             fired = phone.Send("clock +61");
             Assert.Contains($"[alarm] {snoozed:yyyy-MM-dd HH:mm}", fired);
             Assert.Contains("[alert] Medication Reminder", fired);
+        }
+
+        [Fact]
+        public async Task SnoozeThatReachesTheNotificationLimitStillSetsTheAlarms()
+        {
+            await using var backend = await Backend.Start();
+            using var phone = await NewReminder(backend);
+            var start = DateTime.Now;
+            Weekly(phone, Week);
+            SaveTimes(phone, Enumerable.Range(1, 6).Select(h => At(start.AddHours(h))).ToArray());  // 42 notifications
+
+            Create(phone, "Atorvastatin");
+            Weekly(phone, Week);
+            var due = DateTime.Now.AddSeconds(6);
+            SaveTimes(phone, At(due));  // 7 more: 49
+            Assert.Equal($"[alarms set] 50, next {due:yyyy-MM-dd HH:mm}", Alarms(phone));
+
+            Assert.Contains("[alert] Medication Reminder", WaitFor(phone, due));
+            Assert.Contains("[10 Minutes]", phone.Send("answer Snooze"));
+            var snoozed = DateTime.Now.AddMinutes(10);
+            phone.Send("answer 10 Minutes");
+            // the snooze makes 50, which the limit still takes
+            Assert.Contains(Alarms(phone), new[] { snoozed, DateTime.Now.AddMinutes(10) }.Select(t => $"[alarms set] 50, next {t:yyyy-MM-dd HH:mm}"));
         }
 
         [Fact]
