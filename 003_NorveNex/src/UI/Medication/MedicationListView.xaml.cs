@@ -76,13 +76,13 @@ namespace NorveNex.UI.Medication
 
         async void InfoIconTapGesture(object sender, EventArgs args)
         {
-            MedicationListViewSource Tempmed;
+            MedicationListViewSource tappedMedication;
             var senderButton = sender as EVVORIORoundedButton;
             if (senderButton != null)
-                Tempmed = (MedicationListViewSource)senderButton.CommandParameter;
+                tappedMedication = (MedicationListViewSource)senderButton.CommandParameter;
             else
-                Tempmed = (MedicationListViewSource)((TappedEventArgs)args).Parameter;
-            await Navigation.PushAsync(new MedicationDetailsPage(Tempmed.MedInformation, AllowReminderCreationOnInfoPage, false));
+                tappedMedication = (MedicationListViewSource)((TappedEventArgs)args).Parameter;
+            await Navigation.PushAsync(new MedicationDetailsPage(tappedMedication.MedInformation, AllowReminderCreationOnInfoPage, false));
         }
     }
 }

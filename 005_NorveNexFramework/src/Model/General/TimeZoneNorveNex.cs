@@ -60,14 +60,14 @@ namespace NorveNex.Framework.Model.General
             return UtcOffset.Value + 1;
         }
 
-        public DateTime UTCToLocalTime(DateTime utcTime, Boolean respectDtc)
+        public DateTime UTCToLocalTime(DateTime utcTime, Boolean respectDst)
         {
             if (!this.UtcOffset.HasValue)
             {
                 return utcTime;
             }
             DateTime converted = utcTime.AddHours(this.UtcOffset.Value);
-            if (respectDtc && this.SystemTimeZone?.IsDaylightSavingTime(converted) == true)
+            if (respectDst && this.SystemTimeZone?.IsDaylightSavingTime(converted) == true)
             {
                 return converted.AddHours(1.0);
             }

@@ -416,21 +416,21 @@ namespace NorveNex.UI.Registration.OnboardingWizard
                     }
                 }
 
-                var babeTownPage = new BaseWizardPage("AlreadyHaveAccount", new UserNameReminder(Username), true, false);
-                babeTownPage.ContentArea.VerticalOptions = LayoutOptions.StartAndExpand;
+                var alreadyHaveAccountPage = new BaseWizardPage("AlreadyHaveAccount", new UserNameReminder(Username), true, false);
+                alreadyHaveAccountPage.ContentArea.VerticalOptions = LayoutOptions.StartAndExpand;
 
-                babeTownPage.Button2BackgroudColor = ColorConstants.ButtonPrimaryColor7;
-                babeTownPage.ButtonClicked += Login_ButtonClicked;
+                alreadyHaveAccountPage.Button2BackgroudColor = ColorConstants.ButtonPrimaryColor7;
+                alreadyHaveAccountPage.ButtonClicked += Login_ButtonClicked;
                 if (isLegacyAccount)
                 {
-                    babeTownPage.Button2Clicked += LegacyDontKnowPassword_ButtonClicked;
+                    alreadyHaveAccountPage.Button2Clicked += LegacyDontKnowPassword_ButtonClicked;
                 }
                 else
                 {
-                    babeTownPage.Button2Clicked += async (s, e) => await DontKnowPassword(phoneNumbers);
+                    alreadyHaveAccountPage.Button2Clicked += async (s, e) => await DontKnowPassword(phoneNumbers);
                 }
 
-                await Navigation.PushAsync(babeTownPage);
+                await Navigation.PushAsync(alreadyHaveAccountPage);
             }
             else
                 await ShowInfoMismatchForRegistration();
@@ -786,11 +786,11 @@ namespace NorveNex.UI.Registration.OnboardingWizard
 
                         return;
                     }
-                    var babeTownPage = new BaseWizardPage("PasswordResetSuccessPage", new ExplanationContentArea(), true, false);
-                    babeTownPage.ContentArea.VerticalOptions = LayoutOptions.StartAndExpand;
-                    babeTownPage.ButtonClicked += async (object s, BaseWizardPageButtonClickEventArgs successArgs) => await CheckUsersCredentials(Username, ((PasswordSelection)args.ContentView).Password);
+                    var passwordResetSuccessPage = new BaseWizardPage("PasswordResetSuccessPage", new ExplanationContentArea(), true, false);
+                    passwordResetSuccessPage.ContentArea.VerticalOptions = LayoutOptions.StartAndExpand;
+                    passwordResetSuccessPage.ButtonClicked += async (object s, BaseWizardPageButtonClickEventArgs successArgs) => await CheckUsersCredentials(Username, ((PasswordSelection)args.ContentView).Password);
 
-                    await Navigation.PushAsync(babeTownPage);
+                    await Navigation.PushAsync(passwordResetSuccessPage);
                 }, null);
             }
             else if (IsLegacyAccountUpgrade)
@@ -839,15 +839,15 @@ namespace NorveNex.UI.Registration.OnboardingWizard
 
                     if (IsLegacyAccountUpgrade)
                     {
-                        BaseWizardPage babeTownPage = new BaseWizardPage("AccounCreatedMessagePage", new ExplanationContentArea(new Dictionary<string, string>() { { "#USERNAME#", Username } }), false, false);
-                        babeTownPage.ButtonClicked += AccountCreationSuccessfulExplanation_ButtonClicked;
-                        await Navigation.PushAsync(babeTownPage);
+                        BaseWizardPage accountCreatedMessagePage = new BaseWizardPage("AccounCreatedMessagePage", new ExplanationContentArea(new Dictionary<string, string>() { { "#USERNAME#", Username } }), false, false);
+                        accountCreatedMessagePage.ButtonClicked += AccountCreationSuccessfulExplanation_ButtonClicked;
+                        await Navigation.PushAsync(accountCreatedMessagePage);
                     }
                     else
                     {
-                        BaseWizardPage babeTownPage = new BaseWizardPage("AccountCreationSuccessfulExplanationPage", new ExplanationContentArea(), false, false);
-                        babeTownPage.ButtonClicked += AccountCreationSuccessfulExplanation_ButtonClicked;
-                        await Navigation.PushAsync(babeTownPage);
+                        BaseWizardPage accountCreationSuccessfulPage = new BaseWizardPage("AccountCreationSuccessfulExplanationPage", new ExplanationContentArea(), false, false);
+                        accountCreationSuccessfulPage.ButtonClicked += AccountCreationSuccessfulExplanation_ButtonClicked;
+                        await Navigation.PushAsync(accountCreationSuccessfulPage);
                     }
                 }
                 else
@@ -1036,9 +1036,9 @@ namespace NorveNex.UI.Registration.OnboardingWizard
         private async Task ShowLegacyUsernameTaken()
         {
 
-            var babeTownPage = new BaseWizardPage("LegacyUsernameTakenExplanationPage", new ExplanationContentArea(new Dictionary<string, string>() { { "#LEGACYUSERNAME#", LegacyUsername } }), true, false);
-            babeTownPage.ButtonClicked += CreateNewUsername_ButtonClicked;
-            await Navigation.PushAsync(babeTownPage);
+            var legacyUsernameTakenPage = new BaseWizardPage("LegacyUsernameTakenExplanationPage", new ExplanationContentArea(new Dictionary<string, string>() { { "#LEGACYUSERNAME#", LegacyUsername } }), true, false);
+            legacyUsernameTakenPage.ButtonClicked += CreateNewUsername_ButtonClicked;
+            await Navigation.PushAsync(legacyUsernameTakenPage);
         }
 
         private async void CreateNewUsername_ButtonClicked(object sender, BaseWizardPageButtonClickEventArgs args)
@@ -1124,10 +1124,10 @@ namespace NorveNex.UI.Registration.OnboardingWizard
 
         private async Task ShowCreateAccountMessagePage()
         {
-            var createAccountBabeTown = new BaseWizardPage("CreateAccountMessagePage", new ExplanationContentArea());
+            var createAccountMessagePage = new BaseWizardPage("CreateAccountMessagePage", new ExplanationContentArea());
 
-            createAccountBabeTown.ButtonClicked += CreateAccountMessagePage_ButtonClicked;
-            await StartingNavigation.PushAsync(createAccountBabeTown);
+            createAccountMessagePage.ButtonClicked += CreateAccountMessagePage_ButtonClicked;
+            await StartingNavigation.PushAsync(createAccountMessagePage);
         }
 
         private async Task ShowUsernameTaken(string usernameInUse)
