@@ -67,9 +67,7 @@ namespace NorveNex.Models.Messaging
 
         static async Task<SyncMessagesResponse> UpdateMessagesFor(string pioneerPersonId, string dataExchangeIdentifier, SyncPatientMessagesRequestObject requestBody)
         {
-            var respone = await ServiceRequestHandler.MakeServiceCall<SyncMessagesResponse>(new SyncMessagesRequest(), requestBody);
-
-            var response = respone;
+            var response = await ServiceRequestHandler.MakeServiceCall<SyncMessagesResponse>(new SyncMessagesRequest(), requestBody);
             UpdateRealmMessages(response.MessagesToDelete, response.MessagesToAddUpdate, pioneerPersonId);
 
             var patient = Patient.GetPatient(pioneerPersonId, dataExchangeIdentifier);
@@ -83,8 +81,8 @@ namespace NorveNex.Models.Messaging
                 if (patient.DataExchangeIdentifier != null)
                 {
                     var all = RealmManager.All<Location>();
-                    var contacts = all.ToList();
-                    Location location = contacts.FirstOrDefault(l => l.DataExchangeIdentifier.ToString() == patient.DataExchangeIdentifier);
+                    var locations = all.ToList();
+                    Location location = locations.FirstOrDefault(l => l.DataExchangeIdentifier.ToString() == patient.DataExchangeIdentifier);
 
                     if (location != null && response.XMostRecentMessagesSetting != null)
                     {
@@ -157,8 +155,8 @@ namespace NorveNex.Models.Messaging
             {
 
                 var all = RealmManager.Realm.All<Message>();
-                var usergroup = all.ToList();
-                var messagesAboutUser = usergroup
+                var messages = all.ToList();
+                var messagesAboutUser = messages
                                         .Where(m => m.MessageAboutUsers.Any(u => u.PioneerRecordID.ToLower() == pioneerPersonId.ToLower()))
                                         .OrderBy(m => m.ReceivedOnServer).ToList();
                 var lastMessageForUser = messagesAboutUser.LastOrDefault();
@@ -246,7 +244,6 @@ namespace NorveNex.Models.Messaging
                     var primaryPatient = Patient.GetPrimaryPatientByDataExchangeIdentifierID(locationDEI);
                     if (primaryPatient != null)
                     {
-                        var all = RealmManager.All<Patient>();
                         var patients = LocationManager.GetLocationWithDataExchangeIdentifier(locationDEI).Persons;
                         var dataExchangeIdentifier = locationDEI;
                         var pioneerPersondIds = new List<string>();

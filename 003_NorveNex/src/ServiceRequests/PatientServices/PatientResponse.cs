@@ -56,16 +56,12 @@ namespace NorveNex.ServiceRequests.PatientServices
                 DataExchangeIdentifier = DataExchangeIdentifier.ToString(),
                 Key = NorveNexPatientID.ToString()
             };
-            Patient patientFromReponce = patient;
-            DateTime? bornOn = BornOn;
-            patientFromReponce.DateOfBirth = ((!bornOn.HasValue) ? DateTimeOffset.MinValue : ((DateTimeOffset)BornOn.Value));
+            patient.DateOfBirth = ((!BornOn.HasValue) ? DateTimeOffset.MinValue : ((DateTimeOffset)BornOn.Value));
             patient.DisplayName = DisplayName;
             patient.EmailAddress = EmailAddress;
             patient.FirstName = FirstName;
             patient.Gender = Gender;
-            Patient patientFromReponce2 = patient;
-            Guid? globalUserID = GlobalUserID;
-            patientFromReponce2.GlobalUserID = ((!globalUserID.HasValue) ? null : GlobalUserID.Value.ToString());
+            patient.GlobalUserID = ((!GlobalUserID.HasValue) ? null : GlobalUserID.Value.ToString());
             patient.GroupOwnerID = GroupOwnerID.ToString();
             patient.IsGroupMember = IsGroupMember;
             patient.IsGroupOwner = IsGroupOwner;
@@ -77,15 +73,14 @@ namespace NorveNex.ServiceRequests.PatientServices
             patient.Salutation = Salutation;
             patient.Suffix = Suffix;
             patient.UserName = UserName;
-            Patient patientFromReponce3 = patient;
             if (GroupNorveNexPatientIDs != null && GroupNorveNexPatientIDs.Any())
             {
                 foreach (Guid groupNorveNexPatientID in GroupNorveNexPatientIDs)
                 {
-                    patientFromReponce3.GroupNorveNexPatientIDs.Add(groupNorveNexPatientID.ToString());
+                    patient.GroupNorveNexPatientIDs.Add(groupNorveNexPatientID.ToString());
                 }
             }
-            return patientFromReponce3;
+            return patient;
         }
     }
 }

@@ -84,24 +84,23 @@ namespace NorveNex.UI.ReusableControls
             MessagingCenter.Subscribe<T, int>(this, "UpdatePos", (sender, pos) => {
                 if (Array.IndexOf((Array)LabeledEntries, sender) < 0)
                     return;
-                var Pos = pos;
                 var DatePicker = new EVVORIOLabeledDatepickerEntryControl();
-                if (sender.GetType() == DatePicker.GetType() && Pos != LabeledEntries.Length - 1)
+                if (sender.GetType() == DatePicker.GetType() && pos != LabeledEntries.Length - 1)
                 {
-                    if(LabeledEntries[Pos + 1].GetType() == DatePicker.GetType())
+                    if(LabeledEntries[pos + 1].GetType() == DatePicker.GetType())
                     {
-                        LabeledEntries[Pos + 1].Entry.Focus();
+                        LabeledEntries[pos + 1].Entry.Focus();
                     }
                     else
                     {
                         base.OnAppearing();
-                        LabeledEntries[Pos + 1].Entry.Focus();
+                        LabeledEntries[pos + 1].Entry.Focus();
 
                         if(Device.RuntimePlatform == "Android"){
                             Device.BeginInvokeOnMainThread(() =>
                             {
-                                LabeledEntries[Pos + 1].Entry.Unfocus();
-                                LabeledEntries[Pos + 1].Entry.Focus();
+                                LabeledEntries[pos + 1].Entry.Unfocus();
+                                LabeledEntries[pos + 1].Entry.Focus();
                             });
                         }
                     }
