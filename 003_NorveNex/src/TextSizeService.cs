@@ -24,7 +24,7 @@ namespace NorveNex
         {
             var negativeMarginValue = ((elementWidth - txtWidth) / 2 + 1) * -1;
 
-            return new Thickness((double)(double)negativeMarginValue);
+            return new Thickness((double)negativeMarginValue);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace NorveNex.Droid
                 // Rounded corners!
                 Control.Background = ContextCompat.GetDrawable(Context, Resource.Drawable.EntryLayout);
 
-                if (Element is EVVORIOEntry evvorioEntry && (int)Android.OS.Build.VERSION.SdkInt >= 26)
+                if (Element is EVVORIOEntry evvorioEntry && Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
 
                     Control.ImportantForAutofill = ImportantForAutofill.Yes;

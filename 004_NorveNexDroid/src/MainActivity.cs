@@ -89,7 +89,7 @@ namespace NorveNex.Droid
             // we have the right response set otherwise response will always be false after setting
             if (requestCode == PermissionRequestId || requestCode == NotificationSettingsId)
             {
-                if (requestCode == NotificationSettingsId && (int)Android.OS.Build.VERSION.SdkInt == 23)
+                if (requestCode == NotificationSettingsId && Android.OS.Build.VERSION.SdkInt == BuildVersionCodes.M)
                 {
                     PermissionRequestTaskCompletionSource?.SetResult(true);
                 }

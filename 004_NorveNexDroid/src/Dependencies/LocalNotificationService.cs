@@ -58,7 +58,7 @@ namespace NorveNex.Droid.Dependencies
 		        intent.PutExtra("SnoozeID", snoozeID);
 		        PendingIntent pendingInt = PendingIntent.GetBroadcast(Application.Context, notificationID, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
-		        if ((int)Build.VERSION.SdkInt >= 31)
+		        if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
 		        {
 					if (!AlarmManager.CanScheduleExactAlarms())
 						return;
@@ -87,7 +87,7 @@ namespace NorveNex.Droid.Dependencies
 
         public bool CanScheduleLocalNotifications()
         {
-	        if ((int)Build.VERSION.SdkInt >= 31)
+	        if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
 		    {
 		    	    return AlarmManager.CanScheduleExactAlarms();
 		    }

@@ -23,7 +23,7 @@ namespace NorveNex.Droid.Dependencies
 
 		public Permissions()
 		{
-			_isAndroid13OrHigher = new Lazy<bool>(() => ((int)Build.VERSION.SdkInt >= 33));
+			_isAndroid13OrHigher = new Lazy<bool>(() => (Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu));
 		}
 		public Mobile.XamarinLib.DevicePermissions.PermissionStatus NotificationStatus
         {

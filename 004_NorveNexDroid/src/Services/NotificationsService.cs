@@ -29,13 +29,13 @@ namespace NorveNex.Droid.Services
             NotificationManager notificationManager = NotificationManager.FromContext(MainActivity.Instance);
             bool isOn = false;
             if (notificationManager != null) {
-                isOn = (int)Build.VERSION.SdkInt == (int)BuildVersionCodes.M || notificationManager.AreNotificationsEnabled();
+                isOn = Build.VERSION.SdkInt == BuildVersionCodes.M || notificationManager.AreNotificationsEnabled();
             }
             return isOn;
         }
 
         public static void RegisterNotificationChannels(Context context) {
-            if ((int)Build.VERSION.SdkInt >= 26) {
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O) {
                 var messagingNotificationChannel = new NotificationChannel(MessagingChannelId, MESSAGING_CHANNEL_NAME, NotificationImportance.High) {
                     Description = MESSAGING_CHANNEL_DESCRIPTION
                 };

@@ -332,7 +332,7 @@ namespace NorveNex.Models.Messaging
                 {
                     // The server timestamp is converted to local time before being sent as the
                     // since-value.
-                    timeStampOfMostRecentMessage = (DateTime)veryRecentMsg.ReceivedOnServer.Value.LocalDateTime;
+                    timeStampOfMostRecentMessage = veryRecentMsg.ReceivedOnServer.Value.LocalDateTime;
                 }
             } 
             SyncPatientMessagesRequestObject requestBody = SyncPatientMessagesRequestObject.CreateSyncPatientMessageRequestObject(dataExchangeIdentifier,

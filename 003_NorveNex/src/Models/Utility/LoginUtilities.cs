@@ -61,7 +61,7 @@ namespace NorveNex.Models.Utility
 
                     return true;
                 }
-                else if ((int)response.ResultCode == 136)
+                else if (response.ResultCode == ServiceResult.MigrateNorveNexLegacyUser)
                 {
                     LoginUtilities.LegacyAccountLoginResponse = response;
                     LoginUtilities.LegacyPassword = password;

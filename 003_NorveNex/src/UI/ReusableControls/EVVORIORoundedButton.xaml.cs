@@ -170,7 +170,7 @@ namespace NorveNex.UI.ReusableControls
         public static void CommandParameterPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             EVVORIORoundedButton thisControl = (EVVORIORoundedButton)bindable;
-            thisControl.button.CommandParameter = (object)newValue;
+            thisControl.button.CommandParameter = newValue;
         }
 
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create("TextColor", typeof(Color), typeof(EVVORIORoundedButton), Color.White, BindingMode.OneWay, propertyChanged: TextColorPropertyChanged);

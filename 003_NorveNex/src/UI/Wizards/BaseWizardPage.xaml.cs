@@ -480,7 +480,7 @@ namespace NorveNex.UI.Wizards
                 var widthRatio = screenWidth / 360;
                 // A ButtonMinimumLength whose floor is at least 1 is used as given. For example,
                 // 250 on a 360-wide screen gives side margins of 55.
-                var serviceAreaButtonWidth = ButtonMinimumLength.HasValue && (int)Math.Floor(ButtonMinimumLength.Value) > 0 && (double)Math.Floor(ButtonMinimumLength.Value) < Math.Floor(double.MaxValue) ? ButtonMinimumLength.Value : 200 * widthRatio;
+                var serviceAreaButtonWidth = ButtonMinimumLength.HasValue && (int)Math.Floor(ButtonMinimumLength.Value) > 0 && Math.Floor(ButtonMinimumLength.Value) < Math.Floor(double.MaxValue) ? ButtonMinimumLength.Value : 200 * widthRatio;
                 double sideMargin = (screenWidth - serviceAreaButtonWidth) / 2;
                 button.Margin = new Thickness(sideMargin, 5, sideMargin, 10);
                 button2.Margin = new Thickness(sideMargin, 5, sideMargin, 10);

@@ -402,7 +402,7 @@ namespace Android.App
 
         /// <summary>On Android 13 and later notifications show once the user has allowed them.</summary>
         public bool AreNotificationsEnabled() =>
-            (int)Build.VERSION.SdkInt < 33 || Application.Context.CheckSelfPermission(Manifest.Permission.PostNotifications) == Permission.Granted;
+            Build.VERSION.SdkInt < BuildVersionCodes.Tiramisu || Application.Context.CheckSelfPermission(Manifest.Permission.PostNotifications) == Permission.Granted;
 
         public void CreateNotificationChannels(IList<NotificationChannel> channels)
         {

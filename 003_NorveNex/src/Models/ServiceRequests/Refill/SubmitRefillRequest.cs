@@ -101,7 +101,7 @@ namespace NorveNex.Models.ServiceRequests.Refill
                 new RefillRequestDetail()
                 {
                     GardaDorID = new Guid(medication.RxID),
-                    RxNumber = (int)medication.RxNumber
+                    RxNumber = medication.RxNumber
                 }
             };
         }

@@ -101,7 +101,7 @@ namespace NorveNex.UI.Security.PinScreen
             }
 
             // backspace
-            if (value == 127)
+            if (value == (int)Key.Backspace)
             {
                 if (pinLength > 0)
                 {

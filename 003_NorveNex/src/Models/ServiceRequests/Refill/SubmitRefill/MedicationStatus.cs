@@ -16,11 +16,11 @@ namespace NorveNex.Models.ServiceRequests.Refill.SubmitRefill
             set
             {
                 _iD = value;
-                if (value == 1)
+                if (value == (int)RefillMedicationStatus.Refill)
                 {
                     Label = RefillMedicationStatus.Refill.ToString();
                 }
-                else if (value == 2)
+                else if (value == (int)RefillMedicationStatus.Renewal)
                 {
                     Label = RefillMedicationStatus.Renewal.ToString();
                 }
