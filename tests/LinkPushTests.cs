@@ -8,8 +8,8 @@ using static NorveNex.Tests.StartupTests;
 namespace NorveNex.Tests
 {
     /// <summary>
-    /// Links that open the app (J51), on the web host and the app's scheme, cold and while running, and the device's
-    /// push enrolment with the server (J52), through the device from a cold start against the backend's stand-in.
+    /// Links that open the app, on the web host and the app's scheme, cold and while running, and the device's
+    /// push enrolment with the server, through the device from a cold start against the backend's stand-in.
     /// </summary>
     public class LinkPushTests
     {
@@ -27,7 +27,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J51_LinksWhileRunningOpenTheirPageForThePatientAtThePharmacyTheyName()
+        public async Task LinksWhileRunningOpenTheirPageForThePatientAtThePharmacyTheyName()
         {
             await using var backend = await Backend.Start();
             using var phone = await SignInJaneAtBothPharmacies(backend);
@@ -48,7 +48,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J51_ColdStartLinkSignedOutFillsTheUsernameAndOpensAfterSignIn()
+        public async Task ColdStartLinkSignedOutFillsTheUsernameAndOpensAfterSignIn()
         {
             await using var backend = await Backend.Start();
             await Accounts.RegisterJane(backend);
@@ -66,7 +66,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J51_ColdStartLinkSignedInOpensOnlyAfterTheLock()
+        public async Task ColdStartLinkSignedInOpensOnlyAfterTheLock()
         {
             await using var backend = await Backend.Start();
             string dataDir;
@@ -80,7 +80,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J51_RegisterLinkStartsRegistrationAndAValidateLinkWithoutRegistrationSaysItWasLost()
+        public async Task RegisterLinkStartsRegistrationAndAValidateLinkWithoutRegistrationSaysItWasLost()
         {
             await using var backend = await Backend.Start();
             using (var phone = new Phone(backend, link: "norvenex://register"))
@@ -96,7 +96,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J51_LinkToAPharmacyNotYetAddedAddsItFirst()
+        public async Task LinkToAPharmacyNotYetAddedAddsItFirst()
         {
             await using var backend = await Backend.Start();
             using var phone = await Accounts.SignInJane(backend);
@@ -118,7 +118,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J52_SignInEnrolsTheDeviceTokenForEachPharmacyAndRemovingOneUnenrolsIt()
+        public async Task SignInEnrolsTheDeviceTokenForEachPharmacyAndRemovingOneUnenrolsIt()
         {
             await using var backend = await Backend.Start();
             using var phone = await SignInJaneAtBothPharmacies(backend);

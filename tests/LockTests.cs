@@ -6,7 +6,7 @@ using static NorveNex.Tests.StartupTests;
 namespace NorveNex.Tests
 {
     /// <summary>
-    /// The app's lock (J08-J11): Security Options from Home's menu or after sign-in, the PIN keypad, and the lock a
+    /// The app's lock: Security Options from Home's menu or after sign-in, the PIN keypad, and the lock a
     /// signed-in cold start shows (a new phone on the same data folder).
     /// </summary>
     public class LockTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace NorveNex.Tests
 {
     /// <summary>
-    /// Messaging with the pharmacy (J37-J42, J55) from the program's start: Jane signs in, opens her conversation from
+    /// Messaging with the pharmacy from the program's start: Jane signs in, opens her conversation from
     /// Home, and the pharmacist's side is the backend's documented reply request.
     /// </summary>
     public class MessagingTests
@@ -46,7 +46,7 @@ namespace NorveNex.Tests
             backend.State.Messages.Count(m => m.Json["Body"]?.GetValue<string>() == body && m.Json["SourceType"]?.GetValue<int>() == 2);
 
         [Fact]
-        public async Task J37_PatientChosenOnHomeSendsReadsRepliesSeesTheHoursAndRetriesAFailedMessage()
+        public async Task PatientChosenOnHomeSendsReadsRepliesSeesTheHoursAndRetriesAFailedMessage()
         {
             await using var backend = await Backend.Start();
             var sam = backend.State.Seed.Patients.Single(p => p.FirstName == "Sam");
@@ -95,7 +95,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J37_LoadMoreBringsOlderMessages()
+        public async Task LoadMoreBringsOlderMessages()
         {
             await using var backend = await Backend.Start();
             backend.State.Config.XMostRecentMessages = 3;
@@ -112,7 +112,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J38_PickedPhotoIsSentAndAFileThatIsNoImageIsRefused()
+        public async Task PickedPhotoIsSentAndAFileThatIsNoImageIsRefused()
         {
             await using var backend = await Backend.Start();
             using var phone = await Accounts.SignInJane(backend);
@@ -154,7 +154,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J39_PharmacistsPdfOpensAndIsPrintedAndSharedDecrypted()
+        public async Task PharmacistsPdfOpensAndIsPrintedAndSharedDecrypted()
         {
             await using var backend = await Backend.Start();
             using var phone = await Accounts.SignInJane(backend);
@@ -174,7 +174,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J40_MarkdownLinkShowsItsTextAndOpensInTheViewer()
+        public async Task MarkdownLinkShowsItsTextAndOpensInTheViewer()
         {
             await using var backend = await Backend.Start();
             using var phone = await Accounts.SignInJane(backend);
@@ -188,7 +188,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J41_LorririaPushOpensTheWebMessagingPageSignedInAsJane()
+        public async Task LorririaPushOpensTheWebMessagingPageSignedInAsJane()
         {
             await using var backend = await Backend.Start();
             using var phone = await Accounts.SignInJane(backend);
@@ -204,7 +204,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J42_PushElsewherePromptsOpensTheConversationAndSetsTheBadge()
+        public async Task PushElsewherePromptsOpensTheConversationAndSetsTheBadge()
         {
             await using var backend = await Backend.Start();
             using var phone = await Accounts.SignInJane(backend);
@@ -222,7 +222,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J55_TutorialClosedOnItsFirstSlideIsNotShownAgain()
+        public async Task TutorialClosedOnItsFirstSlideIsNotShownAgain()
         {
             await using var backend = await Backend.Start();
             using var phone = await Accounts.SignInJane(backend);

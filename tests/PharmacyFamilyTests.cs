@@ -9,8 +9,8 @@ using static NorveNex.Tests.StartupTests;
 namespace NorveNex.Tests
 {
     /// <summary>
-    /// A pharmacy's details and the ways to reach it (J43), and growing or shrinking Jane's account from Settings:
-    /// a family member verified by prescription (J44), another pharmacy found by state and city (J45).
+    /// A pharmacy's details and the ways to reach it, and growing or shrinking Jane's account from Settings:
+    /// a family member verified by prescription, another pharmacy found by state and city.
     /// </summary>
     public class PharmacyFamilyTests
     {

@@ -9,8 +9,8 @@ using static NorveNex.Tests.StartupTests;
 namespace NorveNex.Tests
 {
     /// <summary>
-    /// Refills from Home's Refills button: the refill request (J29) by pickup, delivery or mail, and the refill list's
-    /// edit mode that moves prescriptions between Active and Inactive (J30), against the backend's stand-in.
+    /// Refills from Home's Refills button: the refill request by pickup, delivery or mail, and the refill list's
+    /// edit mode that moves prescriptions between Active and Inactive, against the backend's stand-in.
     /// </summary>
     public class RefillTests
     {

@@ -22,7 +22,7 @@ using Looper = Android.OS.Looper;
 namespace NorveNex.Tests
 {
     /// <summary>
-    /// Registration, recovery and their older pages (J14-J19): the wizard from the Main Menu on the device, the pages no
+    /// Registration, recovery and their older pages: the wizard from the Main Menu on the device, the pages no
     /// route opens in this process, and the checks of the wizard's content views.
     /// </summary>
     public class RegistrationTests

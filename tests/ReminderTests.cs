@@ -9,8 +9,8 @@ using Xunit;
 namespace NorveNex.Tests
 {
     /// <summary>
-    /// Medication reminders from Home's Reminders button: create, change and delete them (J31-J33), the alarms they set
-    /// on the phone (J34), and the alert and popup when one fires (J36, J35). The app decides what has fired by this
+    /// Medication reminders from Home's Reminders button: create, change and delete them, the alarms they set
+    /// on the phone, and the alert and popup when one fires. The app decides what has fired by this
     /// machine's clock, which the phone's `clock` does not move: a reminder meant to fire is set seconds ahead and the
     /// phone waits for it.
     /// </summary>

@@ -30,7 +30,7 @@ namespace NorveNex.Tests
         static string Toggle(Phone phone, string label) => phone.Send("tap " + Switch(phone, label).Number);
 
         [Fact]
-        public async Task J46_CameraSwitchAsksTheDeviceOnceThenOffersTheSystemSettings()
+        public async Task CameraSwitchAsksTheDeviceOnceThenOffersTheSystemSettings()
         {
             await using var backend = await Backend.Start();
             using var phone = await OnSettings(backend);
@@ -62,7 +62,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J47_ChangePasswordChecksTheInputAndTheCurrentPasswordThenChangesIt()
+        public async Task ChangePasswordChecksTheInputAndTheCurrentPasswordThenChangesIt()
         {
             await using var backend = await Backend.Start();
             using var phone = await OnSettings(backend);
@@ -102,7 +102,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J48_ChangeEmailNeedsTheSameAddressTwiceAndThePassword()
+        public async Task ChangeEmailNeedsTheSameAddressTwiceAndThePassword()
         {
             await using var backend = await Backend.Start();
             using var phone = await OnSettings(backend);
@@ -135,7 +135,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J49_DeleteAccountAfterTheWarningAndAReasonSignsOut()
+        public async Task DeleteAccountAfterTheWarningAndAReasonSignsOut()
         {
             await using var backend = await Backend.Start();
             using var phone = await OnSettings(backend);
@@ -158,7 +158,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J50_LegalDocumentsOpenFromLoginAndFromTheHomeMenu()
+        public async Task LegalDocumentsOpenFromLoginAndFromTheHomeMenu()
         {
             await using var backend = await Backend.Start();
             using (var signedOut = new Phone(backend))
@@ -180,7 +180,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J50_LegalDocumentWithoutTheServerAlertsAndCloses()
+        public async Task LegalDocumentWithoutTheServerAlertsAndCloses()
         {
             await using var backend = await Backend.Start();
             using var phone = new Phone(backend);
@@ -195,7 +195,7 @@ namespace NorveNex.Tests
         }
 
         [Fact]
-        public async Task J58_TenthTapOnTheSettingsTitleShowsTheDebugPrompt()
+        public async Task TenthTapOnTheSettingsTitleShowsTheDebugPrompt()
         {
             await using var backend = await Backend.Start();
             using var phone = await OnSettings(backend);

@@ -104,13 +104,13 @@ namespace NorveNex.Tests
             Assert.Contains("[alert] " + Text("AdvancedResponse_DefaultErrorTitle") + ": Incorrect username or password.", phone.Screen);
             phone.Send("answer 1");
 
-            // J54: during maintenance a refused sign-in shows the service's status instead
+            // during maintenance a refused sign-in shows the service's status instead
             backend.State.Config.ServiceStatus = new JsonObject { ["Status"] = 3, ["StatusMessage"] = "Down for maintenance until 6 PM." };
             phone.Tap("tap: Login");
             Assert.Contains(": Down for maintenance until 6 PM.", phone.Screen);
             phone.Send("answer 1");
 
-            // J56: with the server gone the call's failure is reported, the log attached
+            // with the server gone the call's failure is reported, the log attached
             await backend.DisposeAsync();
             phone.Tap("tap: Login");
             Assert.Contains("[alert] ", phone.Screen);
@@ -134,7 +134,7 @@ namespace NorveNex.Tests
             Assert.False(string.IsNullOrEmpty(installed));
             string before = backend.State.Devices[device].Str("StatusOn");
 
-            // J01: signed in, a cold start opens Home and refreshes in the background (J53)
+            // signed in, a cold start opens Home and refreshes in the background
             using (var phone = new Phone(backend, dataDir))
             {
                 Assert.Contains("page: HomePage", phone.Screen);
@@ -144,7 +144,7 @@ namespace NorveNex.Tests
                 Assert.False(backend.State.Devices[device].Obj("Status").Bool("IsLoggingOut"));
                 int settings = Count(Log(phone), "Service call GET " + backend.BaseUrl + "/services/Mobile/Settings");
 
-                // J02: back within 60 s, no lock: only the refresh runs
+                // back within 60 s, no lock: only the refresh runs
                 phone.Send("sleep", "resume");
                 Assert.Contains("page: HomePage", phone.Screen);
                 Assert.True(Count(Log(phone), "Service call GET " + backend.BaseUrl + "/services/Mobile/Settings") > settings);
@@ -246,7 +246,7 @@ namespace NorveNex.Tests
             backend.State.Config.WaitTimeSeconds = 1;
             using var phone = LegacySignInToTheCodePage(backend);
 
-            // J20: a wrong code, one attempt allowed: the wait screen, whose retry waits for the countdown
+            // a wrong code, one attempt allowed: the wait screen, whose retry waits for the countdown
             phone.Type("entry: ", "000000");
             Assert.Contains("That code was entered wrong too many times.", phone.Screen);
             phone.Tap("tap: Try Again");
