@@ -28,7 +28,7 @@ namespace NorveNex.Phone
             }
             catch (Exception e) when (e is FileNotFoundException || e is BadImageFormatException)
             {
-                Console.Error.WriteLine($"No app to start ({e.Message}): build 004_NorveNexDroid, or name an assembly with a launcher activity.");
+                Console.Error.WriteLine($"No app to start ({e.Message}): build NorveNex.Droid, or name an assembly with a launcher activity.");
                 return 2;
             }
             // The app's files are its own, as on a phone: all under its data folder, not shared with other phones. Its temporary
