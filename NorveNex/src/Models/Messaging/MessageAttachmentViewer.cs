@@ -414,7 +414,7 @@ namespace NorveNex.Models.Messaging
                 if ((Xamarin.Forms.Device.RuntimePlatform.Equals(Xamarin.Forms.Device.Android) && (name.Contains(".txt") || name.Contains(".pdf"))) || (Xamarin.Forms.Device.RuntimePlatform.Equals(Xamarin.Forms.Device.iOS) && name.Contains(".txt")))
                 {
                     // Print receives whatever Content is at this moment, so this must run after
-                    // FileSetup has set the view.
+                    // FileSetup has set the view; after a fetch the toolbar is built again.
                     var v = Content;
                     PrintButton(path, v, print);
                 }
@@ -461,7 +461,10 @@ namespace NorveNex.Models.Messaging
                 string source = "";
                 if (File.Exists(FilePath))
                 {
-                    byte[] data = FileHandler.LoadAbsolutePathAndDecrypt(FilePath);
+                    // A file that can't be decrypted is fetched again, as for text.
+                    byte[] data;
+                    try { data = FileHandler.LoadAbsolutePathAndDecrypt(FilePath); }
+                    catch { await GetAttachmentDataAndRefresh(); return; }
                     // EndsWith guarantees the last four characters are the extension: "a.PDF"
                     // becomes "a_decrypted.pdf".
                     string filePathMin = FilePath.Substring(0, FilePath.Length - 4);
@@ -542,7 +545,9 @@ namespace NorveNex.Models.Messaging
                     return;
                 }
 
-                byte[] decryptedBytes = FileHandler.LoadAbsolutePathAndDecrypt(FilePath);
+                byte[] decryptedBytes;
+                try { decryptedBytes = FileHandler.LoadAbsolutePathAndDecrypt(FilePath); }
+                catch { await GetAttachmentDataAndRefresh(); return; }
                 if (!ImageUtilities.IsValidImage(decryptedBytes))
                 {
                     // An invalid image shows an error without fetching, and AttachmentLoaded stays
@@ -575,8 +580,8 @@ namespace NorveNex.Models.Messaging
         /// <summary>
         /// Runs the download under a cancellable loading screen and caches each returned
         /// attachment. After a cancel the method simply ends. Otherwise an error offers a retry,
-        /// and both retry and success (including a null response) rerun FileSetup and GetFile,
-        /// which comes back here if the file is still missing.
+        /// and both retry and a success that returned attachments rerun FileSetup and GetFile,
+        /// which comes back here if the file is still missing; a null or empty response ends here.
         /// </summary>
         private async Task GetAttachmentDataAndRefresh()
         {
@@ -608,8 +613,12 @@ namespace NorveNex.Models.Messaging
                         GetFile(FilePath);
                     }
                 }
-                else
+                else if (response?.Attachments?.Count > 0)
                 {
+                    // The toolbar was built before the fetched file was shown, so it is built again
+                    // with the view that FileSetup now sets.
+                    ToolbarItems.Clear();
+                    ToolBarItemsSet = false;
                     FileSetup();
                     GetFile(FilePath);
                 }
