@@ -878,6 +878,7 @@ namespace NorveNex.UI
 
                         var attachmentList = message.Attachments.ToList();
 
+                        var bodyShown = false;
                         for (int j = 0; j < attachmentList.Count; j++)
                         {
 
@@ -919,8 +920,10 @@ namespace NorveNex.UI
                             }
 
 
-                            if (message.Body != null)
+                            // The body is shown once, above the first image; each image is shown.
+                            if (message.Body != null && !bodyShown)
                             {
+                                bodyShown = true;
 
                                 category = MessageCategory.PharmacyMessage;
 
@@ -955,24 +958,22 @@ namespace NorveNex.UI
                                     Time = displayLocalTime.LocalDateTime.ToString("hh: mm tt")
                                 });
                             }
-                            else
+
+                            category = MessageCategory.PharmacyImage;
+
+
+                            chatViewModel.ListOfMessages.Add(new MessageItemModel
                             {
-                                category = MessageCategory.PharmacyImage;
-
-
-                                chatViewModel.ListOfMessages.Add(new MessageItemModel
-                                {
-                                    MessageID = message.MessageID,
-                                    Author = chatViewModel.MessageAuthor,
-                                    Text = message.Body,
-                                    Attachment = attachment.GetPath(),
-                                    AttachmentID = attachment.AttachmentID.ToString(),
-                                    ShowEmployeeImage = DisplayImage,
-                                    DisplayInitials = DisplayInitials,
-                                    Category = category,
-                                    Time = displayLocalTime.LocalDateTime.ToString("hh: mm tt")
-                                });
-                            }
+                                MessageID = message.MessageID,
+                                Author = chatViewModel.MessageAuthor,
+                                Text = message.Body,
+                                Attachment = attachment.GetPath(),
+                                AttachmentID = attachment.AttachmentID.ToString(),
+                                ShowEmployeeImage = DisplayImage,
+                                DisplayInitials = DisplayInitials,
+                                Category = category,
+                                Time = displayLocalTime.LocalDateTime.ToString("hh: mm tt")
+                            });
                         }
                     }
                     else
