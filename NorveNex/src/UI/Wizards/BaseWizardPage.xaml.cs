@@ -283,6 +283,8 @@ namespace NorveNex.UI.Wizards
             }
         }
 
+        EventHandler<double> keyboardHeightChanged;
+
         /// <summary>
         /// The parameter names shadow the ContentArea field and the ResourceTypeName property, so
         /// inside this method they refer to the arguments. A null view leaves the page empty.
@@ -315,9 +317,9 @@ namespace NorveNex.UI.Wizards
                     Forms9Patch.KeyboardService.Activate();
                     // Sizes the spacer below the buttons to the keyboard height, so the buttons
                     // sit above the keyboard. On iOS the request is only raised when the keyboard
-                    // grows past the spacer; on Android it follows every change. The handler does
-                    // nothing while the page is not visible.
-                    Forms9Patch.KeyboardService.HeightChanged += (sender, args) =>
+                    // grows past the spacer; on Android it follows every change. The handler is
+                    // subscribed while the page is shown, and does nothing while it is not visible.
+                    keyboardHeightChanged = (sender, args) =>
                     {
                         if (IsVisible)
                         {
@@ -491,6 +493,7 @@ namespace NorveNex.UI.Wizards
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            Forms9Patch.KeyboardService.HeightChanged += keyboardHeightChanged;
             // Passes the appearing event on to the content view, which must exist by now.
             WizardContentView.OnAppearing();
         }
@@ -498,6 +501,7 @@ namespace NorveNex.UI.Wizards
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            Forms9Patch.KeyboardService.HeightChanged -= keyboardHeightChanged;
 
             WizardContentView?.OnDisappearing();
         }
