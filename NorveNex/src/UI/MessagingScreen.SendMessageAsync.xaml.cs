@@ -259,7 +259,7 @@ namespace NorveNex.UI
 
                     if (attachment != null && !string.IsNullOrEmpty(messageSent.AttachmentData))
                     {
-                        var useMockServer = (Application.Current as App).Config.AppRole != AppRole.Prod;
+                        var useMockServer = Helpers.Settings.Testing.RandomErrorTestingEnabled;
                         var mockServer = MockMessageServer.Instance;
                         mockServer.patientRecordID = PioneerRecordId;
 
@@ -359,7 +359,7 @@ namespace NorveNex.UI
                     {
                         //Encrypt the first instance of the message
                         var messageEncrypt = "";
-                        var useMockServer = (Application.Current as App).Config.AppRole != AppRole.Prod;
+                        var useMockServer = Helpers.Settings.Testing.RandomErrorTestingEnabled;
                         var mockServer = MockMessageServer.Instance;
                         mockServer.patientRecordID = PioneerRecordId;
                         try
@@ -440,13 +440,13 @@ namespace NorveNex.UI
                         Serilog.Log.Information("Encrypted the message being sent via the remote transfer queue.");
 
                         //Form the contents of the contact array in the DataExchange
-                        FormattableString contacts = $@"[{{""documentReference"": {{""encounter"": ""{PatientPortal.BaseUrl}/Encounter/{sourceMessageID}"", ""subject"": ""{PatientPortal.BaseUrl}/Patient/{patientRecordID}"", ""author"": ""{PatientPortal.BaseUrl}/Practitioner/{user.PioneerRecordID}""}}, ""content"": ""{messageEncrypt}""}}";
+                        FormattableString contacts = $@"[{{""documentReference"": {{""encounter"": ""{PatientPortal.BaseUrl}/Encounter/{sourceMessageID}"", ""subject"": ""{PatientPortal.BaseUrl}/Patient/{patientRecordID}"", ""author"": ""{PatientPortal.BaseUrl}/Practitioner/{user.PioneerRecordID}""}}, ""content"": ""{messageEncrypt}""}}]";
                         string sendingContact = contacts.ToString();
 
                         //Add the attachment base64 encoded if it exists
                         if (attachment != null)
                         {
-                            FormattableString attachmentContacts = $@",{{""attachment"": {{""byte64"": ""{attachment.Data}"", ""binaryDataType"": ""{attachment.DocumentType}"", ""documentReference"": {{""custodian"": ""{PatientPortal.BaseUrl}/Organization/{Location.Id}"", ""subject"": ""{PatientPortal.BaseUrl}/Patient/{patientRecordID}"", ""type"": ""Pioneer.CloudApi.Fhir.Model.DocumentReference"", ""id"": ""{sourceMessageID}"", ""author"": ""{PatientPortal.BaseUrl}/Practitioner/{user.PioneerRecordID}""}}, ""fileGroupGuid"": ""{fileGroupID}""}}]";
+                            FormattableString attachmentContacts = $@",{{""attachment"": {{""byte64"": ""{attachment.Data}"", ""binaryDataType"": ""{attachment.DocumentType}"", ""documentReference"": {{""custodian"": ""{PatientPortal.BaseUrl}/Organization/{Location.Id}"", ""subject"": ""{PatientPortal.BaseUrl}/Patient/{patientRecordID}"", ""type"": ""Pioneer.CloudApi.Fhir.Model.DocumentReference"", ""id"": ""{sourceMessageID}"", ""author"": ""{PatientPortal.BaseUrl}/Practitioner/{user.PioneerRecordID}""}}, ""fileGroupGuid"": ""{fileGroupID}""}}}}]";
                             sendingContact = sendingContact.Substring(0, sendingContact.Length - 1) + attachmentContacts;
                         }
                         messageSent.SourceMessageId = sourceMessageID;
@@ -465,7 +465,7 @@ namespace NorveNex.UI
                                 Serilog.Log.Information($@"Created an appointment on mock server with path ID {mockResult}.");
                             }
                             else
-                                pathIdentifiers = await PrivacyExchange.OnPostAsync(contacts.ToString());
+                                pathIdentifiers = await PrivacyExchange.OnPostAsync(sendingContact);
                         }
                         catch (PathTooLongException e)
                         {
@@ -574,7 +574,7 @@ namespace NorveNex.UI
                             //Add the message to the realm if it isn't a reset or unpair notification
                             if (!shouldUnpairPatient)
                             {
-                                _ = Device.InvokeOnMainThreadAsync(() => RealmManager.Realm.Add(messageSent));
+                                await Device.InvokeOnMainThreadAsync(() => RealmManager.AddOrUpdate(messageSent));
 
                                 Serilog.Log.Information("The message was successfully added locally to the device.");
                                 if (successfullySentMessage)
@@ -619,7 +619,7 @@ namespace NorveNex.UI
                                 failureCase = Constants.DataFailureLogCases.ExceptionOccurredToRetry;
 
                             var failureCaseInfo = Constants.DataFailureLogCases.GetProperties(failureCase);
-                            var failureCaseLogMessage = $@"Failed to create the message and/or attachment with path IDs {string.Join(",", pathIdentifiers)}. The message was {messageContents}. Falling to case {failureCaseInfo.name} with concole log message of {failureCaseInfo.consoleLog}.";
+                            var failureCaseLogMessage = $@"Failed to create the message and/or attachment with path IDs {string.Join(",", pathIdentifiers)}. Falling to case {failureCaseInfo.name} with concole log message of {failureCaseInfo.consoleLog}.";
 
                             CrashReporting.SendCrashReport(new DataFailureLoggingException(failureCaseLogMessage));
                             //We also have the issue that the Pin changed so all of our key data requests were eroneously encrypted
