@@ -42,6 +42,17 @@ namespace NorveNex.Tests
 
         static int Count(string screen, string text) => Regex.Matches(screen, Regex.Escape(text)).Count;
 
+        /// <summary>The one cached attachment file of that type.</summary>
+        static string Cached(Phone phone, string ending) =>
+            Directory.GetFiles(phone.DataDir, "*" + ending, SearchOption.AllDirectories).Single(f => f.Contains("Attachments"));
+
+        /// <summary>A file's text while the app may still be writing it.</summary>
+        static string ReadShared(string path)
+        {
+            using var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+            return reader.ReadToEnd();
+        }
+
         static int Sent(Backend backend, string body) =>
             backend.State.Messages.Count(m => m.Json["Body"]?.GetValue<string>() == body && m.Json["SourceType"]?.GetValue<int>() == 2);
 
@@ -163,14 +174,46 @@ namespace NorveNex.Tests
             phone.Send("push");
             OpenConversation(phone);
 
+            // A cached copy that can't be decrypted is fetched again, and Print gets the view that then shows it.
+            var cached = Cached(phone, ".Pdf");
+            File.WriteAllText(cached, "This file was not written by the app's cipher.");
             phone.Tap("tap: label.pdf");
             Shows(phone, "page: MessageAttachmentViewer");
+            Assert.DoesNotContain("[crash]", phone.Screen);
             phone.Tap("toolbar: Print");
             Shows(phone, $"[print] ");
             Shows(phone, $": {pdf.Length} bytes");
             phone.Tap("toolbar: Share via");
             var shared = Regex.Match(phone.Screen, @"\[activity\] android.intent.action.SEND (\S+)").Groups[1].Value;
             Assert.Equal(pdf, File.ReadAllText(shared));
+
+            // Gone from the server too: one fetch that brings nothing, not a fetch again and again.
+            int Fetches() => Directory.GetFiles(phone.DataDir, "NorveNex*.log", SearchOption.AllDirectories).Sum(f => Count(ReadShared(f), "/GetAttachments"));
+            phone.Send("back");
+            backend.State.Attachments.Clear();
+            File.Delete(cached);
+            var before = Fetches();
+            phone.Tap("tap: label.pdf");
+            phone.Send("wait 3");
+            Assert.Equal(before + 1, Fetches());
+        }
+
+        [Fact]
+        public async Task PharmacistsPhotoWithTextShowsBothOnceAndOpensFromABrokenCache()
+        {
+            await using var backend = await Backend.Start();
+            using var phone = await Accounts.SignInJane(backend);
+            await Reply(backend, new { Body = "Your new label", AttachmentFileName = "label.png", AttachmentType = 42, AttachmentBase64 = backend.State.Seed.Pharmacies[0].Image.Png });
+            phone.Send("push");
+            OpenConversation(phone);
+
+            Assert.Equal(1, Count(phone.Screen, "label: Your new label"));
+            var photo = phone.Number("image: Xamarin.Forms.StreamImageSource");
+            File.WriteAllText(Cached(phone, ".Png"), "This file was not written by the app's cipher.");
+            phone.Send("tap " + photo);
+            Shows(phone, "page: MessageAttachmentViewer");
+            Assert.DoesNotContain("[crash]", phone.Screen);
+            Shows(phone, "image: Xamarin.Forms.StreamImageSource");
         }
 
         [Fact]
