@@ -81,8 +81,8 @@ namespace NorveNex.UI
         public static CachedImage CreateDefaultCachedImage()
         {
             var image = new CachedImage();
-            image.HeightRequest = HeightRequest;
-            image.WidthRequest = WidthRequest;
+            image.HeightRequest = 50; // the 50-unit circle of the messaging profile images
+            image.WidthRequest = 50;
             image.BitmapOptimizations = false;
             image.TransformPlaceholders = false;
             image.Transformations.Add(new CircleTransformation());
